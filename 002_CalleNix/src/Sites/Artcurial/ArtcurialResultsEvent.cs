@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalleNix.Interfaces;
+
+namespace CalleNix.Sites.Artcurial
+{
+    /// <summary>
+    /// Builds result lots from the full Artcurial sale parser, keeping only URL, lot number,
+    /// realized price and currency.
+    /// </summary>
+    public class ArtcurialResultsEvent : ParserBase, IEvent
+    {
+        //from_event variable
+        IEnumerable<ArtcurialResultsLot> lots;
+
+
+
+
+
+
+
+        #region IEvent Members
+
+        public Uri Url { get; set; }
+
+        internal override void InternalInit(SiteCrawlParams crawlParam)
+        {
+            Url = crawlParam.Url;
+                        
+            var original_event = new ArtcurialEvent();
+            // Parses the whole sale first. Each result lot is built with the event constructor, so
+            // its own InternalInit does not fetch the lot page again.
+            original_event.InternalInit(crawlParam);
+
+            var lots_list = new List<ArtcurialResultsLot>();
+            foreach (var l in original_event.Lots)
+                lots_list.Add(new ArtcurialResultsLot(l.URL, l.LotNum, l.Realized, l.Currency)); 
+            
+            lots = lots_list;
+
+
+            SetStatus(ParseStatus.Success);
+        }
+
+        public IEnumerable<ILot> Lots
+        {
+            get { return from l in lots select (ILot)l; }
+        }
+
+        public bool HasLots
+        {
+            get { return Lots.Count() > 0; }
+        }
+
+        public int MaxLotsCount { get; set; }
+
+        public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+        {
+            return crawlParam.Type == CrawlType.Results && ArtcurialHelper.IsArtcurialEventPage(crawlParam);
+        }
+
+        public override string ToolName
+        {
+            get
+            {
+                return "Artcurial Event Results Crawling New Tool";
+            }
+        }
+        #endregion
+    }
+
+}

@@ -1,0 +1,62 @@
+using CalleNix.Interfaces;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CalleNix.Sites.Auctionata
+{
+    /// <summary>
+    /// Builds result lots from one event page parse, without loading each lot page.
+    /// </summary>
+    public class AuctionataResultsEvent : ParserBase, IEvent
+    {
+        public Uri Url { get; set; }
+
+        internal override void InternalInit(SiteCrawlParams crawlParam)
+        {
+            Url = crawlParam.Url;
+
+            var source = new AuctionataEvent();
+            // Only the Lots of this parse are used afterwards.
+            source.InternalInit(crawlParam);
+
+            var results_lots = new List<AuctionataResultsLot>();
+
+            // The typed foreach casts each element, so anything other than an AuctionataLot throws
+            // InvalidCastException.
+            foreach (AuctionataLot i in source.Lots)
+            {
+                // Currency is passed only when there is a realized price, so unsold lots carry no
+                // currency.
+                results_lots.Add(new AuctionataResultsLot(i.URL, i.lot_num_by_event, i.realized_by_event, i.realized_by_event != null ? i.cur_by_event : null));
+            }
+
+            lots = results_lots;
+
+            SetStatus(ParseStatus.Success);
+        }
+
+        IEnumerable<AuctionataResultsLot> lots;
+        public IEnumerable<ILot> Lots
+        {
+            get { return lots.Cast<ILot>(); }
+        }
+
+        /// <summary>
+        /// Lots and HasLots need InternalInit to have run first, because lots is null until then.
+        /// </summary>
+        public bool HasLots { get { return Lots.Count() > 0; } }
+
+        public int MaxLotsCount { get; set; }
+
+        public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+        {
+            return crawlParam.Type == CrawlType.Results && AuctionataHelper.IsAuctionataEventPage(crawlParam);
+        }
+
+        public override string ToolName
+        {
+            get { return "Auctionata Event Results Crawling New Tool"; }
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalleNix.Interfaces;
+using HtmlAgilityPack.Helpers;
+using HtmlAgilityPack;
+using CalleNix.Helpers;
+using CalleNix.Sites.Christies;
+
+
+namespace CalleNix.Sites.Freemans
+{
+    /// <summary>
+    /// Reuses FreemansEvent to list lot links and keeps only each URL; prices are read when each
+    /// FreemansResultsLot is initialized.
+    /// </summary>
+    public class FreemansResultsEvent : ParserBase, IEvent
+    {
+        private IEnumerable<FreemansResultsLot> lots;
+
+        public Uri Url { get; set; }
+
+        internal override void InternalInit(SiteCrawlParams crawlParam)
+        {
+            Url = crawlParam.Url;
+
+            FreemansEvent ev = new FreemansEvent();
+            // The inner event's statuses are not carried over, and Success is set afterwards
+            // regardless.
+            ev.InternalInit(crawlParam);
+
+            var event_lots = new List<FreemansResultsLot>();
+            foreach (var li in ev.Lots)
+                event_lots.Add(new FreemansResultsLot(li.URL));
+            lots = event_lots;
+
+            SetStatus(ParseStatus.Success);
+        }
+
+        #region IEvent Members
+        public IEnumerable<ILot> Lots { get { return lots.Cast<ILot>(); } }
+        public bool HasLots { get { return Lots.Count() > 0; } }
+        public int MaxLotsCount { get; set; } 
+        #endregion
+
+        #region IParser Members
+        public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+        {
+            return (crawlParam.Type == CrawlType.Results && FreemansHelper.IsFreemansEventPage(crawlParam));
+        }
+
+        public override string ToolName
+        {
+            get { return "Freemans Event Results Crawling New Tool"; }
+        } 
+        #endregion 
+    }
+}

@@ -1,0 +1,146 @@
+using CalleNix.Helpers;
+using CalleNix.Interfaces;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CalleNix.Sites.Huachen
+{
+	// http://huachenauctions.com/auction_detail_en.php?artifact_id=383&fid=326081
+
+	static class HuachenHelper
+	{
+		public const string site_end_url = ".huachenauctions.com";
+
+		public static bool IsHuachenEventPage(SiteCrawlParams crawlParam)
+		{
+			return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, "/auction_list_en.php");
+		}
+
+		public static bool IsHuachenLotPage(SiteCrawlParams crawlParam)
+		{
+			return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, "/auction_detail_en.php");
+		}
+	}
+
+	/// <summary>
+	/// Parses the listing with the details event, then keeps only the URL, lot number, realized and
+	/// currency for each lot.
+	/// </summary>
+	public class HuachenResultsEvent : ParserBase, IEvent
+	{
+		private IEnumerable<HuachenResultsLot> lots;
+		public Uri Url { get; set; }
+
+		internal override void InternalInit(SiteCrawlParams crawlParam)
+		{
+			Url = crawlParam.Url;
+
+			var heuhan_details_event = new HuachenEvent();
+			// Errors recorded on the inner event stay on it, and this parser still reports
+			// Success.
+			heuhan_details_event.InternalInit(crawlParam);
+			var lots_list = new List<HuachenResultsLot>();
+			// The inner event's MaxLotsCount is left at 0, so it reads every listing page.
+			foreach (var l in heuhan_details_event.Lots)
+				lots_list.Add(new HuachenResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
+			lots = lots_list;
+
+			SetStatus(ParseStatus.Success);
+		}
+
+		public IEnumerable<ILot> Lots { get { return lots; } }
+
+		public bool HasLots { get { return Lots.Count() > 0; } }
+
+		public int MaxLotsCount { get; set; }
+
+		public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+		{
+			return crawlParam.Type == CrawlType.Results && HuachenHelper.IsHuachenEventPage(crawlParam);
+		}
+
+		public override string ToolName
+		{
+			get
+			{
+				return "Huachen Event Results Crawling New Tool";
+			}
+		}
+	}
+
+	public class HuachenResultsLot : ParserBase, ILot
+	{
+		bool initialized_by_event = false;
+
+		// For the results crawl we create this type for sure (we pass lot_num_by + num realized to it).
+		public HuachenResultsLot() { }
+		// just an url, but presumably from results?
+		internal HuachenResultsLot(Uri lot_url)
+		{
+			URL = lot_url;
+		}
+		/// <summary>
+		/// Lots built here skip the page fetch in InternalInit and keep the listing values.
+		/// </summary>
+		internal HuachenResultsLot(Uri lot_url, string lot_num, string realized, string currency)
+		{
+			initialized_by_event = true;
+			URL = lot_url;
+			LotNum = lot_num;
+			Realized = realized;
+			Currency = currency;
+		}
+
+		internal override void InternalInit(SiteCrawlParams crawlParam)
+		{
+			URL = crawlParam.Url;
+
+			// Only a lot reached directly fetches its page. The inner parser's warnings and errors
+			// are copied into this status.
+			if (!initialized_by_event)
+			{
+				// we can get to this page directly...
+				var heuhan_details_lot = new HuachenLot(URL);
+				heuhan_details_lot.InternalInit(crawlParam);
+				foreach(var e in heuhan_details_lot.Errors)
+				{
+					SetStatus(new ParseExeption(e.Level, e.ErrorDetails));
+				}
+				LotNum = heuhan_details_lot.LotNum;
+				Realized = heuhan_details_lot.Realized;
+				Currency = heuhan_details_lot.Currency;
+			}
+
+			SetStatus(ParseStatus.Success);
+		}
+
+		public virtual string LotNum { get; private set; }
+
+		public virtual Uri URL { get; private set; }
+
+		public virtual string Currency { get; private set; }
+
+
+		public virtual string Realized { get; private set; }
+
+		public virtual bool IsWithdrawn { get; private set; }
+
+
+		public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+		{
+			return crawlParam.Type == CrawlType.Results && HuachenHelper.IsHuachenLotPage(crawlParam);
+		}
+
+		public override string ToolName
+		{
+			get
+			{
+				return "Huachen Single Result Lot Crawling Tool";
+			}
+		}
+
+
+	}
+
+}

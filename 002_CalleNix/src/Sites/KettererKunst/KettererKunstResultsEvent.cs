@@ -1,0 +1,74 @@
+/*  
+    Example URLs:  http://www.kettererkunst.com/searchform.php?ano=346     http://www.kettererkunst.com/result.php?ano=346&shw=1  
+        
+    http://www.kettererkunst.com/result.php?ano=346&shw=1&seite=2
+        
+    For selecting lots, there is a checkbox and the link  http://www.kettererkunst.com/result.php#
+*/
+
+using HtmlAgilityPack;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalleNix.Interfaces;
+using CalleNix.Helpers;
+
+namespace CalleNix.Sites.KettererKunst
+{
+    /// <summary>
+    /// Builds result lots from the event listing alone, taking each lot's sale price from the
+    /// listing text. Lot pages are not fetched.
+    /// </summary>
+    public class KettererKunstResultsEvent : ParserBase, IEvent
+    {
+        public Uri Url { get; set; }
+        private IEnumerable<KettererKunstResultsLot> lots;
+
+        internal override void InternalInit(SiteCrawlParams crawlParam)
+        {
+            Url = crawlParam.Url;
+
+            var init_event = new KettererKunstEvent();
+            init_event.InternalInit(crawlParam);
+
+            var tmp = new List<KettererKunstResultsLot>();
+
+            foreach (ILot l in init_event.Lots)
+            {
+                KettererKunstLot x = (KettererKunstLot)l;
+
+                // When the listing text does not match, realized and currency stay null.
+                var match = KettererKunstLot.match_realized(x.realized_txt_by_event, "");
+                string realized = null;
+                string currency = null;
+                if (match.Success)
+                {
+                    KettererKunstLot.set_realized(match, out realized, out currency);
+                }
+                tmp.Add(new KettererKunstResultsLot(l.URL, x.lot_num_by_event, realized, currency));
+            }
+
+            lots = tmp;
+            SetStatus(ParseStatus.Success);
+        }
+
+        public IEnumerable<ILot> Lots
+        {
+            get { return lots.Cast<ILot>(); }
+        }
+
+        /// <summary>
+        /// This needs InternalInit to have run first. Before then lots is null, and Cast throws.
+        /// </summary>
+        public bool HasLots { get { return Lots.Count() > 0; } }
+
+        public int MaxLotsCount { get; set; }
+
+        public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+        {
+            return crawlParam.Type == CrawlType.Results && KettererKunstHelper.IsKettererKunstEventPage(crawlParam);
+        }
+
+        public override string ToolName { get { return "KettererKunst Event Results Crawling New Tool"; } }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using CalleNix.Interfaces;
+using System.Collections.Generic;
+using System.Linq;
+using CalleNix.Helpers;
+using HtmlAgilityPack;
+
+namespace CalleNix.Sites.Quittenbaum
+{
+    public class QuittenbaumResultsEvent : ParserBase, IEvent
+    {
+        private IEnumerable<QuittenbaumResultsLot> lots;
+
+        public Uri Url { get; set; }
+
+        /// <summary>
+        /// Reuses the normal event parser and copies each lot's URL, number, realized price and
+        /// currency. Lots built this way skip fetching their own page.
+        /// </summary>
+        internal override void InternalInit(SiteCrawlParams crawlParam)
+        {
+            Url = crawlParam.Url;
+
+            QuittenbaumEvent ne = new QuittenbaumEvent();
+            ne.InternalInit(crawlParam);
+            var z = new List<QuittenbaumResultsLot>();
+            foreach (ILot l in ne.Lots)
+                z.Add(new QuittenbaumResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
+            lots = z;
+
+            SetStatus(ParseStatus.Success);
+        }
+
+        #region IEvent Members
+
+        public IEnumerable<ILot> Lots { get { return lots.Cast<ILot>(); } }
+        public bool HasLots { get { return Lots.Count() > 0; } }
+        public int MaxLotsCount { get; set; }
+
+        #endregion
+
+        public override bool CanParseThisURL(SiteCrawlParams crawlParam)
+        {
+            return crawlParam.Type == CrawlType.Results && QuittenbaumHelper.IsQuittenbaumEventPage(crawlParam);
+        }
+
+        public override string ToolName
+        {
+            get { return "Quittenbaum Event Results Crawling New Tool"; }
+        }
+    }
+}
