@@ -66,6 +66,19 @@ namespace CalleNix.Helpers
             : this(CreateHttpWebRequestSerializationInfo(uri), Context)
         {
         }
+
+        /// <summary>
+        /// Mono's HttpWebRequest cannot be built from serialization data, so there the object is
+        /// made uninitialized and HttpWebRequest's own (Uri) constructor runs on it.
+        /// </summary>
+        public static CachedHttpWebRequest Create(Uri uri)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+                return new CachedHttpWebRequest(uri);
+            var req = (CachedHttpWebRequest)FormatterServices.GetUninitializedObject(typeof(CachedHttpWebRequest));
+            typeof(HttpWebRequest).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Uri) }, null).Invoke(req, new object[] { uri });
+            return req;
+        }
         #endregion
 
         #region Protected Constructors

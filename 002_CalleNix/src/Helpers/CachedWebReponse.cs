@@ -35,6 +35,15 @@ namespace CalleNix.Helpers
             SerializationInfo.AddValue("m_Verb", "GET");  
             SerializationInfo.AddValue("m_StatusDescription", "");            
             SerializationInfo.AddValue("m_MediaType" , "");            
+            // The names Mono's HttpWebResponse reads.
+            SerializationInfo.AddValue("uri", new Uri("http://test.se"), typeof(Uri));
+            SerializationInfo.AddValue("contentLength", 0L);
+            SerializationInfo.AddValue("contentType", "");
+            SerializationInfo.AddValue("method", "GET");
+            SerializationInfo.AddValue("statusDescription", "");
+            SerializationInfo.AddValue("cookieCollection", new CookieCollection(), typeof(CookieCollection));
+            SerializationInfo.AddValue("version", HttpVersion.Version11, typeof(Version));
+            SerializationInfo.AddValue("statusCode", HttpStatusCode.OK);
         }
 
         /// <summary>

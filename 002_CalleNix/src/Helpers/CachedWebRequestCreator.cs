@@ -35,7 +35,7 @@ namespace CalleNix.Helpers
             /// </summary>
             public WebRequest Create(Uri uri)
             {
-                var cwr = new CachedHttpWebRequest(uri);
+                var cwr = CachedHttpWebRequest.Create(uri);
                 return cwr;
             }
 

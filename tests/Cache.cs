@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using CalleNix.Helpers;
+
+namespace Tests
+{
+    /// <summary>
+    /// Registers the page cache as Form1 does and writes pages into it, under the file name
+    /// the cache itself computes.
+    /// </summary>
+    public static class Cache
+    {
+        static Cache()
+        {
+            WebRequest.RegisterPrefix("http://", CachedWebRequestCreator.CachedHttp);
+            WebRequest.RegisterPrefix("https://", CachedWebRequestCreator.CachedHttp);
+        }
+
+        public static string FileFor(string url, string post_data = null, CookieContainer cookies = null)
+        {
+            var m = typeof(CachedHttpWebRequest).GetMethod("get_cache_file_name", BindingFlags.NonPublic | BindingFlags.Static);
+            return (string)m.Invoke(null, new object[] { new Uri(url), post_data, cookies });
+        }
+
+        /// <summary>
+        /// Writes body as the page for url; head lines such as "Cookie: ..." go before it.
+        /// </summary>
+        public static void Put(string url, string body, string post_data = null, params string[] head)
+        {
+            var text = new StringBuilder();
+            foreach (string h in head) text.Append(h).Append("\r\n");
+            File.WriteAllText(FileFor(url, post_data), text.Append(body).ToString(), new UTF8Encoding(false));
+        }
+
+        /// <summary>
+        /// Puts the fixture Pages/name for url.
+        /// </summary>
+        public static void PutPage(string url, string name, string post_data = null)
+        {
+            Put(url, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages", name)), post_data);
+        }
+    }
+}
