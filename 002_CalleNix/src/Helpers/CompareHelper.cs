@@ -9,13 +9,13 @@ namespace CalleNix.Helpers
     /// <summary>
     /// Loose artist-name matching.
     /// </summary>
-    public class CompareHelper
+    public static class CompareHelper
     {
         /// <summary>
         /// Symmetric: true if either name's pattern matches somewhere inside the other, ignoring
         /// case. The match is not anchored.
         /// </summary>
-        public static bool are_strings_similar(string string_1, string string_2)
+        public static bool are_strings_similar(this string string_1, string string_2)
         {
             bool res=is_second_string_in_first_string(string_1, string_2);
             if (res)

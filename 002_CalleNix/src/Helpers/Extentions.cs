@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
+using HtmlAgilityPack;
+using Newtonsoft.Json;
 
 namespace CalleNix.Helpers
 {
@@ -22,23 +24,82 @@ namespace CalleNix.Helpers
         }
 
         /// <summary>
-        /// Line breaks and block ends become new lines, other tags are dropped and entities
-        /// decoded.
+        /// Decodes twice, for text that was encoded twice, and makes non-breaking spaces plain.
         /// </summary>
+        public static string HtmlFixAndDecode(this string txt)
+        {
+            return txt.HtmlDecode().HtmlDecode().Replace('\u00a0', ' ');
+        }
+
         public static string HtmlToText(this string html)
         {
-            if (html == null) return null;
-            string txt = Regex.Replace(html, @"<\s*br\s*/?\s*>|</\s*(p|div|li|tr|h\d)\s*>", "\n", RegexOptions.IgnoreCase);
-            return ClearHTML(txt).HtmlDecode();
+            return html.ClearHTML(true);
         }
 
         /// <summary>
-        /// Drops the tags and keeps their text.
+        /// Drops the tags and keeps their text, trimmed. keep_lines turns line breaks and block
+        /// ends into new lines first; html_decode decodes the entities.
         /// </summary>
-        public static string ClearHTML(this string html)
+        public static string ClearHTML(this string html, bool keep_lines = false, bool html_decode = true)
         {
             if (html == null) return null;
-            return Regex.Replace(html, @"<[^>]*>", "");
+            if (keep_lines)
+                html = Regex.Replace(html, @"<\s*br\s*/?\s*>|</\s*(p|div|li|tr|h\d)\s*>", "\n", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"<[^>]*>", "");
+            return (html_decode ? html.HtmlDecode() : html).Trim();
+        }
+
+        public static string[] split_br(this string html)
+        {
+            return Regex.Split(html, @"<\s*br\s*/?\s*>", RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>
+        /// Trims and folds every run of white space into one space.
+        /// </summary>
+        public static string Trim2(this string txt)
+        {
+            return txt.Shrink_WhiteSpaces();
+        }
+
+        /// <summary>
+        /// Null, empty or blank text gives null; anything else is trimmed.
+        /// </summary>
+        public static string TrimIfNotEmpty(this string txt)
+        {
+            return string.IsNullOrWhiteSpace(txt) ? null : txt.Trim();
+        }
+
+        /// <summary>
+        /// Drops the punctuation and white space at the end.
+        /// </summary>
+        public static string truncate_punctuation(this string txt)
+        {
+            return txt == null ? null : Regex.Replace(txt, @"[\s.,;:]+$", "");
+        }
+
+        public static bool Contains(this string txt, string part, StringComparison comparison)
+        {
+            return txt.IndexOf(part, comparison) >= 0;
+        }
+
+        public static bool IsNullOrEmpty(this HtmlNodeCollection col)
+        {
+            return col == null || col.Count == 0;
+        }
+
+        public static T JsonToObject<T>(this string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json);
+        }
+
+        /// <summary>
+        /// Runs action on obj and hands obj on, so a call chain can set a property.
+        /// </summary>
+        public static T Set<T>(this T obj, Action<T> action)
+        {
+            action(obj);
+            return obj;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace CalleNix.Helpers
 
             return new HttpResponse(resp);
         }
-        public static string get_html_Request_with_Cookie(Uri URL, CookieContainer cc, NameValueCollection headers = null)
+        public static string get_html_Request_with_Cookie(Uri URL, CookieContainer cc = null, NameValueCollection headers = null)
         {
             HttpRequest req = URL.CreateRequest();
             req.CookieContainer = cc;
@@ -117,7 +117,7 @@ namespace CalleNix.Helpers
             return html;
         }
 
-        public static string get_html_Get_or_Post_Request(Uri Url, CookieContainer cookies, byte[] post_data = null, Encoding enc = null, bool? expect100Continue = null, NameValueCollection headers = null, string referer = null)
+        public static string get_html_Get_or_Post_Request(this Uri Url, CookieContainer cookies = null, byte[] post_data = null, Encoding enc = null, bool? expect100Continue = null, NameValueCollection headers = null, string referer = null)
         {
 
 
@@ -267,7 +267,7 @@ namespace CalleNix.Helpers
             return (hwr.GetType() == typeof(CachedHttpWebRequest));
         }
 
-        public static Uri set_URL_Query(Uri URL, NameValueCollection query_col)
+        public static Uri set_URL_Query(this Uri URL, NameValueCollection query_col)
         {
             return new Uri(URL.Scheme + "://" + URL.Host + URL.AbsolutePath + (query_col == null ? "" : "?" + query_col.ToString()));
         }

@@ -24,7 +24,7 @@ namespace CalleNix.Helpers
         /// Returns null when nothing matches, and an empty string when the named group is absent or
         /// did not take part.
         /// </summary>
-        public static string GetValue(string Pattern, string Input, string GroupName)
+        public static string GetValue(this string Pattern, string Input, string GroupName)
         {
             Match match = Regex.Match(Input, Pattern, regexOptions);
             if (match.Success)
@@ -63,7 +63,7 @@ namespace CalleNix.Helpers
         /// A trailing null in GroupName means only the first match is read; it is stripped before
         /// use. GroupName must not be empty.
         /// </summary>
-        public static NameValueCollection GetGroupCollection(string Pattern, string Input, params string[] GroupName)
+        public static NameValueCollection GetGroupCollection(this string Pattern, string Input, params string[] GroupName)
         {
             MatchCollection matches = Regex.Matches(Input, Pattern, regexOptions);
             bool getfirst = false;
@@ -113,7 +113,7 @@ namespace CalleNix.Helpers
             return Regex.Replace(Input, Pattern, ReplaceWith, regexOptions);
         }
 
-        public static bool IsMatch(string Input, string Pattern)
+        public static bool IsMatch(this string Input, string Pattern)
         {
             return Regex.IsMatch(Input, Pattern, regexOptions);
         }

@@ -14,11 +14,11 @@ namespace CalleNix.Helpers
     public static class SplitterHelper
     {
         //Creates lines according treferences separator
-        public static string[] resplit_desc_lines(string[] desc_lines, string[] delimiters = null)
+        public static string[] resplit_desc_lines(string[] desc_lines, params string[] delimiters)
         {
             // The comma delimiter needs a following space, so decimal commas such as "7,5" stay in
             // one piece.
-            if (delimiters == null)
+            if (delimiters == null || delimiters.Length == 0)
                 delimiters = new string[] { ", ", ";" };
 
             desc_lines = _resplit_desc_lines(desc_lines, new string[] { @"(?<=\w{3})\. " });
@@ -28,7 +28,7 @@ namespace CalleNix.Helpers
         }
 
         //Craetes lines according to referneces but maintains them 
-        public static string[] _resplit_desc_lines(string[] desc_lines, string[] delimiters)
+        public static string[] _resplit_desc_lines(this string[] desc_lines, params string[] delimiters)
         {
             List<string> new_lines = new List<string>();
 

@@ -317,7 +317,7 @@ namespace CalleNix.Sites.ArtAndObject
         /// </summary>
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Events && ArtAndObjectHelper.IsArtAndObjectEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && ArtAndObjectHelper.IsArtAndObjectEventPage(crawlParam);
         }
 
         public override string ToolName => "ArtAndObject Event Crawling New Tool";

@@ -178,7 +178,7 @@ namespace CalleNix.Sites.ArtAndObject
         /// </summary>
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Events && ArtAndObjectHelper.IsArtAndObjectLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && ArtAndObjectHelper.IsArtAndObjectLotPage(crawlParam);
         }
 
         public override string ToolName => "ArtAndObject Single Lot Crawling Tool";

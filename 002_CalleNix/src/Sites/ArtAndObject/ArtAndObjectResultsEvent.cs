@@ -5,7 +5,7 @@ using CalleNix;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
 using System.Linq;
-using Events = CalleNix.Events; using ErrorEventHandler = CalleNix.Events.ErrorEventHandler; using ErrorExceptionEventArgs = CalleNix.Events.ErrorExceptionEventArgs; using CalleNix.Logger; using System.Web;
+using Events = CalleNix.Events; using ErrorEventHandler = CalleNix.Events.ErrorEventHandler; using ErrorExceptionEventArgs = CalleNix.Events.ErrorExceptionEventArgs; using System.Web;
 
 namespace CalleNix.Sites.ArtAndObject
 {

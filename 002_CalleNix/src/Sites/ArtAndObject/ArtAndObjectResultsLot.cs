@@ -4,7 +4,6 @@ using CalleNix;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
 using System.Web;
-using CalleNix.Logger;
 
 namespace CalleNix.Sites.ArtAndObject
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using HtmlAgilityPack;
 using System.Text.RegularExpressions;
-using System.Windows;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,7 +10,7 @@ using CalleNix;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
 using System.Linq;
-using Events = CalleNix.Events; using ErrorEventHandler = CalleNix.Events.ErrorEventHandler; using ErrorExceptionEventArgs = CalleNix.Events.ErrorExceptionEventArgs; using CalleNix.Logger; using System.Web;
+using Events = CalleNix.Events; using ErrorEventHandler = CalleNix.Events.ErrorEventHandler; using ErrorExceptionEventArgs = CalleNix.Events.ErrorExceptionEventArgs; using System.Web;
 
 namespace CalleNix.Sites.Artcurial
 {

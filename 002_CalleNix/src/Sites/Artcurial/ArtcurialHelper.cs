@@ -1,3 +1,4 @@
+using CalleNix.Helpers;
 using CalleNix.Interfaces;
 
 namespace CalleNix.Sites.Artcurial

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using HtmlAgilityPack;
 using System.Text.RegularExpressions;
-using System.Windows;
 using CalleNix;
 using CalleNix.Helpers;
 using System.Linq;
@@ -11,7 +10,6 @@ using CalleNix.Interfaces;
 using System.IO;
 using System.Collections.Specialized;
 using System.Web;
-using CalleNix.Logger;
 
 namespace CalleNix.Sites.Artcurial
 {

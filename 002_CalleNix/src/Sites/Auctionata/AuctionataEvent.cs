@@ -212,7 +212,7 @@ namespace CalleNix.Sites.Auctionata
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Event && AuctionataHelper.IsAuctionataEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && AuctionataHelper.IsAuctionataEventPage(crawlParam);
         }
 
         public override string ToolName
@@ -223,7 +223,7 @@ namespace CalleNix.Sites.Auctionata
             }
         }
 
-        public event CalleNix.Interfaces.Events.ErrorEventHandler OnCrawlError;
+        public event CalleNix.Events.ErrorEventHandler OnCrawlError;
         #endregion
 
     }

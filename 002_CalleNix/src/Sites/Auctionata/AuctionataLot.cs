@@ -538,7 +538,7 @@ namespace CalleNix.Sites.Auctionata
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Event && AuctionataHelper.IsAuctionataLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && AuctionataHelper.IsAuctionataLotPage(crawlParam);
         }
 
         public override string ToolName

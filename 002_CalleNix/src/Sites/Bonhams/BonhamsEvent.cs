@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using CalleNix.Helpers;
 using Newtonsoft.Json;
 using System.Threading;
-using CalleNix.Collectors;
 using CalleNix.Events;
 
 namespace CalleNix.Sites.Bonhams

@@ -663,7 +663,7 @@ namespace CalleNix.Sites.Bonhams
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Lot && _CanParseThisURL(crawlParam.Url);
+            return crawlParam.Type == CrawlType.Details && _CanParseThisURL(crawlParam.Url);
         }
 
         public static bool _CanParseThisURL(Uri URL)

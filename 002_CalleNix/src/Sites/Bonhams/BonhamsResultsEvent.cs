@@ -7,7 +7,6 @@ using CalleNix.Sites.Bonhams.DO;
 using Newtonsoft.Json.Linq;
 using CalleNix.Helpers;
 using Newtonsoft.Json;
-using CalleNix.Collectors;
 using CalleNix.Events;
 
 namespace CalleNix.Sites.Bonhams

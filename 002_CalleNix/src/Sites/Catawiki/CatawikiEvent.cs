@@ -8,10 +8,8 @@ using CalleNix.Interfaces;
 using System.Web;
 using System.Collections.Specialized;
 using System.IO;
-using CalleNix.Collectors;
 using CalleNix.Helpers;
 using CalleNix.Events;
-using CalleNix.Workers;
 
 namespace CalleNix.Sites.Catawiki
 {

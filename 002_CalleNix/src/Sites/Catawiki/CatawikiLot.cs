@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using CalleNix.Interfaces;
 using System.IO;
 using HtmlAgilityPack;
-using CalleNix.Collectors;
 using CalleNix.Helpers;
 
 namespace CalleNix.Sites.Catawiki
@@ -205,7 +204,7 @@ namespace CalleNix.Sites.Catawiki
                     var in_par = match.Groups["in_par"].Value;
                     // Only the first cm-only measure in parentheses is taken, and only while no
                     // size is held yet.
-                    if (desc_measure_in_par == null && MediumHelper.is_measure_line(in_par, allow_only_cm_measures: true))
+                    if (desc_measure_in_par == null && MediumHelper.is_measure_line(in_par, true))
                     {
                         desc_measure_in_par = in_par;
                         break;
@@ -218,7 +217,7 @@ namespace CalleNix.Sites.Catawiki
                 {
                     foreach (string splitted_line in splitted_lines)
                     {
-                        if (MediumHelper.is_measure_line(splitted_line, allow_only_cm_measures: true))
+                        if (MediumHelper.is_measure_line(splitted_line, true))
                         {
                             desc_measure = splitted_line;
                             break;

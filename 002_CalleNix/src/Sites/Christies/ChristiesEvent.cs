@@ -469,7 +469,7 @@ namespace CalleNix.Sites.Christies
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Event && _CanParseThisURL(crawlParam);
+            return crawlParam.Type == CrawlType.Details && _CanParseThisURL(crawlParam);
         }
 
         /// <summary>

@@ -964,8 +964,8 @@ namespace CalleNix.Sites.Christies
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            // Only search-result parameters are accepted, even when the URL is a lot page.
-            if (crawlParam.Type != DocumentTypes.SearchResult)
+            // Only catalogue (Details) crawls are accepted, even when the URL is a lot page.
+            if (crawlParam.Type != CrawlType.Details)
             {
                 return false;
             }

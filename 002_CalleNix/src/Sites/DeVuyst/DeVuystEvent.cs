@@ -128,7 +128,7 @@ namespace CalleNix.Sites.DeVuyst
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Task &&
+            return crawlParam.Type == CrawlType.Details &&
                 DeVuystHelper.IsDeVuystEventPage(crawlParam);
         }
 

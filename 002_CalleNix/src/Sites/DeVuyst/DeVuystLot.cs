@@ -142,7 +142,7 @@ namespace CalleNix.Sites.DeVuyst
         }
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Task && 
+            return crawlParam.Type == CrawlType.Details && 
                 DeVuystHelper.IsDeVuystLotPage(crawlParam); 
         }
         public override string ToolName

@@ -119,7 +119,7 @@ namespace CalleNix.Sites.DeutscherAndHackett {
         }
 		
         public override bool CanParseThisURL(SiteCrawlParams crawlParam) {
-            return crawlParam.Type == CrawlType.General && DeutscherAndHackettHelper.IsDeutscherAndHackettEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && DeutscherAndHackettHelper.IsDeutscherAndHackettEventPage(crawlParam);
         }
 
         #endregion

@@ -462,7 +462,7 @@ namespace CalleNix.Sites.DeutscherAndHackett {
         #region ICrawler Members
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam) {
-            return crawlParam.Type == CrawlType.General && DeutscherAndHackettHelper.IsDeutscherAndHackettLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && DeutscherAndHackettHelper.IsDeutscherAndHackettLotPage(crawlParam);
         }
 
         #endregion

@@ -435,7 +435,7 @@ namespace CalleNix.Sites.Dorotheum
         #endregion 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Task && is_dorotheum_lot_page(crawlParam);
+            return crawlParam.Type == CrawlType.Details && is_dorotheum_lot_page(crawlParam);
         }
 
         public static bool is_dorotheum_lot_page(SiteCrawlParams crawlParam)

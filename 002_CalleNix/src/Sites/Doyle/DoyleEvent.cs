@@ -240,7 +240,7 @@ namespace CalleNix.Sites.Doyle
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Lot && IsDoyleLotUrl(crawlParam);
+            return crawlParam.Type == CrawlType.Details && IsDoyleLotUrl(crawlParam);
         }
 
         /// <summary>

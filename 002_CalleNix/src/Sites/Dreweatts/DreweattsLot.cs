@@ -236,7 +236,7 @@ namespace CalleNix.Sites.Dreweatts
 
 		public override bool CanParseThisURL(SiteCrawlParams crawlParam)
 		{
-			return (crawlParam.Type == CrawlType.Lot) && DreweattsHelper.IsDreweattsLotPage(crawlParam);
+			return (crawlParam.Type == CrawlType.Details) && DreweattsHelper.IsDreweattsLotPage(crawlParam);
 		}
 
 		public override string ToolName

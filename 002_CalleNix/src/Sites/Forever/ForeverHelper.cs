@@ -1,6 +1,5 @@
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
-using NDesk.Options;
 using System.Web;
 
 namespace CalleNix.Sites.Forever

@@ -6,7 +6,6 @@ using System.Linq;
 using HtmlAgilityPack;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
-using NDesk.Options;
 
 #endregion
 

@@ -4,7 +4,6 @@ using System;
 using HtmlAgilityPack;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
-using NDesk.Options;
 
 #endregion
 

@@ -9,7 +9,6 @@ using System.Web;
 using HtmlAgilityPack;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
-using NDesk.Options;
 
 #endregion
 
@@ -209,7 +208,7 @@ namespace CalleNix.Sites.Freemans
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Basic
+            return crawlParam.Type == CrawlType.Details
                    && FreemansHelper.IsFreemansEventPage(crawlParam);
         }
 

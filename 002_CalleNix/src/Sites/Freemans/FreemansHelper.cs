@@ -1,7 +1,6 @@
 using System.Text;
 
 using HtmlAgilityPack;
-using HtmlAgilityPack.Helpers;
 
 using CalleNix.Interfaces;
 using CalleNix.Helpers;

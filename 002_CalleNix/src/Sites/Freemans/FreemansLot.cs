@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using HtmlAgilityPack;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
-using NDesk.Options;
 
 #endregion
 
@@ -602,7 +601,7 @@ namespace CalleNix.Sites.Freemans
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Basic
+            return crawlParam.Type == CrawlType.Details
                    && FreemansHelper.IsFreemansLotPage(crawlParam);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CalleNix.Interfaces;
-using HtmlAgilityPack.Helpers;
 using HtmlAgilityPack;
 using CalleNix.Helpers;
 using CalleNix.Sites.Christies;

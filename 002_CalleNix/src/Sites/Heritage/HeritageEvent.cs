@@ -4,7 +4,6 @@ using System.Linq;
 using HtmlAgilityPack;
 using CalleNix.Interfaces;
 using CalleNix.Helpers;
-using HtmlAgilityPack.Helpers;
 
 using System.Net;
 using System.Text.RegularExpressions;
@@ -249,7 +248,7 @@ namespace CalleNix.Sites.Heritage
         #region IParser Members
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return (crawlParam.Type == CrawlType.Events && HeritageHelper.IsHeritageEventPage(crawlParam));
+            return (crawlParam.Type == CrawlType.Details && HeritageHelper.IsHeritageEventPage(crawlParam));
         }
 
         public override string ToolName

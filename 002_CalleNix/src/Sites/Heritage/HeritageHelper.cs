@@ -45,7 +45,7 @@ namespace CalleNix.Sites.Heritage
 
 			// Must reuse the same LoginCookies as the first GET so that the session cookies are
 			// sent with the login POST.
-			var html_resp = HTTPHelper.get_html_Get_or_Post_Request(url, LoginCookies, PostData, header_cols: header_cols);
+			var html_resp = HTTPHelper.get_html_Get_or_Post_Request(url, LoginCookies, PostData, headers: header_cols);
 
 			// event_doc is replaced with the login response even when sign-in fails.
 			event_doc = new HtmlDocument();

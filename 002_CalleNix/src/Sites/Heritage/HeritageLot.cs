@@ -7,7 +7,6 @@ using System.Web;
 using HtmlAgilityPack;
 using CalleNix.Interfaces;
 using CalleNix.Helpers;
-using HtmlAgilityPack.Helpers;
 using System.IO;
 
 namespace CalleNix.Sites.Heritage
@@ -352,7 +351,7 @@ namespace CalleNix.Sites.Heritage
         {
             // This parser answers Events crawls; HeritageResultsLot handles the same pages for
             // Results crawls.
-            return (crawlParam.Type == CrawlType.Events && HeritageHelper.IsHeritageLotPage(crawlParam));
+            return (crawlParam.Type == CrawlType.Details && HeritageHelper.IsHeritageLotPage(crawlParam));
         }
 
         public override string ToolName

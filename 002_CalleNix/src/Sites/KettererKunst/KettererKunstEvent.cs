@@ -191,7 +191,7 @@ namespace CalleNix.Sites.KettererKunst
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Single && KettererKunstHelper.IsKettererKunstEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && KettererKunstHelper.IsKettererKunstEventPage(crawlParam);
         }
 
         public override string ToolName { get { return "KettererKunst Event Crawling New Tool"; } }

@@ -122,7 +122,7 @@ namespace CalleNix.Sites.KettererKunst
 					// state_line is set, no later line is checked as a medium.
 					if(Medium == null && !state_line)
 					{
-						if (!MediumHelper.is_medium_line(line, medium: true, edition: false, condition: true))
+						if (!MediumHelper.is_medium_line(line, true, false, true))
 						{
 							SetStatus(new ParseExeption(ExeptionLevel.Warning, "Medium line is expected."));
 						}

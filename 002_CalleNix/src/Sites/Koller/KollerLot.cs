@@ -468,7 +468,7 @@ namespace CalleNix.Sites.Koller
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Single && KollerHelper.IsLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && KollerHelper.IsLotPage(crawlParam);
         }
 
         public override string ToolName { get { return "Koller Single Lot Crawling Tool"; } }

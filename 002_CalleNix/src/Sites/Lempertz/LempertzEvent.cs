@@ -120,7 +120,7 @@ namespace CalleNix.Sites.Lempertz
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Catalogue && LempertzHelper.IsLempertzEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && LempertzHelper.IsLempertzEventPage(crawlParam);
         }
      
         public override string ToolName { get { return "Lempertz Event Crawling New Tool"; } }

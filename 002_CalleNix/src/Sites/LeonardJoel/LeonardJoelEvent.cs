@@ -173,7 +173,7 @@ namespace CalleNix.Sites.LeonardJoel
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Catalogue && LeonardJoelHelper.IsLeonardJoelEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && LeonardJoelHelper.IsLeonardJoelEventPage(crawlParam);
         }
      
         public override string ToolName { get { return "LeonardJoel Event Crawling New Tool"; } }

@@ -304,7 +304,7 @@ namespace CalleNix.Sites.LeonardJoel
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Catalogue && LeonardJoelHelper.IsLeonardJoelLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && LeonardJoelHelper.IsLeonardJoelLotPage(crawlParam);
         }
      
         public override string ToolName { get { return "LeonardJoel Single Lot Crawling Tool"; } }

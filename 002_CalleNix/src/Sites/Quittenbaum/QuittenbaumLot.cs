@@ -207,7 +207,7 @@ namespace CalleNix.Sites.Quittenbaum
                 #region Description related items
                 // The first medium segment and the first measure segment win. Later ones fall
                 // through to the created and edition checks.
-                if (string.IsNullOrEmpty(Medium) && MediumHelper.is_medium_line(line, true, false, used_for_event: true))
+                if (string.IsNullOrEmpty(Medium) && MediumHelper.is_medium_line(line, true, false, true))
                     Medium = line;
 
                 else if (string.IsNullOrEmpty(Measure) && MediumHelper.is_measure_line(line, false))
@@ -215,7 +215,7 @@ namespace CalleNix.Sites.Quittenbaum
 
                 else
                 {
-                    var Created_detail = Helpers.CreatedHelper.get_Created_form_Description_string(line, this, detect_special_cases: true);
+                    var Created_detail = Helpers.CreatedHelper.get_Created_form_Description_string(line, this, true);
                     if (Created_detail != null && string.IsNullOrEmpty(Created))
                     {
                         // A year range wider than 10 years is dropped as too vague: "1890 - 1920"

@@ -270,7 +270,7 @@ namespace CalleNix.Sites.Ragoarts
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Lots && RagoartsHelper.IsRagoartsEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && RagoartsHelper.IsRagoartsEventPage(crawlParam);
         }
 
         public override string ToolName

@@ -607,7 +607,7 @@ namespace CalleNix.Sites.Ragoarts
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Normal
+            return crawlParam.Type == CrawlType.Details
                 && RagoartsHelper.IsRagoartsLotPage(crawlParam);
         }
 

@@ -169,7 +169,7 @@ namespace CalleNix.Sites.Seoul
         /// </summary>
         public override bool CanParseThisURL( SiteCrawlParams crawlParam )
         {
-            return crawlParam.Type == CrawlType.Lots && SeoulHelper.IsSeoulLotPage( crawlParam );
+            return crawlParam.Type == CrawlType.Details && SeoulHelper.IsSeoulLotPage( crawlParam );
         }
 
         public override string  ToolName

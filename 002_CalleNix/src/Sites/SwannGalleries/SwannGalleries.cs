@@ -362,7 +362,7 @@ namespace CalleNix.Sites.SwannGalleries
 
                     // E.g. "Lot 123A" gives "123A". No match gives a warning and the lot is
                     // skipped.
-                    string lot_num = RegexHelper.GetValue(@"Lot\s*(?<lot_num>\w+)", Extentions.HtmlDecode(lot_num_P_el.InnerText), new string[] { "lot_num" });
+                    string lot_num = RegexHelper.GetValue(@"Lot\s*(?<lot_num>\w+)", Extentions.HtmlDecode(lot_num_P_el.InnerText), "lot_num");
                     if (string.IsNullOrEmpty(lot_num))
                     {
                         SetStatus(new ParseExeption(ExeptionLevel.Warning, "failed to extract lot_num"));
@@ -486,7 +486,7 @@ namespace CalleNix.Sites.SwannGalleries
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return (crawlParam.Type == CrawlType.Event && SwannGalleriesHelper.IsSwannGalleriesEventResultPage(crawlParam));
+            return (crawlParam.Type == CrawlType.Details && SwannGalleriesHelper.IsSwannGalleriesEventResultPage(crawlParam));
         }
 
         public override string ToolName

@@ -340,7 +340,7 @@ namespace CalleNix.Sites.SwannGalleries
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam) 
         {
-            return crawlParam.Type == CrawlType.Lot && 
+            return crawlParam.Type == CrawlType.Details && 
                 _CanParseThisURL(crawlParam.Url,"catalogue.swanngalleries.com");
         }
 

@@ -176,7 +176,7 @@ namespace CalleNix.Sites.TheodoreBruce
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Auction &&
+            return crawlParam.Type == CrawlType.Details &&
                 _CanParseThisURL(crawlParam.Url);
         }
 

@@ -8,6 +8,7 @@ using System.Web;
 using Newtonsoft.Json;
 using System.Dynamic;
 using Newtonsoft.Json.Linq;
+using CalleNix.Helpers;
 using CalleNix.Interfaces;
 
 namespace CalleNix.Sites.TheodoreBruce
@@ -353,7 +354,7 @@ namespace CalleNix.Sites.TheodoreBruce
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Single &&
+            return crawlParam.Type == CrawlType.Details &&
                 _CanParseThisURL(crawlParam.Url);
         }
 

@@ -255,7 +255,7 @@ namespace CalleNix.Sites.Wright {
 
         #region implemented abstract members of ParserBase
         public override bool CanParseThisURL (SiteCrawlParams crawlParam){
-            return crawlParam.Type == CrawlType.Event && WrightHelper.IsWrightEventPage (crawlParam);
+            return crawlParam.Type == CrawlType.Details && WrightHelper.IsWrightEventPage (crawlParam);
         }
 
         public override string ToolName { get { return "Wright Event Crawling New Tool"; } }

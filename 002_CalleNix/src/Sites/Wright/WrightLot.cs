@@ -284,7 +284,7 @@ namespace CalleNix.Sites.Wright
                                 // a line that could fit more than one.
                                 if (Created == null && CreatedHelper.extract_Created_from_Field(ref txt, out tails, this))
                                     Created = line;
-                                else if (Medium == null && MediumHelper.is_medium_line(line, allow_fs_measure: true, reject_multiple: false))
+                                else if (Medium == null && MediumHelper.is_medium_line(line, true, false))
                                     Medium = line;
                                 else if (Measure == null && MediumHelper.is_measure_line(line))
                                     Measure = line;
@@ -411,7 +411,7 @@ namespace CalleNix.Sites.Wright
                                 // null any line holding a four-digit number goes to Created.
                                 if (Created == null && (m = Regex.Match(desc_line, @"(?<created>[^,\d]*\d{4}\b.*)$")).Success)
                                     Created = m.Groups["created"].Value.Trim();
-                                else if (Medium == null && MediumHelper.is_medium_line(desc_line, allow_fs_measure: true, reject_multiple: false))
+                                else if (Medium == null && MediumHelper.is_medium_line(desc_line, true, false))
                                     Medium = desc_line;
                                 else if (Measure == null && MediumHelper.is_measure_line(desc_line))
                                     Measure = desc_line;
@@ -791,7 +791,7 @@ namespace CalleNix.Sites.Wright
                 }
                 // Medium has no null check, so a later medium line replaces an earlier one, while
                 // Measure and Created keep their first value.
-                if (MediumHelper.is_medium_line(txt_child, allow_fs_measure: true, reject_multiple: false))
+                if (MediumHelper.is_medium_line(txt_child, true, false))
                 {
                     Medium = txt_child;
                 }
@@ -1134,7 +1134,7 @@ namespace CalleNix.Sites.Wright
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlerType.Lot
+            return crawlParam.Type == CrawlType.Details
                 && WrightHelper.IsWrightLotPage(crawlParam);
         }
 
