@@ -284,7 +284,6 @@ namespace Bible_Scraping
                                 if (!is_ok) throw new Exception();
                                 bonus_chap = null;
                                 has_to_use_id = 0;
-                                has_to_subtract_db = 1;
                                 continue;
                             }
 
