@@ -4,6 +4,10 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using CalleNix.Helpers;
+using Xunit;
+
+// The parsers share static state (GeneralHelper.lots_per_page, the cache's last write time).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
