@@ -151,10 +151,11 @@ namespace CalleNix.Sites.Sothebys
             if (crawlParam.Type != CrawlType.Details)
                 return false;
 
-            // A use_graphql=true flag accepts the URL whatever its host or path.
+            // A use_graphql=true flag accepts the URL whatever its host or path, save a lot page,
+            // which the lot parser listed after this one takes.
             if (SothebysHelper.is_url_use_graphql_param(crawlParam))
             {
-                return true;
+                return !SothebysHelper.IsSothebysLotPage(crawlParam);
             }
 
             return SothebysHelper.IsSothebysEventPage(crawlParam);
