@@ -56,7 +56,8 @@ namespace CalleNix.Sites.Wright
             }
 
             // Fallback path. Errors from the lot page parse are copied here with their level and
-            // details, and LotNum, Realized and Currency are all overwritten from that page.
+            // details, and LotNum, Realized, Currency and IsWithdrawn are all overwritten from
+            // that page.
             WrightLot result_lot = new WrightLot (URL);
             result_lot.InternalInit (crawlParam);
             foreach (ParseExeption e in result_lot.Errors) {
@@ -66,6 +67,7 @@ namespace CalleNix.Sites.Wright
             LotNum = result_lot.LotNum;
             Realized = result_lot.Realized;
             Currency = result_lot.Currency;
+            IsWithdrawn = result_lot.IsWithdrawn;
 
             SetStatus (ParseStatus.Success);
         }
