@@ -81,7 +81,7 @@ namespace CalleNix.Sites.Bonhams.DO
         /// price.
         /// </summary>
         public JObject hammer_prices { get; set; }
-        public JObject[] client_highest_bid { get; set; }
+        public JObject client_highest_bid { get; set; }
         public string sDesc { get; set; }
         public string lot_id_combined { get; set; }
         public string sale_status { get; set; }
