@@ -177,7 +177,7 @@ namespace CalleNix.Sites.ArtAndObject
                 {
                     pb.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Created could not implicitly be determined."));
                 }
-                created = created_tmp;
+                if (created_tmp != null) created = created_tmp;
             }
             // Entities are decoded before the text is split on <br/>, so the dash and currency
             // text in the price patterns match literally.
