@@ -78,7 +78,7 @@ namespace CalleNix.Sites.Doyle
             }
             else // only 1 page
             {
-                Params = new NameValueCollection();
+                Params = HttpUtility.ParseQueryString("");
                 max_pages = 1;
             }
             
