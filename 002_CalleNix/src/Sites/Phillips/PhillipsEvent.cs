@@ -53,9 +53,10 @@ namespace CalleNix.Sites.Phillips
                     continue;
 
                 Uri lot_url = new Uri(((string)json_lot["detailLink"]).Trim());
-                // Lots carry only URL and Details type here; their fields stay empty until each
-                // lot's own InternalInit runs.
-                PhillipsLot l = new PhillipsLot(lot_url, CrawlType.Details);
+                // Lots carry URL, number, price and currency here, read as PhillipsLot reads them
+                // (a hammerPlusBP of 0 is no price); the rest stays empty until InternalInit runs.
+                string realized = ((object)json_lot["hammerPlusBP"]).ToString();
+                PhillipsLot l = new PhillipsLot(lot_url, ((string)json_lot["lotNumberFull"]).Trim(), realized == "0" ? null : realized, ((string)json_lot["currencySign"]).Trim());
                 list.Add(l);
             }
 
