@@ -88,6 +88,9 @@ namespace CalleNix.Sites.Dorotheum
 			this.LotNum = det.LotNum;
 			this.Currency = det.Currency;
 			this.Realized = det.Realized;
+			// The details parser's status and messages are handed on, as this parser's own.
+			SetStatus(det.Status);
+			foreach (ParseExeption err in det.Errors) SetStatus(err);
 		}
 
 		public virtual string LotNum { get; private set; }
