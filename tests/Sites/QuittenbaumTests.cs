@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using CalleNix;
+using CalleNix.Interfaces;
+using Xunit;
+
+namespace Tests.Sites
+{
+    public class QuittenbaumTests
+    {
+        const string Host = "https://www.quittenbaum.de";
+
+        static IParser Run(string url, CrawlType type)
+        {
+            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            var parser = CalleNixFactory.CreateObject(crawl);
+            parser.Init(crawl);
+            return parser;
+        }
+
+        [Fact]
+        public void Catalogue_event_gives_its_lots()
+        {
+            Cache.PutPage(Host + "/en/Auktion/Q42?kindOfListView=listView&Language=eng", "Quittenbaum/event.html");
+            var ev = (IEvent)Run(Host + "/de/Auktion/Q42", CrawlType.Details);
+            var lots = ev.Lots.ToList();
+            Assert.Equal(2, lots.Count);
+            Assert.Equal(Host + "/en/objectDetail.php?objId=701&p=1", lots[0].URL.ToString());
+            Assert.Equal("101", lots[0].LotNum);
+            Assert.Equal("1200", lots[0].Realized);
+            Assert.Equal("EUR", lots[0].Currency);
+            // An unsold lot keeps no price.
+            Assert.Equal("102", lots[1].LotNum);
+            Assert.Null(lots[1].Realized);
+        }
+
+        [Fact]
+        public void Catalogue_lot_gives_its_fields()
+        {
+            Cache.PutPage(Host + "/en/objectDetail.php?objId=701&Language=eng", "Quittenbaum/lot.html");
+            var lot = (ILotDetails)Run(Host + "/en/objectDetail.php?objId=701", CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("101", lot.LotNum);
+            Assert.Equal("Table lamp", lot.Name);
+            Assert.Equal("c. 1925", lot.Created);
+            Assert.Equal("Hanna Vogelsang", lot.Artist.FullSourceName);
+            Assert.Equal("1000 - 1500", lot.Estimate);
+            Assert.Equal("1200", lot.Realized);
+            Assert.Equal("EUR", lot.Currency);
+            Assert.Equal(Host + "/img/701_1.jpg", lot.Image);
+            Assert.Equal("Brass and opal glass", lot.Medium);
+            Assert.Equal("Height 45 cm", lot.Measure);
+            Assert.True(lot.Signed);
+            Assert.Equal("Private collection, Kiel", lot.Provenance);
+        }
+
+        [Fact]
+        public void Results_event_gives_result_lots()
+        {
+            Cache.PutPage(Host + "/en/Auktion/Q42?kindOfListView=listView&Language=eng", "Quittenbaum/event.html");
+            // An all-objects path names the sale between "__" marks.
+            var ev = (IEvent)Run(Host + "/all_objects_from_auction_Design__Q42__.html", CrawlType.Results);
+            Assert.Equal(new[] { "101", "102" }, ev.Lots.Select(l => l.LotNum));
+            Assert.Equal("1200", ev.Lots.First().Realized);
+        }
+
+        [Fact]
+        public void Results_lot_gives_realized_and_currency()
+        {
+            Cache.PutPage(Host + "/en/objectDetail.php?objId=701&Language=eng", "Quittenbaum/lot.html");
+            var lot = (ILot)Run(Host + "/en/objectDetail.php?objId=701", CrawlType.Results);
+            Assert.Equal("101", lot.LotNum);
+            Assert.Equal("1200", lot.Realized);
+            Assert.Equal("EUR", lot.Currency);
+            Assert.False(lot.IsWithdrawn);
+        }
+
+        static string Item(int n)
+        {
+            return "<div class=\"item \"><p><strong>Lot: Nr. " + n + "</strong></p><p>Award: " + n + "0 EUR</p>"
+                + "<a href=\"en/objectDetail.php?objId=" + n + "\">x</a></div>";
+        }
+
+        [Fact]
+        public void A_sale_of_more_than_twenty_lots_is_read_page_by_page()
+        {
+            string list = Host + "/en/Auktion/Q77?kindOfListView=listView&Language=eng";
+            Cache.Put(list, "<section>All Lots<nav><a>1</a>1 to 20 from 21</nav></section><section>"
+                + string.Concat(Enumerable.Range(1, 20).Select(Item)) + "</section>");
+            Cache.Put(list + "&_start=20", "<section>" + Item(21) + "</section>");
+            var ev = (IEvent)Run(Host + "/en/Auktion/Q77", CrawlType.Details);
+            Assert.Equal(21, ev.Lots.Count());
+            Assert.Equal("21", ev.Lots.Last().LotNum);
+            Assert.Equal("210", ev.Lots.Last().Realized);
+        }
+
+        [Fact]
+        public void A_lot_page_without_its_details_reports_an_error()
+        {
+            Cache.Put(Host + "/en/objectDetail.php?objId=9&Language=eng", "<html><body><article></article></body></html>");
+            var lot = Run(Host + "/en/objectDetail.php?objId=9", CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, lot.Status);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "Couldn't get col_left_details element. Aborting");
+        }
+    }
+}
