@@ -11,7 +11,7 @@ using System.Web;
 namespace CalleNix.Sites.Menzies
 {
     /// <summary>
-    /// Parses a Menzies results listing page by page. It builds one MenziesLot per grid cell from
+    /// Parses a Menzies sale listing page by page. It builds one MenziesLot per grid cell from
     /// the listing alone, so lot pages are not fetched here.
     /// </summary>
     public class MenziesEvent : ParserBase, IEvent
@@ -278,7 +278,7 @@ namespace CalleNix.Sites.Menzies
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Results && MenziesHelper.IsMenziesEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && MenziesHelper.IsMenziesEventPage(crawlParam);
         }
         public override string ToolName { get { return "Menzies Event Crawling New Tool"; } }
 

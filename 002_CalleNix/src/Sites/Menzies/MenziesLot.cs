@@ -298,7 +298,7 @@ namespace CalleNix.Sites.Menzies
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Results && MenziesHelper.IsMenziesLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && MenziesHelper.IsMenziesLotPage(crawlParam);
         }
         public override string ToolName { get { return "Menzies Single Lot Crawling Tool"; } }
 
