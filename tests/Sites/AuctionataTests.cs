@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using CalleNix;
+using CalleNix.Interfaces;
+using Xunit;
+
+namespace Tests.Sites
+{
+    public class AuctionataTests
+    {
+        const string Sale = "https://www.auctionata.com/intl/s/1234/modern-paintings";
+        const string Lot = "https://www.auctionata.com/intl/o/5678/harbour-at-dusk";
+
+        static AuctionataTests()
+        {
+            Cache.PutPage(Sale, "Auctionata/sale.html");
+            Cache.PutPage(Lot, "Auctionata/lot.html");
+        }
+
+        static IParser Run(string url, CrawlType type)
+        {
+            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            IParser parser = CalleNixFactory.CreateObject(p);
+            parser.Init(p);
+            return parser;
+        }
+
+        [Fact]
+        public void Catalogue_event_gives_its_lots()
+        {
+            var ev = (IEvent)Run(Sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
+            Assert.Equal(new[] { Lot, "https://www.auctionata.com/intl/o/5679/still-life" }, ev.Lots.Select(l => l.URL.AbsoluteUri).ToArray());
+        }
+
+        [Fact]
+        public void Catalogue_lot_gives_its_fields()
+        {
+            var lot = (ILotDetails)Run(Lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("12", lot.LotNum);
+            Assert.Equal("Mara Kestel", lot.Artist.FullSourceName);
+            Assert.Equal("Harbour at Dusk", lot.Name);
+            Assert.Equal("Oil on canvas", lot.Medium);
+            Assert.Equal("60 x 80 cm", lot.Measure);
+            Assert.True(lot.Signed);
+            Assert.Equal("800.00-1,500.00", lot.Estimate);
+            Assert.Equal("1,200.00", lot.Realized);
+            Assert.Equal("\u20ac", lot.Currency);
+            Assert.Equal("https://www.auctionata.com/img/5678.jpg", lot.Image);
+        }
+
+        [Fact]
+        public void Results_event_gives_result_lots()
+        {
+            var ev = (IEvent)Run(Sale, CrawlType.Results);
+            Assert.Equal(new[] { "12:\u20ac:1,200.00", "13::" }, ev.Lots.Select(l => l.LotNum + ":" + l.Currency + ":" + l.Realized).ToArray());
+        }
+
+        [Fact]
+        public void Results_lot_gives_its_price()
+        {
+            var lot = (ILot)Run(Lot, CrawlType.Results);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("12", lot.LotNum);
+            Assert.Equal("1,200.00", lot.Realized);
+            Assert.Equal("\u20ac", lot.Currency);
+        }
+
+        [Fact]
+        public void A_missing_heading_is_reported_as_an_Error()
+        {
+            const string sale = "https://www.auctionata.com/s/1235/broken";
+            Cache.Put(sale, "<ul class=\"itemslist pattern\"><li><figure><a href=\"/o/1/x\"></a></figure></li></ul>");
+            var ev = Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve lot_num_and_desc element. Aborting.");
+
+            const string lot = "https://www.auctionata.com/o/1/x";
+            Cache.Put(lot, "<h1>12 | Mara Kestel, Harbour at Dusk</h1>");
+            var result = (ILot)Run(lot, CrawlType.Results);
+            Assert.Null(result.LotNum);
+            Assert.Contains(((IParser)result).Errors, e => e.UserMessage == "Could not retrieve details_el. Aborting.");
+        }
+    }
+}
