@@ -172,7 +172,9 @@ namespace CalleNix.Sites.Lesliehindman
         }
         public static HtmlNode get_img_a_el(HtmlNode lot_info_tr_el)
         {
-            var img_a_el = lot_info_tr_el.SelectSingleNode(".//div[@class='lot-image']/a/a");
+            // The page nests the link in another <a>; HtmlAgilityPack closes an open <a> when the
+            // next <a> starts, so the nested link is the second child.
+            var img_a_el = lot_info_tr_el.SelectSingleNode(".//div[@class='lot-image']/a[2]");
             return img_a_el;
         }
         public static HtmlNode get_lot_info_tr_el(HtmlNode lot_div_el)
