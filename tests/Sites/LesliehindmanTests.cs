@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using CalleNix;
+using CalleNix.Interfaces;
+using CalleNix.Sites.Lesliehindman;
+using Xunit;
+
+namespace Tests.Sites
+{
+    public class LesliehindmanTests
+    {
+        const string Sale = "https://www.lesliehindman.com/asp/searchresults.asp?sale=701";
+        const string Lot = "https://www.lesliehindman.com/asp/fullcatalogue.asp?salelot=701-1&refno=1001";
+
+        static LesliehindmanTests()
+        {
+            Cache.PutPage("https://www.lesliehindman.com/asp/searchresults.asp?sale=701&pg=2", "Lesliehindman/sale2.html");
+            Cache.PutPage(Lot, "Lesliehindman/lot.html");
+        }
+
+        static IParser Run(string url, CrawlType type)
+        {
+            // The event asks for the first page with the page size in force (a shared setting).
+            Cache.PutPage(LesliehindmanEvent.update_url_for_max_lots_per_page(new Uri(Sale)).AbsoluteUri, "Lesliehindman/sale1.html");
+            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            IParser parser = CalleNixFactory.CreateObject(p);
+            parser.Init(p);
+            return parser;
+        }
+
+        [Fact]
+        public void Catalogue_event_gives_its_lots_from_every_page()
+        {
+            var ev = (IEvent)Run(Sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
+            Assert.Equal(new[] { "1:salelot=701-1&refno=1001", "2:salelot=701-2&refno=1002", "3A:salelot=701-3A&refno=1003" },
+                ev.Lots.Select(l => l.LotNum + ":" + l.URL.Query.TrimStart('?')).ToArray());
+        }
+
+        [Fact]
+        public void Catalogue_lot_gives_its_fields()
+        {
+            var lot = (ILotDetails)Run(Lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("1", lot.LotNum);
+            Assert.Equal("KESTEL, Mara (1901-1980)", lot.Artist.FullSourceName);
+            Assert.Equal("Harbour at Dusk", lot.Name);
+            Assert.Equal("1955", lot.Created);
+            Assert.Equal("oil on canvas", lot.Medium);
+            Assert.Equal("24 x 30 inches", lot.Measure);
+            Assert.True(lot.Signed);
+            Assert.Equal("Private collection, Chicago", lot.Provenance);
+            Assert.Equal("1,000-2,000", lot.Estimate);
+            Assert.Equal("1,200", lot.Realized);
+            Assert.Equal("$", lot.Currency);
+            Assert.Equal("https://www.lesliehindman.com/images/full/1001.jpg", lot.Image);
+        }
+
+        [Fact]
+        public void Results_event_gives_result_lots()
+        {
+            var ev = (IEvent)Run(Sale, CrawlType.Results);
+            Assert.Equal(new[] { "1:$:1,200", "2::", "3A:$:950" }, ev.Lots.Select(l => l.LotNum + ":" + l.Currency + ":" + l.Realized).ToArray());
+        }
+
+        [Fact]
+        public void Results_lot_gives_its_price()
+        {
+            var lot = (ILot)Run(Lot, CrawlType.Results);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("1", lot.LotNum);
+            Assert.Equal("1,200", lot.Realized);
+            Assert.Equal("$", lot.Currency);
+        }
+
+        [Fact]
+        public void A_page_without_its_catalogue_or_info_reports_an_Error()
+        {
+            const string sale = "https://www.lesliehindman.com/asp/search.asp?sale=702";
+            Cache.Put(LesliehindmanEvent.update_url_for_max_lots_per_page(new Uri(sale)).AbsoluteUri, "<div>Sale 702</div>");
+            var ev = Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve catalogue_lots element.");
+
+            const string lot = "https://www.lesliehindman.com/asp/fullcatalogue.asp?salelot=702-1&refno=2001";
+            Cache.Put(lot, "<div class=\"container\"><table><tr><td><p>Lot 1</p><p>Harbour at Dusk<br><b>KESTEL</b></p></td></tr></table></div>");
+            var l = Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, l.Status);
+            Assert.Contains(l.Errors, e => e.UserMessage == "First element info is expected to be b tag.");
+        }
+    }
+}
