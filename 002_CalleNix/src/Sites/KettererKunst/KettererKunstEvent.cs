@@ -162,9 +162,9 @@ namespace CalleNix.Sites.KettererKunst
                     }
                 }
 
-                // Every entry is the same listing link. The list length decides how many pages are
+                // The listing link with the page number; the list length decides how many pages are
                 // fetched.
-                event_pages_url_lst.Add(get_auction_link());
+                event_pages_url_lst.Add(new Uri(get_auction_link() + "&seite=" + (event_pages_url_lst.Count + 1)));
             }
 
             return event_pages_url_lst;

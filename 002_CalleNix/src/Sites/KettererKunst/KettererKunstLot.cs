@@ -199,7 +199,7 @@ namespace CalleNix.Sites.KettererKunst
 					// The header is everything before the colon, lowercased. Only "exhibition" and
 					// "provenance" are stored, and a later line with the same header overwrites
 					// the earlier one.
-					var m = Regex.Match(line, @"(?<header>([^:]+\s){,3}):(?<desc>.*)$");
+					var m = Regex.Match(line, @"(?<header>([^:\s]+\s?){1,3}):(?<desc>.*)$");
 					if (m.Success)
 					{
 						var desc_txt = m.Groups["desc"].Value.Trim();

@@ -38,7 +38,7 @@ namespace CalleNix.Sites.KettererKunst
                 KettererKunstLot x = (KettererKunstLot)l;
 
                 // When the listing text does not match, realized and currency stay null.
-                var match = KettererKunstLot.match_realized(x.realized_txt_by_event, "");
+                var match = KettererKunstLot.match_realized(x.realized_txt_by_event ?? "", "");
                 string realized = null;
                 string currency = null;
                 if (match.Success)
