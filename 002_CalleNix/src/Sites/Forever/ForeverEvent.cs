@@ -128,7 +128,7 @@ namespace CalleNix.Sites.Forever
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Results && ForeverHelper.IsForeverEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && ForeverHelper.IsForeverEventPage(crawlParam);
         }
 
         public override string ToolName

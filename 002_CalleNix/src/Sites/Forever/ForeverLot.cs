@@ -346,7 +346,7 @@ namespace CalleNix.Sites.Forever
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Results && ForeverHelper.IsForeverLotPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && ForeverHelper.IsForeverLotPage(crawlParam);
         }
 
         public override string ToolName
