@@ -162,6 +162,10 @@ namespace CalleNix.Sites.Catawiki
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "auctioneer's estimate was not parsed."));
             }
 
+            // A closed lot shows its winning bid the same way, e.g. "€ 1,200" gives Realized "1,200".
+            var realizedSpan = htmlDoc.DocumentNode.SelectSingleNode("//h2[contains(text(), \"bid\")]/following-sibling::p[1]/span[contains(@class,'cw-currency-amount')]");
+            if (realizedSpan != null && (m = Regex.Match(realizedSpan.InnerText, @"(?<price>\d[\d,]*)")).Success)
+                Realized = m.Groups["price"].Value;
 
 
             string desc_measure_in_par = null;
