@@ -118,7 +118,7 @@ namespace CalleNix.Sites.Dreweatts
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
-            return crawlParam.Type == CrawlType.Results && DreweattsHelper.IsDreweattsEventPage(crawlParam);
+            return crawlParam.Type == CrawlType.Details && DreweattsHelper.IsDreweattsEventPage(crawlParam);
         }
 
         public override string ToolName
