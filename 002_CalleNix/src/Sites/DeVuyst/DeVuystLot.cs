@@ -111,6 +111,13 @@ namespace CalleNix.Sites.DeVuyst
             var estimation_match = Regex.Match(description, @"^(?<cur>.+?)\s(?<from>[\d\s]+) - (?<to>[\d\s]+)$");
             this.Currency = estimation_match.Groups["cur"].Value;
             this.Estimate = estimation_match.Groups["from"].Value.Replace(" ", "") + " - "+estimation_match.Groups["to"].Value.Replace(" ", "");
+
+            // The hammer price of an auctioned work, in the estimate's form: "EUR 3 200" gives
+            // Realized "3200".
+            HtmlNode realized_el = docLot.DocumentNode.SelectSingleNode("//span[@class='workdetail__price']");
+            Match realized_match = realized_el == null ? Match.Empty : Regex.Match(realized_el.InnerText.HtmlFixAndDecode().Trim(), @"\s(?<price>[\d\s]+)$");
+            if (realized_match.Success)
+                this.Realized = realized_match.Groups["price"].Value.Replace(" ", "");
             
             //Details
             HtmlNode sibling_h5 = docLot.DocumentNode.SelectSingleNode(@"//main[@class='editorial-article__content']//h5");

@@ -23,7 +23,7 @@ namespace CalleNix.Sites.DeVuyst
 
             var l = new List<DeVuystResultsLot>();
             foreach (var lot in parsedEvent.Lots)
-                l.Add(new DeVuystResultsLot(lot.URL, lot.LotNum, lot.Realized, lot.Currency));
+                l.Add(new DeVuystResultsLot(lot.URL, CrawlType.Results));
 
             this.lots = l;
 

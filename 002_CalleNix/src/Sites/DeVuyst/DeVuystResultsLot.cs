@@ -23,8 +23,7 @@ namespace CalleNix.Sites.DeVuyst
         }
 
         /// <summary>
-        /// Used by the results event. The flag makes InternalInit keep these values and skip
-        /// fetching the page.
+        /// The flag makes InternalInit keep these values and skip fetching the page.
         /// </summary>
         internal DeVuystResultsLot(Uri lot_url, string lot_num, string realized, string currency)
         {
