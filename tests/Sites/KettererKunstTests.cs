@@ -38,6 +38,17 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void An_event_asked_with_post_data_reads_the_auction_number_from_it()
+        {
+            PutSale();
+            var p = new SiteCrawlParams { Url = new Uri("http://www.kettererkunst.com/result.php"), Type = CrawlType.Details,
+                PostData = System.Text.Encoding.ASCII.GetBytes("anr=500&shw=1") };
+            var ev = (IEvent)CalleNixFactory.CreateObject(p);
+            ((IParser)ev).Init(p);
+            Assert.Equal(3, ev.Lots.Count());
+        }
+
+        [Fact]
         public void Catalogue_lot_gives_its_fields()
         {
             Cache.PutPage(Lot, "KettererKunst/lot.html");

@@ -37,8 +37,8 @@ namespace CalleNix.Sites.KettererKunst
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
-            // The auction number is taken only from the URL query here.
-            var query_values = HttpUtility.ParseQueryString(Url.Query);
+            // The auction number comes from the URL query, or from the POST body when there is one.
+            var query_values = HttpUtility.ParseQueryString(KettererKunstHelper.get_query_string(crawlParam));
             auction_number = query_values["anr"];
 
             // Url becomes the listing link. The lot and page links are then built from its scheme
