@@ -196,7 +196,7 @@ namespace CalleNix.Sites.Ragoarts
 				{
 					// a RAGO Arts website exploit. ignore these lots, they have no relavence to the 
 					// results.
-					string detail_string = realizedNode.InnerText;
+					string detail_string = realizedNode.InnerHtml;
 					// Splits into trimmed, non-empty lines. "\n Sale Price: $1,000\n\tNO LOT"
 					// gives ["Sale Price: $1,000", "NO LOT"].
 					List<string> ss = (from s in Regex.Split(detail_string, @"\r|\n|\t") select s.Trim()).Where( (s) => s != "" ).ToList();

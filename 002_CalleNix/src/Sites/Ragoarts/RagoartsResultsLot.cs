@@ -63,6 +63,7 @@ namespace CalleNix.Sites.Ragoarts
                 this.LotNum = lot.LotNum;
                 this.Realized = lot.Realized;
                 this.Currency = lot.Currency;
+                this.IsWithdrawn = lot.IsWithdrawn;
 
                 // The final status mirrors the inner lot's.
                 SetStatus(lot.Status);
