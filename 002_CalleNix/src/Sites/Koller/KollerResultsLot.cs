@@ -67,6 +67,7 @@ namespace CalleNix.Sites.Koller
                 LotNum = lot.LotNum;
                 Realized = lot.Realized;
                 Currency = lot.Currency;
+                IsWithdrawn = lot.IsWithdrawn;
             }
 
             // Success is set on both paths, including after copied errors.
