@@ -3,7 +3,9 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using CalleNix;
 using CalleNix.Helpers;
+using CalleNix.Interfaces;
 using Xunit;
 
 // The parsers share static state (GeneralHelper.lots_per_page, the cache's last write time).
@@ -37,6 +39,17 @@ namespace Tests
             var text = new StringBuilder();
             foreach (string h in head) text.Append(h).Append("\r\n");
             File.WriteAllText(FileFor(url, post_data), text.Append(body).ToString(), new UTF8Encoding(false));
+        }
+
+        /// <summary>
+        /// Runs a crawl as a caller does: the factory's parser for url and type, then Init.
+        /// </summary>
+        public static IParser Run(string url, CrawlType type)
+        {
+            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            IParser parser = CalleNixFactory.CreateObject(crawl);
+            parser.Init(crawl);
+            return parser;
         }
 
         /// <summary>

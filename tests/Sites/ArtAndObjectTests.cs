@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.artandobject.co.nz/auction/1101/modern-art";
         const string Lot = "https://www.artandobject.co.nz/catalogue/1101/modern-art#large/902";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         static void PutSale()
         {

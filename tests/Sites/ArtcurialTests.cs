@@ -3,20 +3,13 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
     public class ArtcurialTests
     {
         const string Host = "https://www.artcurial.com";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(crawl);
-            parser.Init(crawl);
-            return parser;
-        }
 
         static void PutSale()
         {

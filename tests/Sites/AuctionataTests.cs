@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -15,14 +16,6 @@ namespace Tests.Sites
         {
             Cache.PutPage(Sale, "Auctionata/sale.html");
             Cache.PutPage(Lot, "Auctionata/lot.html");
-        }
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
         }
 
         [Fact]

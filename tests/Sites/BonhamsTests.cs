@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.bonhams.com/auctions/25001/";
         const string Lot1 = Sale + "lot/1/";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         /// <summary>
         /// The sale's lot feed page that the event reads.

@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.Catawiki;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -12,14 +13,6 @@ namespace Tests.Sites
         const string Host = "https://auction.catawiki.com";
         const string Sale = Host + "/kunst/1234-spring-sale";
         const string Lot = Host + "/kavels/5551-blue-field";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static void PutSale()
         {

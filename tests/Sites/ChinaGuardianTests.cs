@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://english.cguardian.com/search.php?auctionid=301";
         const string Lot = "https://english.cguardian.com/categories/301-1201.html";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         static void PutSale()
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.christies.com/lotfinder/searchresults.aspx?intsaleid=2734";
         const string Lot = "https://www.christies.com/lotfinder/lot_details.aspx?objectid=501";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(crawl);
-            parser.Init(crawl);
-            return parser;
-        }
 
         /// <summary>
         /// The print page of the sale, read by the event and by a lot page that links the sale.

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
         const string Host = "https://www.de-vuyst.com/en/auctions/auctioned-artworks";
         const string Sale = Host + "/all-works?auction=120";
         const string Lot = Host + "/120-7-harbour";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static void PutSale()
         {

@@ -4,6 +4,7 @@ using System.Text;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.dorotheum.com/en/kataloge/list-lots/12345-old-masters/";
         const string Lot = "https://www.dorotheum.com/en/kataloge/list-lots-detail/auktion/12345-old-masters/lot/101/";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(crawl);
-            parser.Init(crawl);
-            return parser;
-        }
 
         /// <summary>
         /// The address of a page of the lot list that the event asks for, 1000 lots a page.

@@ -5,6 +5,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.Doyle;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -12,14 +13,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://doyle.com/auctions/19001/catalogue";
         const string Lot = "https://doyle.com/auctions/19001/catalogue/12-otto-brandl-harbor-at-dusk";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         static void PutSale()
         {

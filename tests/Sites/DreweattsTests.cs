@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.Dreweatts;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -12,14 +13,6 @@ namespace Tests.Sites
         const string Host = "https://www.dreweatts.com/auctions";
         const string Sale = Host + "/sale-details/?saleId=555";
         const string Lot = Host + "/lot-details/?saleId=555&lotId=9001";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static void PutSale()
         {

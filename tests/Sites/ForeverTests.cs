@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.Forever;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.forever-auction.com/auction/77";
         const string Lot = "https://www.forever-auction.com/auction/77/701";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         [Fact]
         public void Catalogue_event_gives_its_lots()

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
         const string Host = "https://auctions.freemansauction.com";
         const string Sale = Host + "/auction-catalog/5012";
         const string Lot12 = Host + "/auction-lot-detail/harbour-at-dusk_5012-12";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static IParser RunSale(string url, CrawlType type)
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -13,14 +14,6 @@ namespace Tests.Sites
         const string Login = "https://fineart.ha.com/c/login.zx";
         const string LoginForm = "validCheck=valid&source=nav&forceLogin=&loginAction=log-in&username=YOUR_USERNAME&password=YOUR_PASSWORD&chkRememberPassword=1&loginButton=Sign+in";
         const string Welcome = "<ul><li><span>Welcome, <span>Dana</span></span></li></ul>";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         static void PutSale()
         {

@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.KettererKunst;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
     {
         const string Sale = "http://www.kettererkunst.com/result.php?anr=500&shw=1";
         const string Lot = "http://www.kettererkunst.com/result.php?anr=500&obnr=1001";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static void PutSale()
         {

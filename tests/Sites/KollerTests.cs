@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.kollerauktionen.ch/en/auction-210-paintings";
         const string Lot3012 = "https://www.kollerauktionen.ch/en/3012-harbour.html";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static IParser RunSale(string url, CrawlType type)
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -17,14 +18,6 @@ namespace Tests.Sites
             Cache.PutPage(Sale, "Lempertz/sale.html");
             Cache.PutPage(string.Format(Feed, 777, 1), "Lempertz/feed.json");
             Cache.PutPage(Lot1, "Lempertz/lot1.html");
-        }
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Interfaces;
 using CalleNix.Sites.LeonardJoel;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -12,14 +13,6 @@ namespace Tests.Sites
         const string Host = "https://auctions.leonardjoel.com.au";
         const string Sale = Host + "/asp/searchresults.asp?sale_no=100";
         const string Lot = Host + "/asp/fullCatalogue.asp?salelot=100-1";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         static void PutSale()
         {

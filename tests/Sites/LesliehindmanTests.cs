@@ -22,10 +22,7 @@ namespace Tests.Sites
         {
             // The event asks for the first page with the page size in force (a shared setting).
             Cache.PutPage(LesliehindmanEvent.update_url_for_max_lots_per_page(new Uri(Sale)).AbsoluteUri, "Lesliehindman/sale1.html");
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
+            return Cache.Run(url, type);
         }
 
         [Fact]

@@ -3,20 +3,13 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
     public class MenziesTests
     {
         const string Host = "https://www.menziesartbrands.com";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(crawl);
-            parser.Init(crawl);
-            return parser;
-        }
 
         [Fact]
         public void Catalogue_event_gives_its_lots()

@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -10,14 +11,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.phillips.com/auctions/auction/NY010117";
         const string Lot = "https://www.phillips.com/detail/mara-quell/NY010117/12";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(crawl);
-            parser.Init(crawl);
-            return parser;
-        }
 
         static ILot[] EventLots(CrawlType type)
         {

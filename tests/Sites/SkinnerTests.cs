@@ -4,6 +4,7 @@ using CalleNix;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.skinnerinc.com/auctions/2718";
         const string Lot12 = Sale + "/lots/12";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var p = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            IParser parser = CalleNixFactory.CreateObject(p);
-            parser.Init(p);
-            return parser;
-        }
 
         // The listing page that SkinnerEvent asks for, page index start.
         static string Listing(string sale, string id, int start)

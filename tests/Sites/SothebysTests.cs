@@ -3,6 +3,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -14,14 +15,6 @@ namespace Tests.Sites
         const string GraphQL = "https://www.sothebys.com/graphql";
         const string EventQuery = "{\"query\":\"query Auction($path: String!) { auction(path: $path) { lots { url lotNumber realized currency } } }\",\"variables\":{\"path\":\"/en/auctions/2019/test-sale-n01.html\"}}";
         const string LotQuery = "{\"query\":\"query Lot($path: String!) { lot(path: $path) { lotNumber title artist description estimateLow estimateHigh realized currency image } }\",\"variables\":{\"path\":\"/en/auctions/ecatalogue/2019/test-sale-n01/lot.1.html\"}}";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         static SothebysTests()
         {

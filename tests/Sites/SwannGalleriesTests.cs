@@ -5,6 +5,7 @@ using CalleNix;
 using CalleNix.Helpers;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -18,14 +19,6 @@ namespace Tests.Sites
         public void Dispose()
         {
             GeneralHelper.lots_per_page = lots_per_page;
-        }
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
         }
 
         static string Row(int lot)

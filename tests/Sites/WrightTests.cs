@@ -4,6 +4,7 @@ using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
 using Xunit;
+using static Tests.Cache;
 
 namespace Tests.Sites
 {
@@ -11,14 +12,6 @@ namespace Tests.Sites
     {
         const string Sale = "https://www.wright20.com/auctions/2019/05/modern-design-sale";
         const string Lot12 = Sale + "/12-walnut-table";
-
-        static IParser Run(string url, CrawlType type)
-        {
-            var scp = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var parser = CalleNixFactory.CreateObject(scp);
-            parser.Init(scp);
-            return parser;
-        }
 
         /// <summary>
         /// The lot page fixture with its is_withdrawn value replaced.
