@@ -139,7 +139,7 @@ namespace CalleNix.Helpers
         /// </summary>
         public static bool is_contained(this string txt, string part)
         {
-            return txt.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
+            return txt.Contains(part, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
