@@ -30,17 +30,25 @@ namespace Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
+        // Chapters with more than two verses on the site, to reach Form1's remappings.
+        static readonly Dictionary<string, int> LongChapters = new Dictionary<string, int>
+            { ["Isaia 63"] = 19, ["Exodul 20"] = 20, ["Deuteronom 5"] = 24, ["Iosua 21"] = 40 };
+
         // Where Form1 puts a site verse: Ioel 3 as chapter 4, Maleahi 4 from 3:19 on, Isaia 64:1
-        // joined to 63:19.
+        // joined to 63:19, Exodul 20:13-16 and Deuteronom 5:17-20 joined, Iosua 21:36-37 left out
+        // (verse 0).
         static (int, int) DbVerse(string book, int chap, int verse) =>
             book == "Ioel" && chap == 3 ? (4, verse)
             : book == "Maleahi" && chap == 4 ? (3, 18 + verse)
             : book == "Isaia" && chap == 64 ? (verse == 1 ? (63, 19) : (64, verse - 1))
+            : book == "Exodul" && chap == 20 && verse > 13 ? (20, Math.Max(13, verse - 3))
+            : book == "Deuteronom" && chap == 5 && verse > 17 ? (5, Math.Max(17, verse - 3))
+            : book == "Iosua" && chap == 21 && verse > 35 ? (21, verse < 38 ? 0 : verse - 2)
             : (chap, verse);
 
         /// <summary>
         /// Lays out the program, a TNC.mdb with a row for each verse, every chapter page (two verses,
-        /// Isaia 63 nineteen) and a book list of the first n_books books; gives each row's text.
+        /// or as LongChapters gives) and a book list of the first n_books books; gives each row's text.
         /// </summary>
         Dictionary<string, string> Setup(int n_books)
         {
@@ -60,11 +68,12 @@ namespace Tests
                 {
                     links.Append($"<a title=\"{name} {c}\" href=\"/B{b}/{c}\">{c}</a>");
                     var page = new StringBuilder($"<meta charset=\"utf-8\"><script>googletag.pubads().setTargeting(\"biblebook\", \"B{b}\");</script><div class=\"version-NTLR\">");
-                    for (int v = 1; v <= (name == "Isaia" && c == 63 ? 19 : 2); v++)
+                    for (int v = 1; v <= (LongChapters.TryGetValue($"{name} {c}", out int n) ? n : 2); v++)
                     {
                         string text = $"{name} {c}:{v}";
                         page.Append($"<span class=\"text B{b}-{c}-{v}\">{text}</span>");
                         var (dc, dv) = DbVerse(name, c, v);
+                        if (dv == 0) continue;
                         string key = $"{book_n}-{dc}-{dv}";
                         expected[key] = expected.TryGetValue(key, out string first) ? first + " " + text : text;
                     }
@@ -161,6 +170,10 @@ namespace Tests
             Assert.Equal("Maleahi 4:1", expected["26-3-19"]);
             Assert.Equal("Isaia 63:19 Isaia 64:1", expected["12-63-19"]);
             Assert.Equal("Isaia 64:2", expected["12-64-1"]);
+            Assert.Equal("Exodul 20:13 Exodul 20:14 Exodul 20:15 Exodul 20:16", expected["2-20-13"]);
+            Assert.Equal("Exodul 20:17", expected["2-20-14"]);
+            Assert.Equal("Deuteronom 5:21", expected["5-5-18"]);
+            Assert.Equal("Iosua 21:38", expected["6-21-36"]);
         }
 
         [Fact]

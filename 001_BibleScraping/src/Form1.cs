@@ -242,8 +242,9 @@ namespace Bible_Scraping
                         }
                         else if ((verse_txt = get_verse_text(short_book_name, chap_n, verse_n, all_verses_root_el)) != null)
                         {
-                            // Site verses 13-16 are joined. verse_n ends at 17, so with the shift
-                            // of 4 they are saved as DB verse 13, and later verses land 4 lower.
+                            // Site verses 13-16 are joined and saved as DB verse 13. verse_n is
+                            // left at 16, so the next read is site verse 17, and with the shift of
+                            // 3 later verses land 3 lower.
                             if (book_name_txt == "Exodul" && chap_n == 20 && verse_n == 13) //Ten Commandments
                             {
                                 verse_n++;
@@ -252,7 +253,8 @@ namespace Bible_Scraping
                                     verse_txt += " " + get_verse_text(short_book_name, chap_n, verse_n, all_verses_root_el);
                                     verse_n++;
                                 }
-                                has_to_subtract_db = 4;
+                                verse_n--;
+                                has_to_subtract_db = 3;
                             }
                             else if (book_name_txt == "Deuteronom" && chap_n == 5 && verse_n == 17) //Ten Commandments
                             {
@@ -262,7 +264,8 @@ namespace Bible_Scraping
                                     verse_txt += " " + get_verse_text(short_book_name, chap_n, verse_n, all_verses_root_el);
                                     verse_n++;
                                 }
-                                has_to_subtract_db = 4;
+                                verse_n--;
+                                has_to_subtract_db = 3;
                             }
                             else if (book_name_txt == "Iosua" && chap_n == 21 && verse_n == 35)
                             {
@@ -271,7 +274,8 @@ namespace Bible_Scraping
                                 {
                                     verse_n++;
                                 }
-                                has_to_subtract_db = 3;
+                                verse_n--;
+                                has_to_subtract_db = 2;
                             }
                             else if (book_name_txt == "Isaia" && chap_n == 63 && verse_n == 19) //Workaround: They merged two verses.
                             {
@@ -334,7 +338,7 @@ namespace Bible_Scraping
                                         // - merged-verse shift. Example: when the previous chapter
                                         // spilled two verses here, first_verse_n_db is 3 and site
                                         // verse 1 becomes DB verse 3. After the Exodus 20 merge
-                                        // the shift is 4, so site verse 18 becomes DB verse 14.
+                                        // the shift is 3, so site verse 17 becomes DB verse 14.
                                         is_ok = db_save_verse(book_n, chap_n, verse_n - has_to_subtract_html_adjusted + first_verse_n_db - 1 - has_to_subtract_db, verse_txt);
                                     }
                                     else
