@@ -48,12 +48,18 @@ namespace Tests.Sites
         }
 
         [Fact]
-        public void Results_event_gives_result_lots()
+        public void Results_event_gives_result_lots_that_read_their_own_page()
         {
             PutSale();
+            Cache.PutPage(Host + "/en/lot-4100-12", "Artcurial/lot.html");
             var ev = (IEvent)Run(Host + "/en/sale-4100", CrawlType.Results);
             Assert.Equal(3, ev.Lots.Count());
             Assert.Equal(Host + "/en/lot-4100-14", ev.Lots.Last().URL.ToString());
+            ILot lot = ev.Lots.First();
+            ((IParser)lot).Init(new SiteCrawlParams { Url = lot.URL, Type = CrawlType.Results });
+            Assert.Equal("12", lot.LotNum);
+            Assert.Equal("15600", lot.Realized);
+            Assert.Equal("\u20ac", lot.Currency);
         }
 
         [Fact]

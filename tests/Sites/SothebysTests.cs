@@ -85,6 +85,22 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void A_result_lot_of_a_graphql_event_reads_through_graphql_on_its_own()
+        {
+            // Only the GraphQL answers of this sale are cached, not its pages.
+            const string lot = "/en/auctions/ecatalogue/2019/graphql-sale-n03/lot.5.html";
+            Cache.Put(GraphQL, "{\"data\":{\"auction\":{\"lots\":[{\"url\":\"" + lot + "\",\"lotNumber\":\"5\"}]}}}",
+                EventQuery.Replace("test-sale-n01", "graphql-sale-n03"));
+            Cache.Put(GraphQL, "{\"data\":{\"lot\":{\"lotNumber\":\"5\",\"realized\":900,\"currency\":\"USD\"}}}",
+                LotQuery.Replace("/en/auctions/ecatalogue/2019/test-sale-n01/lot.1.html", lot));
+            var result = ((IEvent)Run("https://www.sothebys.com/en/auctions/2019/graphql-sale-n03.html?use_graphql=true", CrawlType.Results)).Lots.Single();
+            ((IParser)result).Init(new SiteCrawlParams { Url = result.URL, Type = CrawlType.Results });
+            Assert.Equal(ParseStatus.Success, ((IParser)result).Status);
+            Assert.Equal("900", result.Realized);
+            Assert.Equal("USD", result.Currency);
+        }
+
+        [Fact]
         public void A_page_without_its_lot_elements_is_an_error()
         {
             const string sale = "https://www.sothebys.com/en/auctions/2019/empty-sale-n02.html";

@@ -27,10 +27,12 @@ namespace Tests.Sites
                 + "&refno=8" + lot + "'><img class='lot_img'></a></li><li><p class='list_lot_num'></p><p>Lot " + lot + "</p></li></ul></div></li></div>";
         }
 
-        static string Page(int first, int count, bool next)
+        // A listing page whose pager links pages 2..pages and then "next".
+        static string Page(int first, int count, int pages)
         {
             var html = new StringBuilder("<div class='catalogue-pager'><table><tr><td><span><b>Page:</b><u><i>1</i></u>");
-            html.Append(next ? "<a>2</a><a title='Jump to next page'>&gt;</a>" : "").Append("</span></td></tr></table></div><div class='lot-list-container'><ul>");
+            for (int pg = 2; pg <= pages; pg++) html.Append("<a>" + pg + "</a>");
+            html.Append(pages > 1 ? "<a title='Jump to next page'>&gt;</a>" : "").Append("</span></td></tr></table></div><div class='lot-list-container'><ul>");
             for (int i = first; i < first + count; i++) html.Append(Row(i));
             return html.Append("</ul></div>").ToString();
         }
@@ -87,13 +89,14 @@ namespace Tests.Sites
         public void A_sale_is_paged_through_and_a_short_page_before_the_last_is_an_error()
         {
             const string sale = "https://catalogue.swanngalleries.com/asp/searchresults.asp?sale_no=2502";
-            Cache.Put(sale + "&ps=200&pg=1", Page(1, 200, true));
-            Cache.Put(sale + "&ps=200&pg=2", Page(201, 1, false));
+            Cache.Put(sale + "&ps=200&pg=1", Page(1, 200, 3));
+            Cache.Put(sale + "&ps=200&pg=2", Page(201, 200, 0));
+            Cache.Put(sale + "&ps=200&pg=3", Page(401, 1, 0));
             var lots = ((IEvent)Run(sale, CrawlType.Details)).Lots;
-            Assert.Equal(201, lots.Count());
-            Assert.Equal("201", lots.Last().LotNum);
+            Assert.Equal(401, lots.Count());
+            Assert.Equal("401", lots.Last().LotNum);
 
-            Cache.Put(sale + "&ps=200&pg=1", Page(1, 199, true));
+            Cache.Put(sale + "&ps=200&pg=1", Page(1, 199, 3));
             var parser = Run(sale, CrawlType.Details);
             Assert.Equal(ParseStatus.Error, parser.Status);
             Assert.Equal("number of lots found in Event page is not equal to lots_per_page", parser.Errors.Single().UserMessage);

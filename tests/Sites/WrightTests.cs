@@ -90,6 +90,18 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void A_view_event_url_with_a_five_character_id_is_parsed()
+        {
+            const string sale = "https://www.wright20.com/auctions/view/F00K6/F00K6";
+            Cache.Put(sale, "<div class=\"inner-container\"><div class=\"item\" data-index-type=\"grid\">"
+                + "<a class=\"link\" href=\"/auctions/view/F00K6/F00K6/7-bench\">bench</a><div class=\"text\">"
+                + "<span class=\"lot_no\">7</span><div class=\"name\">Bench</div></div></div></div>");
+            var ev = (IEvent)Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
+            Assert.Equal(sale + "/7-bench", ev.Lots.Single().URL.ToString());
+        }
+
+        [Fact]
         public void A_withdrawn_lot_is_reported_as_withdrawn()
         {
             const string url = Sale + "/14-side-chair";

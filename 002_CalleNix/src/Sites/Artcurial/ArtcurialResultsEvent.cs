@@ -6,8 +6,7 @@ using CalleNix.Interfaces;
 namespace CalleNix.Sites.Artcurial
 {
     /// <summary>
-    /// Builds result lots from the full Artcurial sale parser, keeping only URL, lot number,
-    /// realized price and currency.
+    /// Builds result lots from the full Artcurial sale parser, keeping only each lot's URL.
     /// </summary>
     public class ArtcurialResultsEvent : ParserBase, IEvent
     {
@@ -29,13 +28,13 @@ namespace CalleNix.Sites.Artcurial
             Url = crawlParam.Url;
                         
             var original_event = new ArtcurialEvent();
-            // Parses the whole sale first. Each result lot is built with the event constructor, so
-            // its own InternalInit does not fetch the lot page again.
+            // Parses the whole sale first. Each result lot keeps only its URL, so its own
+            // InternalInit reads the lot page.
             original_event.InternalInit(crawlParam);
 
             var lots_list = new List<ArtcurialResultsLot>();
             foreach (var l in original_event.Lots)
-                lots_list.Add(new ArtcurialResultsLot(l.URL, l.LotNum, l.Realized, l.Currency)); 
+                lots_list.Add(new ArtcurialResultsLot(l.URL)); 
             
             lots = lots_list;
 

@@ -82,7 +82,8 @@ namespace CalleNix.Sites.Sothebys
 
             // Answer: {"data":{"auction":{"lots":[{"url":"/en/auctions/ecatalogue/2019/sale/lot.1.html",
             // "lotNumber":"1","realized":12500,"currency":"USD"}, ...]}}}; realized is null for
-            // unsold lots, and url may be absolute or relative to the event URL.
+            // unsold lots, and url may be absolute or relative to the event URL. The lot URLs keep
+            // the use_graphql=true flag, so their results lots read through GraphQL too.
             JArray lots_ar = post_graphql(url, "query Auction($path: String!) { auction(path: $path) { lots { url lotNumber realized currency } } }")
                 .SelectToken("auction.lots") as JArray;
             if (lots_ar == null || lots_ar.Count == 0)
@@ -94,7 +95,7 @@ namespace CalleNix.Sites.Sothebys
             foreach (JToken json_lot in lots_ar)
             {
                 string currency = (string)json_lot["currency"];
-                lots.Add(new SothebysLot(new Uri(url, (string)json_lot["url"]), (string)json_lot["lotNumber"],
+                lots.Add(new SothebysLot(new Uri(url, (string)json_lot["url"] + "?use_graphql=true"), (string)json_lot["lotNumber"],
                     (string)json_lot["realized"], currency == null ? null : CurrencyHelper.fix_currency_code(currency)));
                 if (MaxLotsCount != 0 && lots.Count >= MaxLotsCount)
                     break;

@@ -293,9 +293,9 @@ namespace CalleNix.Sites.SwannGalleries
             // Retrieve number of pages.
             int total_pages = 0;
 
-            // The page count is read from an anchor preceding the "Jump to next page" link.
+            // The page count is read from the anchor just before the "Jump to next page" link.
             // Convert.ToInt32 throws on non-numeric text.
-            HtmlNode numOfPagesEl = bottom_pages_info_el_col.SelectSingleNode("./table/tr/td/span/a[contains(@title,'Jump to next page')]/preceding-sibling::a");
+            HtmlNode numOfPagesEl = bottom_pages_info_el_col.SelectSingleNode("./table/tr/td/span/a[contains(@title,'Jump to next page')]/preceding-sibling::a[1]");
             if (numOfPagesEl != null)
             {
                 total_pages = Convert.ToInt32(numOfPagesEl.InnerText);

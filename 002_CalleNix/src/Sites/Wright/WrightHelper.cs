@@ -20,7 +20,7 @@ namespace CalleNix.Sites.Wright
         /// pattern, but the two IDs need not be equal.
         /// </summary>
         private static string absolutePath_begin_2_re = string.Format ("/auctions/view/{0}/{0}", wright_id_re);
-        private const string wright_id_re = @"[A-Z0-9]{4}";
+        private const string wright_id_re = @"[A-Z0-9]{4,5}";
 
         /// <summary>
         /// Event page: the path is exactly one prefix, with at most one trailing slash.
