@@ -83,5 +83,21 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, parser.Status);
             Assert.Equal("Didn't find Lot_id.", parser.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error_and_passes_on_the_lot_limit()
+        {
+            Cache.Put("https://www.artandobject.co.nz/catalogue/1102/prints", "<html></html>");
+            var parser = Run("https://www.artandobject.co.nz/catalogue/1102/prints", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, parser.Status);
+            Assert.Contains(parser.Errors, e => e.UserMessage == "Failed to get catalog catalog_json_id.");
+
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)ev).MaxLotsCount = 1;
+            ev.Init(crawl);
+            Assert.Equal(new[] { "1" }, ((IEvent)ev).Lots.Select(l => l.LotNum));
+        }
     }
 }

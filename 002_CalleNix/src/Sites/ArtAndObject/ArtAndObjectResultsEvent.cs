@@ -24,9 +24,14 @@ namespace CalleNix.Sites.ArtAndObject
             this.Url = crawlParam.Url;
 
             ArtAndObjectEvent event_details = new ArtAndObjectEvent();
+            event_details.MaxLotsCount = MaxLotsCount;
             // Each result lot below is built as filled in by the sale, so its own InternalInit
             // never fetches the lot page again.
             event_details.InternalInit(crawlParam); 
+            foreach (ParseExeption err in event_details.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_details.Status == ParseStatus.Error)
+                return;
 
             List<ArtAndObjectResultsLot> lots = new List<ArtAndObjectResultsLot>();
 
