@@ -75,5 +75,43 @@ namespace Tests.Sites
             Assert.Null(result.LotNum);
             Assert.Contains(((IParser)result).Errors, e => e.UserMessage == "Could not retrieve details_el. Aborting.");
         }
+
+        [Fact]
+        public void A_sale_entry_without_prices_or_a_lot_without_its_price_block_is_still_read()
+        {
+            const string sale = "https://www.auctionata.com/s/1236/no-prices";
+            Cache.Put(sale, "<ul class=\"itemslist pattern\"><li><figure><a href=\"/o/2/y\"></a></figure>"
+                + "<h3 class=\"item_title\"><a>14 | Otto Brenn, Dunes</a></h3></li></ul>");
+            var ev = Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ev.Status);
+            Assert.Single(((IEvent)ev).Lots);
+
+            const string lot = "https://www.auctionata.com/o/2/y";
+            Cache.Put(lot, "<h1 class=\"lot_item_name fll\">14 | Otto Brenn, Dunes</h1>");
+            var res = (ILot)Run(lot, CrawlType.Results);
+            Assert.Equal("14", res.LotNum);
+            Assert.Contains(((IParser)res).Errors, e => e.UserMessage == "Could not retrieve prices_el. Ignoring.");
+
+            Cache.Put(lot, "<h1 class=\"lot_item_name fll\">14 | Otto Brenn, Dunes</h1><div class=\"boxesWrap fll\"><div><h3>Estimated &euro; 500.00</h3></div></div>");
+            res = (ILot)Run(lot, CrawlType.Results);
+            Assert.Null(res.Realized);
+            Assert.Equal("\u20ac", res.Currency);
+        }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error_and_passes_on_the_lot_limit()
+        {
+            const string sale = "https://www.auctionata.com/s/1235/broken";
+            Cache.Put(sale, "<ul class=\"itemslist pattern\"><li><figure><a href=\"/o/1/x\"></a></figure></li></ul>");
+            var ev = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve lot_num_and_desc element. Aborting.");
+
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { "12" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+        }
     }
 }

@@ -82,9 +82,10 @@ namespace CalleNix.Sites.Auctionata
 
                 // Each feature span is HTML-decoded and trimmed before matching, because
                 // get_prices anchors its pattern at both ends.
+                // An entry without feature spans, e.g. one showing no prices, gives no lines.
                 var item_features_col = lot_el.SelectNodes(".//div[@class='item_features']/span");
-                var item_features_ar = new string[item_features_col.Count];
-                for (int i = 0; i < item_features_col.Count; i++)
+                var item_features_ar = new string[item_features_col == null ? 0 : item_features_col.Count];
+                for (int i = 0; i < item_features_ar.Length; i++)
                 {
                     var item_features_el = item_features_col[i];
                     var item_features_txt = item_features_el.InnerText.HtmlDecode().Trim();

@@ -457,10 +457,16 @@ namespace CalleNix.Sites.Auctionata
             from_est = null;
             to_est = null;
             cur = null;
+            if (prices_el == null)
+            {
+                pb.SetStatus(new ParseExeption(ExeptionLevel.Error, "Could not retrieve prices_el. Ignoring."));
+                return;
+            }
 
             #region Realized
+            // A block without an h2 has no realized price.
             var realized_el = prices_el.SelectSingleNode("h2");
-            var m = Regex.Match(realized_el.InnerText.HtmlDecode(), String.Format(@"Sold for\s+{0}", price_re), RegexOptions.IgnoreCase);
+            var m = Regex.Match(realized_el == null ? "" : realized_el.InnerText.HtmlDecode(), String.Format(@"Sold for\s+{0}", price_re), RegexOptions.IgnoreCase);
             if (m.Success)
             {
                 realized = m.Groups["price"].Value.Trim();

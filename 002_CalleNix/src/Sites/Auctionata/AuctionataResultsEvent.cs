@@ -17,8 +17,13 @@ namespace CalleNix.Sites.Auctionata
             Url = crawlParam.Url;
 
             var source = new AuctionataEvent();
-            // Only the Lots of this parse are used afterwards.
+            source.MaxLotsCount = MaxLotsCount;
+            // Its errors are copied here, and an Error ends this parse before its Lots are read.
             source.InternalInit(crawlParam);
+            foreach (ParseExeption err in source.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (source.Status == ParseStatus.Error)
+                return;
 
             var results_lots = new List<AuctionataResultsLot>();
 
