@@ -124,5 +124,22 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, res.Status);
             Assert.Equal("lot_number_el Not Found. Aborting.", res.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error()
+        {
+            const string sale = "https://www.christies.com/salelanding/index.aspx?sid=1";
+            Cache.Put(sale + "&pg=all", "<form id='mainform' action='/salelanding/index.aspx'></form>");
+            var ev = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could Not get intsaleid. Aborting");
+        }
+
+        [Fact]
+        public void The_medium_is_found_from_the_lines_alone()
+        {
+            var fields = (ILotFields)Activator.CreateInstance(typeof(IParser).Assembly.GetType("CalleNix.Sites.Christies.ChristiesHelperRegFields"), true);
+            Assert.Equal("oil on canvas", fields.get_Medium(new[] { "Harbour Morning", "oil on canvas", "24 x 36 in." }));
+        }
     }
 }

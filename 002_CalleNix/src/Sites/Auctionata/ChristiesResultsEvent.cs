@@ -30,8 +30,13 @@ namespace CalleNix.Sites.Auctionata
             Url = crawlParam.Url;
                         
             var original_event = new ChristiesEvent();
-            // The sale is parsed fully first. Its status and errors are not copied to this parser.
+            // The sale is parsed fully first. Its errors are copied to this parser, and an Error
+            // ends this parse.
             original_event.InternalInit(crawlParam);
+            foreach (ParseExeption err in original_event.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (original_event.Status == ParseStatus.Error)
+                return;
 
             var lots_list = new List<ChristiesResultsLot>();
             foreach (ChristiesLot l in original_event.Lots)

@@ -44,9 +44,9 @@ namespace CalleNix.Sites.Christies
                 string medium_str = desc_ar[mediumi];
 
                 // The separators are indexed in step with desc_ar, so appended lines keep their
-                // original joining text. Regex.Replace throws on null, so description must be set
-                // whenever a medium line is found.
-                string[] description_separators = SplitterHelper.get_separators_array(Extentions.HtmlToText(Regex.Replace(description, "<br>", "\n", RegexOptions.IgnoreCase)), desc_ar);
+                // original joining text. Without a description the lines are taken as joined by
+                // line breaks.
+                string[] description_separators = SplitterHelper.get_separators_array(Extentions.HtmlToText(Regex.Replace(description ?? string.Join("\n", desc_ar), "<br>", "\n", RegexOptions.IgnoreCase)), desc_ar);
                 for (int line_after_medium_i = mediumi + 1; line_after_medium_i < desc_ar.Length; line_after_medium_i++)
                 {
                     string line_after_medium = desc_ar[line_after_medium_i];
@@ -77,7 +77,8 @@ namespace CalleNix.Sites.Christies
         /// <summary>
         /// A line with status true that is close to the title keeps overwriting the title index, so
         /// the last such line wins. The first null-status line fills medium_match_i only if it is
-        /// still unset. The first other true line ends the scan.
+        /// still unset. The first other true line ends the scan. Without a title no line is close
+        /// to it.
         /// </summary>
         private static void get_match_i(string[] desc_ar, string title, ref int excellent_match_i, ref int medium_match_i, ref int close_to_title_medium_match_i, bool _do_exclude_other_line)
         {
@@ -85,7 +86,7 @@ namespace CalleNix.Sites.Christies
             {
                 string line = desc_ar[i];
                 bool? line_status = MediumHelper._is_medium_line(line, _do_exclude_other_line, true);
-                if (line_status == true && CompareHelper.strings_are_close(title, line, 0))
+                if (line_status == true && title != null && CompareHelper.strings_are_close(title, line, 0))
                 {
                     close_to_title_medium_match_i = i;
                 }
