@@ -100,5 +100,33 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, p.Status);
             Assert.Contains(p.Errors, e => e.UserMessage == "Failed to get lotNo element. Aborting.");
         }
+
+        [Fact]
+        public void A_nationality_line_joins_the_artist_and_leaves_the_title_and_footnote_lines()
+        {
+            Cache.Put(Sale + "lot/4/", "<div class=\"lotNo\">Lot 4</div><div class=\"LotName\">MARTA VELLEN</div>"
+                + "<div class=\"LotDesc\">American<br>Evening Tide<br>oil on canvas</div>"
+                + "<ul id=\"footnotes_list\"><li><b>Provenance:</b><br>\n<span>Collection A</span><br>\n<span>Collection B</span><br><br></li></ul>");
+            var lot = (ILotDetails)Run(Sale + "lot/4/", CrawlType.Details);
+            Assert.Equal("MARTA VELLEN, American", lot.Artist.FullSourceName);
+            Assert.Equal("Evening Tide", lot.Name);
+            Assert.Equal("oil on canvas", lot.Medium);
+            Assert.Equal("Collection A\nCollection B", lot.Provenance);
+
+            Cache.Put(Sale + "lot/5/", "<div class=\"lotNo\">Lot 5</div><div class=\"LotDesc\">American<br>Evening Tide</div>");
+            lot = (ILotDetails)Run(Sale + "lot/5/", CrawlType.Details);
+            Assert.Null(lot.Artist);
+            Assert.Equal("Evening Tide", lot.Name);
+        }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error()
+        {
+            Cache.Put(Feed(25002, 1), "{\"total_lots\":\"2\",\"lots\":[{\"iSaleLotNo\":1,\"url\":\"/auctions/25002/lot/1/\"}]}");
+            Cache.Put(Feed(25002, 2), "{\"total_lots\":\"2\",\"lots\":[]}");
+            var ev = Run("https://www.bonhams.com/auctions/25002", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "total_lots != n_lots");
+        }
     }
 }

@@ -294,13 +294,13 @@ namespace CalleNix.Sites.Bonhams
                     //-------
                     if (Name == null)
                     {
-                        // A line that is only a nationality is appended to the artist instead of
-                        // becoming the name.
+                        // A line that is only a nationality is appended to the artist (dropped when
+                        // the page has no artist) instead of becoming the name.
                         var nat_match = Regex.Match(line, $"^(?<nat>{Consts.nationality_re})$", RegexOptions.IgnoreCase);
                         if (nat_match.Success)
                         {
                             var nat = nat_match.Groups["nat"].Value;
-                            if (!Regex.IsMatch(Artist.FullSourceName, nat, RegexOptions.IgnoreCase)) // hack: handle JACOB LAWRENCE
+                            if (Artist == null || !Regex.IsMatch(Artist.FullSourceName, nat, RegexOptions.IgnoreCase)) // hack: handle JACOB LAWRENCE
                             {
                                 string year = null;
                                 // The following line is taken as a year only if it contains a
@@ -312,10 +312,11 @@ namespace CalleNix.Sites.Bonhams
                                         year = desc_lst[i + 1];
                                     }
                                 }
-                                Artist.FullSourceName += $", {nat}{((year == null) ? "" : desc_delims[i + 1] + year)}";
-                                i++;
-                                // Together with the i++ above, this skips the following line,
-                                // whether or not it was used as the year.
+                                if (Artist != null)
+                                    Artist.FullSourceName += $", {nat}{((year == null) ? "" : desc_delims[i + 1] + year)}";
+                                // The following line is skipped only when it was used as the year.
+                                if (year != null)
+                                    i++;
                                 continue; // continue on the outer loop
                             }
                         }
@@ -562,15 +563,15 @@ namespace CalleNix.Sites.Bonhams
         }
 
         /// <summary>
-        /// Returns the next sibling, text nodes included; null gives null. When el is a
-        /// whitespace-only text node, the node after its next sibling is returned.
+        /// Returns the next sibling, text nodes included, passing over whitespace-only text nodes;
+        /// null gives null.
         /// </summary>
         private static HtmlNode get_following_sibling(HtmlNode el)
         {
             if (el == null) return el;
 
             var sib = el.SelectSingleNode("./following-sibling::text()|./following-sibling::*");
-            if (el.Name.ToLower() == "#text" && el.InnerText.Trim() == "")
+            if (sib != null && sib.Name.ToLower() == "#text" && sib.InnerText.Trim() == "")
                 return get_following_sibling(sib);
             return sib;
         }
