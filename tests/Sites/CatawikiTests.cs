@@ -85,5 +85,18 @@ namespace Tests.Sites
             Assert.Contains(lot.Errors, e => e.UserMessage == CatawikiLot.no_estimate_message);
             Assert.Null(((ILot)lot).LotNum);
         }
+
+        [Fact]
+        public void A_sale_page_without_lot_links_is_an_error_for_both_crawls()
+        {
+            const string sale = Host + "/kunst/1235-empty-sale";
+            Cache.Put(sale, "<html><body><p>No lots</p></body></html>");
+            foreach (var type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(sale, type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve more_As. Aborting.");
+            }
+        }
     }
 }

@@ -73,6 +73,11 @@ namespace CalleNix.Sites.Catawiki
                 }
                 
                 HtmlNodeCollection more_As = htmlDoc.DocumentNode.SelectNodes("//p/a[text()='More']");
+                if (more_As == null)
+                {
+                    SetStatus(new ParseExeption(ExeptionLevel.Error, "Could not retrieve more_As. Aborting."));
+                    return;
+                }
                 for (int i = 0; i < more_As.Count; i++)
                 {
                     HtmlNode node = more_As[i];

@@ -27,6 +27,10 @@ namespace CalleNix.Sites.Catawiki
 
 			var event_page = new CatawikiEvent();
 			event_page.InternalInit(crawlParam);
+			foreach (ParseExeption err in event_page.Errors)
+				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+			if (event_page.Status == ParseStatus.Error)
+				return;
 
 			var lots_list = new List<CatawikiResultsLot>();
 
