@@ -69,5 +69,23 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to extract columns. Aborting.");
         }
+
+        [Fact]
+        public void A_quoted_line_break_or_crlf_line_ends_keep_the_rows_whole()
+        {
+            const string breaks = "https://export.net.catawiki.com/seller-7/api/productdataexport?key=breaks";
+            Cache.Put(breaks, "Link;Title;Description\nhttps://auction.catawiki.com/kavels/1-a;A;\"First line\nsecond line\"\nhttps://auction.catawiki.com/kavels/2-b;B;plain\n");
+            var lots = ((IEvent)Run(breaks)).Lots.Cast<ILotDetails>().ToArray();
+            Assert.Equal(new[] { "1", "2" }, lots.Select(l => l.LotNum));
+            Assert.Equal("\"First line\nsecond line\"", lots[0].Description);
+            Assert.Equal("B", lots[1].Name);
+
+            const string crlf = "https://export.net.catawiki.com/seller-7/api/productdataexport?key=crlf";
+            Cache.Put(crlf, "Link;Title;Description\r\nhttps://auction.catawiki.com/kavels/1-a;A;\"calm; blue\"\r\n");
+            var ev = Run(crlf);
+            Assert.Equal(ParseStatus.Success, ev.Status);
+            Assert.Empty(ev.Errors);
+            Assert.Equal("\"calm; blue\"", ((IEvent)ev).Lots.Cast<ILotDetails>().Single().Description);
+        }
     }
 }

@@ -29,9 +29,9 @@ namespace CalleNix.Sites.Catawiki_csv
 
 			string content = HTTPHelper.get_page_html(Url, System.Text.Encoding.UTF8);
 
-			// Empty lines are removed before numbering, so they do not shift the row indexes used
-			// as lot numbers.
-			string[] lines = content.Split(new char[]{ '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			// Lines end in LF or CRLF. Empty lines are removed, so they do not shift the row
+			// numbers used as lot numbers.
+			string[] lines = content.Split(new string[]{ "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
 			var first_line = lines[0].Split(new char[]{ ';' });
 
@@ -39,7 +39,13 @@ namespace CalleNix.Sites.Catawiki_csv
 
 			for (int li = 1; li < lines.Length; li++) {
 
-				var parts = lines[li].Split(new char[]{ ';' });
+				// A quoted field may hold line breaks: while the quotes are unbalanced, the next
+				// line belongs to the same row.
+				var row = lines[li];
+				while (row.Count(c => c == '"') % 2 == 1 && li < lines.Length - 1)
+					row += "\n" + lines[++li];
+
+				var parts = row.Split(new char[]{ ';' });
 
 				var parts_merged = new List<string>();
 				// A field that starts with a quote is joined with the following fields, semicolons
@@ -66,7 +72,7 @@ namespace CalleNix.Sites.Catawiki_csv
 
 				var lot = new Catawiki_csv_Lot();
 				// The export carries no lot number, so the 1-based data row index is used.
-				lot.LotNum = li.ToString();
+				lot.LotNum = (lots_list.Count + 1).ToString();
 
 				// A row whose column count differs from the header's aborts the whole file.
 				if (parts.Length != first_line.Length) {
