@@ -76,5 +76,30 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, parser.Status);
             Assert.Equal("could not get lot_description_div.", parser.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void A_page_without_lots_is_an_error_and_the_results_event_keeps_the_sale_errors_and_lot_limit()
+        {
+            const string empty = "https://english.cguardian.com/search.php?auctionid=303";
+            Cache.Put(empty + "&pagenum=100&page=1", "<div class='tw_list01'></div>");
+            foreach (var type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(empty, type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "could not get lot_items.");
+            }
+
+            const string sale = "https://english.cguardian.com/filter.php?auctionid=302";
+            Cache.Put(sale + "&pagenum=100&page=1", "<div class='tw_list01'><div><div id='brief'><a>Lot No. 7</a></div></div>"
+                + "<div><div class='tw01_img'><table><tr><td><a href='/categories/302-8.html'></a></td></tr></table></div><div id='brief'><a>Lot No. 8</a></div></div></div>");
+            Assert.Contains(Run(sale, CrawlType.Results).Errors, e => e.UserMessage == "could not get lot_img.");
+
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { "1201" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+        }
     }
 }

@@ -50,6 +50,11 @@ namespace CalleNix.Sites.ChinaGuardian
 				htmlDoc.LoadHtml(html);
 
 				var lot_items = htmlDoc.DocumentNode.SelectNodes("//div[@class='tw_list01']/div");
+				if (lot_items == null)
+				{
+					SetStatus(new ParseExeption(ExeptionLevel.Error, "could not get lot_items."));
+					return;
+				}
 
 				foreach (var lot_div in lot_items)
 				{

@@ -28,7 +28,12 @@ namespace CalleNix.Sites.ChinaGuardian
 			Url = crawlParam.Url;
 
 			var event_page = new ChinaGuardianEvent();
+			event_page.MaxLotsCount = MaxLotsCount;
 			event_page.InternalInit(crawlParam);
+			foreach (ParseExeption err in event_page.Errors)
+				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+			if (event_page.Status == ParseStatus.Error)
+				return;
 
 			var lots_list = new List<ChinaGuardianResultsLot>();
 
