@@ -78,5 +78,28 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "unexpected number of Lots.");
         }
+
+        [Fact]
+        public void A_listing_of_fewer_than_fifty_works_gives_its_lots()
+        {
+            const string url = Host + "/all-works?auction=122";
+            Cache.Put(url, "<html><body><span class=\"subnav__pagination__label\">1-2 / 2</span>"
+                + "<ul><li class=\"subnav__pagination__item\">1</li><li class=\"views-item\"><a href=\"" + Lot + "\"></a></li>"
+                + "<li class=\"views-item\"><a href=\"" + Host + "/120-8-dunes\"></a></li></ul></body></html>");
+            var ev = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ev.Status);
+            Assert.Equal(2, ((IEvent)ev).Lots.Count());
+        }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error()
+        {
+            const string url = Host + "/all-works?auction=121";
+            Cache.Put(url, "<html><body><span class=\"subnav__pagination__label\">1-50 / 2</span>"
+                + "<ul><li class=\"subnav__pagination__item\">1</li><li class=\"views-item\"><a href=\"" + Lot + "\"></a></li></ul></body></html>");
+            var ev = Run(url, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "unexpected number of Lots.");
+        }
     }
 }

@@ -30,11 +30,12 @@ namespace CalleNix.Sites.DeVuyst
             doc.LoadHtml(html);
 
             //Getting total
-            int total_lots = int.Parse(Regex.Match(doc.DocumentNode.SelectSingleNode("//span[@class='subnav__pagination__label']").InnerText, @"1-50 / (?<total_lots>\d+)").Groups["total_lots"].Value);
+            int total_lots = int.Parse(Regex.Match(doc.DocumentNode.SelectSingleNode("//span[@class='subnav__pagination__label']").InnerText, @"\d+-\d+ / (?<total_lots>\d+)").Groups["total_lots"].Value);
 
 
-            // The total is read from a label of the form "1-50 / N". The last pagination item's
-            // text is the page count, so 7 means pages 1 to 7 are loaded.
+            // The total is read from a label of the form "1-50 / N", or "1-12 / 12" for a short
+            // listing. The last pagination item's text is the page count, so 7 means pages 1 to 7
+            // are loaded.
             int total_pages = int.Parse(doc.DocumentNode.SelectSingleNode("//li[@class='subnav__pagination__item'][last()]").InnerText);
             for (int page = 1; page <= total_pages; page++)
             {

@@ -20,6 +20,10 @@ namespace CalleNix.Sites.DeVuyst
 
             DeVuystEvent parsedEvent = new DeVuystEvent();
             parsedEvent.InternalInit(crawlParam);
+            foreach (ParseExeption err in parsedEvent.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (parsedEvent.Status == ParseStatus.Error)
+                return;
 
             var l = new List<DeVuystResultsLot>();
             foreach (var lot in parsedEvent.Lots)
