@@ -107,5 +107,34 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, res.Status);
             Assert.Equal("Lot No Not Found. Aborting.", res.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void A_lot_page_without_any_image_warns_and_goes_on()
+        {
+            const string lot = "https://www.dorotheum.com/en/kataloge/list-lots-detail/auktion/12345-old-masters/lot/104/";
+            Cache.Put(lot, "<h2 class=\"title\">Lot No. 104</h2><h1 class=\"titleDisplay1\">Mara Quell</h1>"
+                + "<div><div class=\"detail-images\"></div><p>Dunes<br>oil on canvas</p></div>"
+                + "<span class=\"anhang\">Provenance:<br>Private collection, Vienna<br><br>Literature:</span>");
+            var parser = Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, parser.Status);
+            Assert.Contains(parser.Errors, e => e.UserMessage == "Failed to Get Image.");
+            Assert.Null(((ILotDetails)parser).Image);
+            Assert.Equal("Private collection, Vienna", ((ILotDetails)parser).Provenance);
+        }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error_and_passes_on_the_lot_limit()
+        {
+            var ev = Run("https://www.dorotheum.com/en/kataloge/list-lots/old-masters/", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not read the event id. Aborting.");
+
+            Cache.PutPage(ListPage("12345", 1), "Dorotheum/lots.json");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { "101" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+        }
     }
 }

@@ -25,7 +25,12 @@ namespace CalleNix.Sites.Dorotheum
 		{
 			this.event_url = crawlParam.Url;
 			DorotheumEvent _event = new DorotheumEvent();
+			_event.MaxLotsCount = MaxLotsCount;
 			_event.InternalInit(crawlParam);
+			foreach (ParseExeption err in _event.Errors)
+				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+			if (_event.Status == ParseStatus.Error)
+				return;
 
 			var _lots = new List<DorotheumResultsLot>();
 			foreach (var item in _event.Lots)

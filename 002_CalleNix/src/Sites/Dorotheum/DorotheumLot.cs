@@ -104,12 +104,12 @@ namespace CalleNix.Sites.Dorotheum
             var image_status = false;
             var img_el = docLot.DocumentNode.SelectSingleNode("//div[@id='lotDetailMainImage']/img");
             var a_img_el = docLot.DocumentNode.SelectSingleNode("//a[text()='fullsize picture']");
-            // Without a "fullsize picture" link, the inline image is used. Its src is treated as
-            // host-relative and prefixed with this page's scheme and host.
+            // Without a "fullsize picture" link, the inline image, if any, is used. Its src is
+            // treated as host-relative and prefixed with this page's scheme and host.
             if (a_img_el == null)
             {
                 Uri img_url;
-                if (Uri.TryCreate(URL.Scheme + "://" + URL.Host + img_el.Attributes["src"].Value, UriKind.Absolute, out img_url))
+                if (img_el != null && Uri.TryCreate(URL.Scheme + "://" + URL.Host + img_el.Attributes["src"].Value, UriKind.Absolute, out img_url))
                 {
                     Image = img_url.ToString();
                     image_status = true;
