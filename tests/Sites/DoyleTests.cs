@@ -98,5 +98,39 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, parser.Status);
             Assert.Equal("Couldn't get total_el. Aborting.", parser.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void A_lot_number_followed_by_words_and_a_title_on_the_last_line_are_read()
+        {
+            const string lot = "https://doyle.com/auctions/19001/catalogue/14-ana-moetu-tide-study";
+            Cache.Put(lot, "<p class='lot-details-p'>Lot 14 Property of a Lady<br>Ana Moetu<br>Tide Study</p>");
+            var parser = (ILotDetails)Run(lot, CrawlType.Details);
+            Assert.Equal("14", parser.LotNum);
+            Assert.Equal("Ana Moetu", parser.Artist.FullSourceName);
+            Assert.Equal("Tide Study", parser.Name);
+        }
+
+        [Fact]
+        public void A_page_without_lot_rows_and_a_results_event_whose_sale_fails_are_reported()
+        {
+            const string sale = "https://doyle.com/auctions/19004/catalogue";
+            Cache.Put(sale, "<div class='view-header'>Displaying Results 1 - 2 of 2</div>");
+            Cache.Put(sale + "?page=0", "<div class='view-header'>Displaying Results 1 - 2 of 2</div>");
+            var parser = Run(sale, CrawlType.Details);
+            Assert.Empty(((IEvent)parser).Lots);
+            Assert.Contains(parser.Errors, e => e.UserMessage == "n_lots (0) != total_lots (2)");
+
+            Cache.Put("https://doyle.com/auctions/19003/catalogue", "<html></html>");
+            parser = Run("https://doyle.com/auctions/19003/catalogue", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, parser.Status);
+            Assert.Contains(parser.Errors, e => e.UserMessage == "Couldn't get total_el. Aborting.");
+
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { "12" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+        }
     }
 }

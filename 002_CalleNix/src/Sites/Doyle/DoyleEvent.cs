@@ -98,6 +98,9 @@ namespace CalleNix.Sites.Doyle
                 doc.LoadHtml(html);
 
                 HtmlNodeCollection lot_rows_el = doc.DocumentNode.SelectNodes("//div[@class='lot-row row']/article");
+                // A page without lot rows adds none; the count check below reports the shortfall.
+                if (lot_rows_el == null)
+                    continue;
                 for (int i = 0; i < lot_rows_el.Count(); ++i) // loop on each lot in a page
                 {
                     #region lot in page

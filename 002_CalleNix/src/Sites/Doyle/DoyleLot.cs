@@ -104,7 +104,7 @@ namespace CalleNix.Sites.Doyle
 				// an Error and no other field is read.
 				if (LotNum == null)
 				{
-					Match mat = Regex.Match(line, @"Lot\s+(?<lot_n>[^]s]+)");
+					Match mat = Regex.Match(line, @"Lot\s+(?<lot_n>[^\s]+)");
 					if (!mat.Success)
 					{
 						SetStatus(new ParseExeption(ExeptionLevel.Error, "Couldn't parse LotNum. Aborting"));

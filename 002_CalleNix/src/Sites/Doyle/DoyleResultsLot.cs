@@ -24,7 +24,12 @@ namespace CalleNix.Sites.Doyle
             this.Url = crawlParam.Url;
 
             DoyleEvent event_parser = new DoyleEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_parser.Status == ParseStatus.Error)
+                return;
 
             List<DoyleResultsLot> lots = new List<DoyleResultsLot>();
             foreach (DoyleLot event_lot in event_parser.Lots)
