@@ -84,5 +84,23 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "could not get pages_info_td.");
         }
+
+        [Fact]
+        public void Results_event_keeps_the_listing_errors_and_passes_on_the_lot_limit()
+        {
+            const string url = Host + "/pre71.php?period=19";
+            Cache.Put(url, "<html><body><table><tr><td>No lots</td></tr></table></body></html>");
+            var ev = Run(url, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "could not get pages_info_td.");
+
+            PutSale();
+            Assert.Contains(Run(Sale, CrawlType.Results).Errors, e => e.UserMessage == "n_lots is diffenent than total_lots.");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { "2051" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+        }
     }
 }

@@ -23,8 +23,13 @@ namespace CalleNix.Sites.Poly
             Url = crawlParam.Url;
 
             var event_doc = new PolyEvent();
-            // Only the inner parser's Lots are read here.
+            event_doc.MaxLotsCount = MaxLotsCount;
+            // The inner parser's errors are copied, and an Error ends this parse.
             event_doc.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_doc.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_doc.Status == ParseStatus.Error)
+                return;
             var _lots = new List<PolyResultsLot>();
             foreach (var item in event_doc.Lots)
             {
