@@ -105,5 +105,18 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, lot.Status);
             Assert.Contains(lot.Errors, e => e.UserMessage == "could not get lot_num_el.");
         }
+
+        [Fact]
+        public void Results_event_keeps_the_listing_errors()
+        {
+            var ev = Run("https://www.skinnerinc.com/auctions/auction.php", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "could not get auction_id.");
+
+            const string sale = "https://www.skinnerinc.com/auctions/2719";
+            Cache.Put(Listing(sale, "2719", 0), Item(1) + Item(2) + "<a class=\"next\"></a>");
+            Cache.Put(Listing(sale, "2719", 1), Item(2) + Item(3));
+            Assert.Contains(Run(sale, CrawlType.Results).Errors, e => e.UserMessage == "Multiple lot_num, Ignoring reoccurrence.");
+        }
     }
 }
