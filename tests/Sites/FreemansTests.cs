@@ -86,5 +86,22 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "Expecting number of Lots to be 3 But found 1. Aborting.");
         }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error_and_passes_on_the_lot_limit()
+        {
+            Cache.Put(Host + "/auction-catalog/5013", "<h3 class=\"filter-result\"><strong>3</strong></h3>");
+            Cache.Put(Host + "/asp/searchresults.asp?pg=1&ps=3&sale_no=5013&st=D", "<div class=\"lot-container\"><div></div></div>");
+            var ev = Run(Host + "/auction-catalog/5013", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Expecting number of Lots to be 3 But found 1. Aborting.");
+
+            RunSale(Lot12, CrawlType.Details);
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = CalleNixFactory.CreateObject(crawl);
+            ((IEvent)limited).MaxLotsCount = 1;
+            limited.Init(crawl);
+            Assert.Equal(new[] { Lot12 }, ((IEvent)limited).Lots.Select(l => l.URL.ToString()));
+        }
     }
 }

@@ -24,9 +24,13 @@ namespace CalleNix.Sites.Freemans
             Url = crawlParam.Url;
 
             FreemansEvent ev = new FreemansEvent();
-            // The inner event's statuses are not carried over, and Success is set afterwards
-            // regardless.
+            ev.MaxLotsCount = MaxLotsCount;
+            // The inner event's errors are carried over, and an Error ends this parse.
             ev.InternalInit(crawlParam);
+            foreach (ParseExeption err in ev.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (ev.Status == ParseStatus.Error)
+                return;
 
             var event_lots = new List<FreemansResultsLot>();
             foreach (var li in ev.Lots)
