@@ -80,5 +80,24 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, lot.Status);
             Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to retrieve LotNum.");
         }
+
+        [Fact]
+        public void A_description_of_one_line_is_reported_and_the_lot_kept()
+        {
+            Cache.Put(Host + "/en/lot-4100-15", "<html><body><p class=\"product-features__number\">Lot 15</p>"
+                + "<div class=\"product-visuals__description\"><p>Mara Quell (1890-1960)</p></div></body></html>");
+            var lot = Run(Host + "/en/lot-4100-15", CrawlType.Details);
+            Assert.Equal("15", ((ILot)lot).LotNum);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to retrieve Lot details.");
+        }
+
+        [Fact]
+        public void Results_event_reports_the_sale_error()
+        {
+            Cache.Put(Host + "/en/sale-4101", "<html><head><link rel=\"shortlink\" href=\"/en/sale-4101\"></head></html>");
+            var ev = Run(Host + "/en/sale-4101", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Couldn't get nid. Aborting.");
+        }
     }
 }

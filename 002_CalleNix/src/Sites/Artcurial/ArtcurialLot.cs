@@ -86,9 +86,10 @@ namespace CalleNix.Sites.Artcurial
             if (node_lot_des_p != null)
                 div = node_lot_des_p;
 
-            if (div != null)
+            // A block of fewer than two lines (artist and title) counts as missing.
+            List<String> list = div != null ? ParserHelper.get_description_list(div) : null;
+            if (list != null && list.Count >= 2)
             {
-			    List<String> list = ParserHelper.get_description_list(div);
                 int i = 0;
                 // Artist Name
                 this.Artist = new Artists(Regex.Replace(list[i], @"[\W]*(.*[^\s])\s*$", "$1"));

@@ -29,8 +29,13 @@ namespace CalleNix.Sites.Artcurial
                         
             var original_event = new ArtcurialEvent();
             // Parses the whole sale first. Each result lot keeps only its URL, so its own
-            // InternalInit reads the lot page.
+            // InternalInit reads the lot page. The sale's errors are copied, and an Error ends
+            // this parse.
             original_event.InternalInit(crawlParam);
+            foreach (ParseExeption err in original_event.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (original_event.Status == ParseStatus.Error)
+                return;
 
             var lots_list = new List<ArtcurialResultsLot>();
             foreach (var l in original_event.Lots)
