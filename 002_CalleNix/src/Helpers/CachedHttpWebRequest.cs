@@ -348,6 +348,27 @@ namespace CalleNix.Helpers
                 }
             }
         
+            foreach (string h in req.Headers)
+            {
+                string hv = req.Headers[h];
+                switch (h)
+                {
+                    case "User-Agent": break;
+                    case "Referer": cacheReq.Referer = hv; break;
+                    case "Content-Type": cacheReq.ContentType = hv; break;
+                    case "Accept": cacheReq.Accept = hv; break;
+                    // Connection is restricted for Headers.Add. The internal ChangeInternal is
+                    // called by reflection, and it always sets keep-alive whatever hv holds.
+                    case "Connection": cacheReq.Headers.GetType().InvokeMember("ChangeInternal",
+               BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod,
+               Type.DefaultBinder, cacheReq.Headers, new object[] { "Connection", "keep-alive" }); break;  // keep-alive, Close
+
+                    default:
+                        cacheReq.Headers.Add(h, hv);
+                        break;
+                }
+            }
+
             // A non-null body, even an empty one, makes the fetch a POST. Content-Type falls back
             // to req's, which HttpRequest.PostData sets.
             if (post_data != null)
@@ -370,27 +391,6 @@ namespace CalleNix.Helpers
             }
 
 
-            foreach (string h in req.Headers)
-            {
-                string hv = req.Headers[h];
-                switch (h)
-                {
-                    case "User-Agent": break;
-                    case "Referer": cacheReq.Referer = hv; break;
-                    case "Content-Type": cacheReq.ContentType = hv; break;
-                    case "Accept": cacheReq.Accept = hv; break;
-                    // Connection is restricted for Headers.Add. The internal ChangeInternal is
-                    // called by reflection, and it always sets keep-alive whatever hv holds.
-                    case "Connection": cacheReq.Headers.GetType().InvokeMember("ChangeInternal",
-               BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod,
-               Type.DefaultBinder, cacheReq.Headers, new object[] { "Connection", "keep-alive" }); break;  // keep-alive, Close
-
-                    default:
-                        cacheReq.Headers.Add(h, hv);
-                        break;
-                }
-            }
-
             HttpWebResponse webResponse = null;
             try
             {
@@ -406,6 +406,7 @@ namespace CalleNix.Helpers
                     throw we;
                 }
                 HttpStatusCode hsc = webResponse.StatusCode;
+                webResponse.Close();
 
                 string status_str = null;
                 switch (hsc)

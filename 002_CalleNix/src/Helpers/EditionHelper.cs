@@ -272,7 +272,7 @@ namespace CalleNix.Helpers
             }
 
             //Case II
-            re = $@"(/s?<res>{x_of_y_re})";
+            re = $@"(?<res>{x_of_y_re})";
             mat = My_Regex_Match(description, re);
 
             if (mat.Success)
@@ -280,9 +280,8 @@ namespace CalleNix.Helpers
 
                 if (!MediumHelper.is_measure_line(description, true))
                 {
-                    short _x = short.Parse(mat.Groups["_x"].Value);
-                    short _y = short.Parse(mat.Groups["_y"].Value);
-                    if (!(_x > _y))
+                    short _x, _y;
+                    if (short.TryParse(mat.Groups["_x"].Value, out _x) && short.TryParse(mat.Groups["_y"].Value, out _y) && !(_x > _y))
                     {
                         string res = mat.Groups["res"].Value;
                         return res;

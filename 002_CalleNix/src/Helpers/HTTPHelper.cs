@@ -15,7 +15,7 @@ namespace CalleNix.Helpers
         public const SecurityProtocolType Tls12 = SecurityProtocolType.Tls12;
         static HTTPHelper()
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3| SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
         }
 
         public static HttpResponse GetString(HttpRequest req)
@@ -220,8 +220,7 @@ namespace CalleNix.Helpers
             HWR.KeepAlive = true;
             HWR.ContentType = "application/json; charset=UTF-8";
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] post_data = encoding.GetBytes(post_data_str);
+            byte[] post_data = Encoding.UTF8.GetBytes(post_data_str);
 
             bool is_cached_request = (HWR.GetType() == typeof(CachedHttpWebRequest));
             if (is_cached_request)
@@ -247,7 +246,6 @@ namespace CalleNix.Helpers
                 HWR.ContentLength = post_data.Length;
 
                 Stream requestStream = HWR.GetRequestStream();
-                requestStream = HWR.GetRequestStream();
                 requestStream.Write(post_data, 0, post_data.Length);
                 requestStream.Close();
             }

@@ -388,7 +388,7 @@ namespace CalleNix.Helpers
 				}
 				if (translated_word == null)
 				{
-					ret_line += set_of_three_words;
+					ret_line += words[i];
 				}
 				else
 				{

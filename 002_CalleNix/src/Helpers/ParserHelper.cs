@@ -139,7 +139,7 @@ namespace CalleNix.Helpers
                 el = el.NextSibling;
                 if (ve) break;
             }
-            return str.Trim();
+            return str == null ? null : str.Trim();
         }
 
 
@@ -187,7 +187,7 @@ namespace CalleNix.Helpers
                     break;
                 }
             }
-            return str.Trim();
+            return str == null ? null : str.Trim();
         }
         #endregion
         public static Match match_living_years(string artist_city_and_living_years)
@@ -253,7 +253,7 @@ namespace CalleNix.Helpers
                 @"(?<cur1>[^\d]+)" +
                 @"(?<price1>[\d,]+)" +
                 @"(?<dash>\s*\-\s*)" +
-                @"(?<cur2>[^\d]+)" +
+                @"(?<cur2>[^\d]*)" +
                 @"(?<price2>[\d,]*)$");
             if (estimate_m.Success)
             {
@@ -262,7 +262,7 @@ namespace CalleNix.Helpers
                 estimate = estimate_m.Groups["price1"].Value + estimate_m.Groups["dash"].Value + estimate_m.Groups["price2"].Value;
                 var cur1 = estimate_m.Groups["cur1"].Value;
                 var cur2 = estimate_m.Groups["cur2"].Value;
-                currency = cur2;
+                currency = cur2 == "" ? cur1 : cur2;
                 // Any textual difference between the two currency parts, spaces included, sets a
                 // warning status on pb.
                 if (currency != null && currency != cur1)

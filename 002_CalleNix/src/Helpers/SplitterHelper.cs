@@ -21,7 +21,7 @@ namespace CalleNix.Helpers
             if (delimiters == null || delimiters.Length == 0)
                 delimiters = new string[] { ", ", ";" };
 
-            desc_lines = _resplit_desc_lines(desc_lines, new string[] { @"(?<=\w{3})\. " });
+            desc_lines = desc_lines.SelectMany(line => Regex.Split(line, @"(?<=\w{3})\. ")).ToArray();
             // Each line is split on the literal delimiter strings, empty pieces are dropped and
             // the rest trimmed, so "oak, pine;ash" gives "oak", "pine" and "ash".
             return desc_lines.SelectMany(line => line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries)).Select(s => s.Trim()).ToArray();
@@ -170,7 +170,7 @@ namespace CalleNix.Helpers
             // Keys are used as regex patterns, so any pattern found anywhere in str counts as a
             // match.
             foreach (string s in ht.Keys)
-                if (Regex.IsMatch(str, s))
+                if (Regex.IsMatch(str, s, RegexOptions.IgnoreCase))
                     return true;
             return false;
         }
