@@ -37,11 +37,15 @@ namespace CalleNix.Sites.Huachen
 			Url = crawlParam.Url;
 
 			var heuhan_details_event = new HuachenEvent();
-			// Errors recorded on the inner event stay on it, and this parser still reports
-			// Success.
+			// The inner event's warnings and errors are copied into this status; an Error status
+			// there ends this parse with no lots.
+			heuhan_details_event.MaxLotsCount = MaxLotsCount;
 			heuhan_details_event.InternalInit(crawlParam);
+			foreach (ParseExeption err in heuhan_details_event.Errors)
+				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+			if (heuhan_details_event.Status == ParseStatus.Error)
+				return;
 			var lots_list = new List<HuachenResultsLot>();
-			// The inner event's MaxLotsCount is left at 0, so it reads every listing page.
 			foreach (var l in heuhan_details_event.Lots)
 				lots_list.Add(new HuachenResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
 			lots = lots_list;

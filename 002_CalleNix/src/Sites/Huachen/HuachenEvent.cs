@@ -40,8 +40,8 @@ namespace CalleNix.Sites.Huachen
 			var lot_list = new List<HuachenLot>();
 
 			var processed_all = false;
-			// Pages are fetched in order until the last pageNum anchor no longer says "Next" or
-			// MaxLotsCount is reached.
+			// Pages are fetched in order until there is no pageNum anchor, the last one no longer
+			// says "Next", or MaxLotsCount is reached.
 			for (int page_num = 1; !processed_all; ++page_num)
 			{
 				var url = get_url_for_page_number(Url, page_num);
@@ -96,7 +96,7 @@ namespace CalleNix.Sites.Huachen
 
 				// check if need to continue processing Pages...
 				var next_page_anchor = doc.DocumentNode.SelectSingleNode("//ul[@class='pageNum']/a[last()]");
-				if (!next_page_anchor.InnerText.Contains("Next"))
+				if (next_page_anchor == null || !next_page_anchor.InnerText.Contains("Next"))
 				{
 					processed_all = true;
 				}
