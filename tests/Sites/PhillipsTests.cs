@@ -73,6 +73,19 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void A_lot_with_null_maker_medium_dimensions_and_sigEdtMan_gives_null_fields()
+        {
+            const string url = "https://www.phillips.com/detail/ivo-brandt/HK000118/5";
+            Cache.Put(url, "ReactDOM.render(React.createElement(PhillipsReact.LotPage, {\"auction\":{\"lots\":[{\"lotNumberFull\":\"5\",\"detailLink\":\"" + url + "\",\"description\":\"Dune\",\"maker\":null,\"medium\":null,\"dimensions\":null,\"sigEdtMan\":null,\"currencySign\":\"HK$\",\"lowEstimate\":null,\"hammerPlusBP\":0,\"imagePath\":\"https://img.test/5.jpg\"}]}}), document.getElementById(\"react_lot\"));");
+            var lot = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, lot.Status);
+            Assert.Null(((ILotDetails)lot).Medium);
+            Assert.Null(((ILotDetails)lot).Measure);
+            Assert.Null(((ILotDetails)lot).Edition);
+            Assert.Null(((ILotDetails)lot).Artist.FullSourceName);
+        }
+
+        [Fact]
         public void A_lot_page_without_the_maker_list_warns_and_one_without_the_lot_throws()
         {
             const string page = "ReactDOM.render(React.createElement(PhillipsReact.LotPage, {\"auction\":{\"lots\":[{\"lotNumberFull\":\"3\",\"detailLink\":\"https://www.phillips.com/detail/ivo-brandt/HK000118/3\",\"description\":\"Dune\",\"maker\":\"Ivo Brandt\",\"sigEdtMan\":\"\",\"currencySign\":\"HK$\",\"lowEstimate\":null,\"hammerPlusBP\":0,\"imagePath\":\"https://img.test/3.jpg\"}]}}), document.getElementById(\"react_lot\"));";

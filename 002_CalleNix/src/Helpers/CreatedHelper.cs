@@ -46,7 +46,7 @@ namespace CalleNix.Helpers
 
             string title = lot.Name;
             string artist = null;
-            if (lot.Artist != null)
+            if (lot.Artist != null && lot.Artist.FullSourceName != null)
             {
                 // An artist given only as 'Workshop of' or 'studio of' carries no name or dates,
                 // so it counts as no artist.

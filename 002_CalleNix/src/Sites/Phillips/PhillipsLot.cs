@@ -168,7 +168,7 @@ namespace CalleNix.Sites.Phillips
             // True when "signed" appears as a whole word, in any case, in either field; a null
             // field joins as empty.
             Signed = Regex.IsMatch(sigEdtMan + "\n" + (string)json_lot["artistInscription"], @"\bsigned\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            Edition = EditionHelper._get_Edition(this, sigEdtMan);
+            Edition = EditionHelper._get_Edition(this, sigEdtMan ?? "");
             Condition = ((string)json_lot["condition"]).HtmlToText();
             Provenance = ((string)json_lot["provenance"]).HtmlToText();
             ExhibitionHistory = ((string)json_lot["exhibited"]).HtmlToText();
@@ -176,13 +176,13 @@ namespace CalleNix.Sites.Phillips
         }
 
         /// <summary>
-        /// Returns null only when the key is absent; otherwise the value is trimmed and converted
-        /// from HTML to text.
+        /// Returns null when the key is absent or holds a JSON null; otherwise the value is trimmed
+        /// and converted from HTML to text.
         /// </summary>
         private static string get_json_str_if_exist(JToken json_lot, string field_name)
         {
             JToken token = json_lot[field_name];
-            if (token == null)
+            if (token == null || token.Type == JTokenType.Null)
             {
                 return null;
             }

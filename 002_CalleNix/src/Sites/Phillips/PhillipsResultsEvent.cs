@@ -24,6 +24,10 @@ namespace CalleNix.Sites.Phillips
             Url = crawlParam.Url;
             PhillipsEvent ev = new PhillipsEvent();
             ev.InternalInit(crawlParam);
+            foreach (ParseExeption err in ev.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (ev.Status == ParseStatus.Error)
+                return;
 
             List<PhillipsResultsLot> list = new List<PhillipsResultsLot>();
             foreach(ILot l in ev.Lots)
@@ -38,7 +42,8 @@ namespace CalleNix.Sites.Phillips
         {
             get
             {
-                // lots is set only by InternalInit; Lots and HasLots throw before it has run.
+                // lots is set only by InternalInit, and not when the inner event ends in Error;
+                // Lots and HasLots throw until it is set.
                 return lots.Cast<ILot>();
             }
         }
