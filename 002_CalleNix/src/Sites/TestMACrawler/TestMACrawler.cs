@@ -24,6 +24,7 @@ namespace CalleNix.Sites.TestMACrawler
 
 		internal TestMACrawler()
 		{
+			Lots = new List<ILot>();
 		}
 
 		public Uri Url
@@ -177,14 +178,14 @@ namespace CalleNix.Sites.TestMACrawler
 			// once.
 			HtmlNodeCollection hrefs_past_ones = html_doc_past_ones.DocumentNode.SelectNodes("(//ul[@class='row pagination'])[1]/li/a[contains(@title,'go to page')]");
 
-			for (int hrefs_past_ones_en_0_it = 0; hrefs_past_ones_en_0_it < hrefs_past_ones.Count; ++hrefs_past_ones_en_0_it)
+			for (int hrefs_past_ones_en_0_it = 0; hrefs_past_ones_en_0_it < (hrefs_past_ones == null ? 1 : hrefs_past_ones.Count); ++hrefs_past_ones_en_0_it)
 			{
-				HtmlNode cur_hrefs_past_ones_node = hrefs_past_ones[hrefs_past_ones_en_0_it];
+				HtmlNode cur_hrefs_past_ones_node = hrefs_past_ones == null ? null : hrefs_past_ones[hrefs_past_ones_en_0_it];
 
 				// The page number comes from the title, e.g. "go to page 3" gives 3. Page 1 is the
-				// document already loaded, so only higher numbers are fetched. The fetched page is
-				// loaded into the same document.
-				int n = int.Parse(Regex.Match(cur_hrefs_past_ones_node.Attributes["title"].Value, @"go to page (?<pn>\d+)").Groups["pn"].Value);
+				// document already loaded, so only higher numbers are fetched; a listing with no pager
+				// list is read as page 1 alone. The fetched page is loaded into the same document.
+				int n = cur_hrefs_past_ones_node == null ? 1 : int.Parse(Regex.Match(cur_hrefs_past_ones_node.Attributes["title"].Value, @"go to page (?<pn>\d+)").Groups["pn"].Value);
 				if (n > 1)
 				{
 					url_past_ones = new Uri(cur_hrefs_past_ones_node.Attributes["href"].Value);
@@ -215,13 +216,13 @@ namespace CalleNix.Sites.TestMACrawler
 
 					HtmlNodeCollection auction_pager_pages = auction_doc.DocumentNode.SelectNodes("(//ul[@class='row pagination'])[1]/li/a[contains(@title,'go to page')]");
 
-					for (int hrefs_past_ones_en = 0; hrefs_past_ones_en < auction_pager_pages.Count; ++hrefs_past_ones_en)
+					for (int hrefs_past_ones_en = 0; hrefs_past_ones_en < (auction_pager_pages == null ? 1 : auction_pager_pages.Count); ++hrefs_past_ones_en)
 					{
-						HtmlNode cur_pager_page = auction_pager_pages[hrefs_past_ones_en];
+						HtmlNode cur_pager_page = auction_pager_pages == null ? null : auction_pager_pages[hrefs_past_ones_en];
 
-						int cur_page_number = int.Parse(Regex.Match(cur_pager_page.Attributes["title"].Value, @"go to page (?<pn>\d+)").Groups["pn"].Value);
+						int cur_page_number = cur_pager_page == null ? 1 : int.Parse(Regex.Match(cur_pager_page.Attributes["title"].Value, @"go to page (?<pn>\d+)").Groups["pn"].Value);
 						// Same pager rule as the listing: page 1 is the auction page already
-						// loaded.
+						// loaded, and an auction with no pager list is page 1 alone.
 						if (cur_page_number > 1)
 						{
 							lots_event_url = new Uri(cur_pager_page.Attributes["href"].Value);
