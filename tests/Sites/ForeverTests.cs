@@ -66,6 +66,42 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void An_empty_listing_gives_no_lots_and_the_results_event_keeps_its_warning()
+        {
+            const string empty = "https://www.forever-auction.com/auction/78";
+            Cache.Put(empty + "?auction_p=results", "<html><body><ul id=\"lot-wrapper-ul\"></ul></body></html>");
+            var ev = (IEvent)Run(empty, CrawlType.Details);
+            Assert.Empty(ev.Lots);
+            var res = Run(empty, CrawlType.Results);
+            Assert.Empty(((IEvent)res).Lots);
+            Assert.Contains(res.Errors, e => e.Level == ExeptionLevel.Warning && e.UserMessage == "No lot entries found in the listing.");
+        }
+
+        [Fact]
+        public void Results_event_stops_at_MaxLotsCount()
+        {
+            Cache.PutPage(Sale + "?auction_p=results", "Forever/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "701" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void A_label_with_no_text_after_it_is_read()
+        {
+            const string url = "https://www.forever-auction.com/auction/77/703";
+            Cache.Put(url, "<html><body><div class=\"title clearfix\"><p><strong>703</strong></p></div>"
+                + "<ul class=\"tabs\"><li><p><strong>Signature:</strong></p><p><strong>Date:</strong> 1960</p></li></ul></body></html>");
+            var parser = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, parser.Status);
+            var lot = (ILotDetails)parser;
+            Assert.True(lot.Signed);
+            Assert.Equal("1960", lot.Created);
+        }
+
+        [Fact]
         public void A_lot_page_without_a_lot_number_is_an_error()
         {
             const string url = "https://www.forever-auction.com/auction/77/799";

@@ -43,6 +43,12 @@ namespace CalleNix.Sites.Forever
 
                 var max_lots_count = 0;
                 var lots_lis = doc.DocumentNode.SelectNodes("//ul[@id='lot-wrapper-ul']/li");
+                // A listing without entries gives an empty lot list.
+                if (lots_lis == null)
+                {
+                    SetStatus(new ParseExeption(ExeptionLevel.Warning, "No lot entries found in the listing."));
+                    lots_lis = new HtmlNodeCollection(doc.DocumentNode);
+                }
                 foreach (var li in lots_lis)
                 {
 

@@ -156,10 +156,10 @@ namespace CalleNix.Sites.Forever
                         foreach (var lot_detail_name_el in other_details_col)
                         {
                             // Colons are trimmed from both ends, e.g. "Artist Name:" becomes
-                            // "Artist Name".
+                            // "Artist Name". A label with no text after it reads as empty.
                             var name_str = lot_detail_name_el.InnerText.Trim(':');
                             var value_el = lot_detail_name_el.SelectSingleNode("./following-sibling::text()");
-                            var value_str = value_el.InnerText.HtmlDecode().Trim();
+                            var value_str = value_el == null ? "" : value_el.InnerText.HtmlDecode().Trim();
 
                             switch (name_str)
                             {

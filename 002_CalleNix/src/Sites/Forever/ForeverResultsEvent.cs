@@ -18,15 +18,20 @@ namespace CalleNix.Sites.Forever
         #region ILot Members
 
         /// <summary>
-        /// Parses the sale with ForeverEvent and keeps only the URL, lot number, sold price and
-        /// currency of each lot. Lots built this way are flagged, so their own InternalInit does
+        /// Parses the sale with ForeverEvent (up to MaxLotsCount lots, its messages copied here)
+        /// and keeps only the URL, lot number, sold price and currency of each lot. Lots built this way are flagged, so their own InternalInit does
         /// not reload the lot page.
         /// </summary>
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
             var pae = new ForeverEvent();
+            pae.MaxLotsCount = MaxLotsCount;
             pae.InternalInit(crawlParam);
+            foreach (ParseExeption err in pae.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (pae.Status == ParseStatus.Error)
+                return;
             var relots = new List<ForeverResultsLot>();
             foreach (var lot in pae.Lots)
                 relots.Add(new ForeverResultsLot(lot.URL, lot.LotNum, lot.Realized, lot.Currency));
