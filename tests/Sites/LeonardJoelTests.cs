@@ -74,9 +74,45 @@ namespace Tests.Sites
         {
             const string url = Host + "/asp/searchresults.asp?sale_no=101";
             Cache.Put(url + "&pg=1", "<html><body><article class=\"lot\"></article></body></html>");
-            var ev = Run(url, CrawlType.Details);
-            Assert.Equal(ParseStatus.Error, ev.Status);
-            Assert.Contains(ev.Errors, e => e.UserMessage == "Total Number of Pages Not Found. Aborting.");
+            foreach (var type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(url, type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "Total Number of Pages Not Found. Aborting.");
+            }
+        }
+
+        [Fact]
+        public void An_empty_last_page_keeps_the_lots_before_it()
+        {
+            const string url = Host + "/asp/searchresults.asp?sale_no=102";
+            Cache.PutPage(url + "&pg=1", "LeonardJoel/event1.html");
+            Cache.Put(url + "&pg=2", "<html><body><p>No lots</p></body></html>");
+            var ev = (IEvent)Run(url, CrawlType.Details);
+            Assert.Equal(new[] { Lot, Host + "/asp/fullCatalogue.asp?salelot=100-2A" }, ev.Lots.Select(l => l.URL.ToString()));
+        }
+
+        [Fact]
+        public void Results_event_stops_at_MaxLotsCount()
+        {
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Theory]
+        [InlineData("PROVENANCE:")]
+        [InlineData("EXHIBITIONS:")]
+        public void A_section_header_on_the_last_line_is_read(string header)
+        {
+            const string url = Host + "/asp/fullCatalogue.asp?salelot=100-4";
+            Cache.Put(url, "<html><body><span class=\"lot-no\">Lot 4</span><div class=\"details\"><p>Tom Arden<br>Bay<br>" + header + "</p></div></body></html>");
+            var parser = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, parser.Status);
+            Assert.Equal("Bay", ((ILotDetails)parser).Name);
         }
     }
 }

@@ -87,6 +87,12 @@ namespace CalleNix.Sites.LeonardJoel
                 pageDoc.LoadHtml(page_html);
 
                 HtmlNodeCollection lot_els = pageDoc.DocumentNode.SelectNodes("//article[@class='lot']");
+                // A page without lots is skipped; the lots already gathered are kept.
+                if (lot_els == null)
+                {
+                    SetStatus(new ParseExeption(ExeptionLevel.Warning, "could not get lot elements on page " + pageIdx + "."));
+                    continue;
+                }
 
                 foreach (HtmlNode lot_el in lot_els)
                 {

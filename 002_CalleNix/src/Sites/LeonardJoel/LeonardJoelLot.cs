@@ -231,15 +231,18 @@ namespace CalleNix.Sites.LeonardJoel
                 if (Regex.IsMatch(line, @"PROVENANCE:", RegexOptions.IgnoreCase))
                 {
                     // The header line itself is dropped and the next line starts the section.
-                    // Unclassified lines after it are appended with newlines.
-                    Provenance = lines[++i];
+                    // Unclassified lines after it are appended with newlines. A header on the last
+                    // line leaves the field unset.
+                    if (i + 1 < lines.Length)
+                        Provenance = lines[++i];
                     current_header = "Provenance";
                     continue;
                 }
 
                 if (Regex.IsMatch(line, @"EXHIBITIONS:", RegexOptions.IgnoreCase))
                 {
-                    ExhibitionHistory = lines[++i];
+                    if (i + 1 < lines.Length)
+                        ExhibitionHistory = lines[++i];
                     current_header = "ExhibitionHistory";
                     continue;
                 }

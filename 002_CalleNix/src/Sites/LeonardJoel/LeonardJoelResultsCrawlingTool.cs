@@ -22,9 +22,13 @@ namespace CalleNix.Sites.LeonardJoel
             Url = crawlParam.Url;
             LeonardJoelEvent event_crawler = new LeonardJoelEvent();
             {
-                // The inner crawl's status and errors are not copied, and this event always
-                // reports Success.
+                // The inner crawl's errors are copied, and its Error status ends this event.
+                event_crawler.MaxLotsCount = MaxLotsCount;
                 event_crawler.InternalInit(crawlParam);
+                foreach (ParseExeption err in event_crawler.Errors)
+                    SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+                if (event_crawler.Status == ParseStatus.Error)
+                    return;
                 {
                     var lots_ = new List<LeonardJoelResultsLot>();
                     // The cast throws InvalidCastException if the inner event yields any other
