@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
@@ -68,6 +69,49 @@ namespace Tests.Sites
             Assert.Equal("1", lot.LotNum);
             Assert.Equal("1,200", lot.Realized);
             Assert.Equal("$", lot.Currency);
+        }
+
+        [Fact]
+        public void A_later_page_without_its_catalogue_keeps_the_lots_before_it()
+        {
+            const string sale = "https://www.lesliehindman.com/asp/searchresults.asp?sale=703";
+            Cache.Put(LesliehindmanEvent.update_url_for_max_lots_per_page(new Uri(sale)).AbsoluteUri,
+                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages", "Lesliehindman/sale1.html")).Replace("?sale=701&amp;pg=2", "?sale=703&amp;pg=2"));
+            Cache.Put(sale + "&pg=2", "<html><body><p>Sale 703</p></body></html>");
+            var ev = (IEvent)Cache.Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
+            Assert.Equal(new[] { "1", "2" }, ev.Lots.Select(l => l.LotNum).ToArray());
+        }
+
+        [Fact]
+        public void Results_event_keeps_the_event_errors_and_MaxLotsCount()
+        {
+            const string sale = "https://www.lesliehindman.com/asp/search.asp?sale=702";
+            Cache.Put(LesliehindmanEvent.update_url_for_max_lots_per_page(new Uri(sale)).AbsoluteUri, "<div>Sale 702</div>");
+            var failed = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, failed.Status);
+            Assert.Contains(failed.Errors, e => e.UserMessage == "Could not retrieve catalogue_lots element.");
+
+            Run(Sale, CrawlType.Results);
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum).ToArray());
+        }
+
+        [Theory]
+        [InlineData("<b>KESTEL</b> Mara (1901-1980)<br><i>Harbour at Dusk</i>", "Harbour at Dusk", null, null)]
+        [InlineData("<b>Harbour at Dusk, 1955</b><br>oil on canvas<br>unsigned<br>Estimate $1,000-2,000", "Harbour at Dusk", "1955", false)]
+        public void The_title_and_date_follow_the_layout(string info, string name, string created, bool? signed)
+        {
+            const string lot = "https://www.lesliehindman.com/asp/fullcatalogue.asp?salelot=701-5&refno=1005";
+            Cache.Put(lot, "<div class=\"container\"><table><tr><td><p>Lot 5</p><p>" + info + "</p></td></tr></table></div>");
+            var l = (ILotDetails)Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)l).Status);
+            Assert.Equal(name, l.Name);
+            Assert.Equal(created, l.Created);
+            if (signed != null) Assert.Equal(signed, l.Signed);
         }
 
         [Fact]

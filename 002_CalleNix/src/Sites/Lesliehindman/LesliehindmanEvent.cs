@@ -73,7 +73,14 @@ namespace CalleNix.Sites.Lesliehindman
                     }
                     var sub_page = new HtmlDocument();
                     sub_page.LoadHtml(sub_event_page);
-                    var lot_divs = get_lot_div_col(get_catalogue_lots_el(sub_page));
+                    var sub_catalogue_lots_el = get_catalogue_lots_el(sub_page);
+                    var lot_divs = sub_catalogue_lots_el == null ? null : get_lot_div_col(sub_catalogue_lots_el);
+                    // A page without lot boxes adds no lots; the lots already collected are kept.
+                    if (lot_divs == null)
+                    {
+                        SetStatus(new ParseExeption(ExeptionLevel.Warning, "could not find: lot boxes on page " + current_page));
+                        lot_divs = new HtmlNodeCollection(sub_page.DocumentNode);
+                    }
                     foreach (var lot_div in lot_divs)
                     {
                         var lot_info_tr = get_lot_info_tr_el(lot_div);

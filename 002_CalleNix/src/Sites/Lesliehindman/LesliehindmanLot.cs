@@ -194,9 +194,10 @@ namespace CalleNix.Sites.Lesliehindman
                                     Name += " " + info_els_arr[i++].InnerText.HtmlDecode().Trim2();
                                 }
                             }
-                            else
+                            else if (Name == null && info_els_arr[i].Name == "i")
                             {
-                                i--;
+                                // After the artist's years, an italic node is the title.
+                                Name = info_els_arr[i++].InnerText.HtmlDecode().Trim2();
                             }
                         }
                         else
@@ -217,7 +218,7 @@ namespace CalleNix.Sites.Lesliehindman
                     }
 
                     //Extract Creation Date or Period
-                    var created_val = info_els_arr[i].InnerText.Trim2();
+                    var created_val = i < info_els_arr.Length ? info_els_arr[i].InnerText.Trim2() : "";
                     // A standalone four-digit number marks this element as the date. Otherwise the
                     // code tries to split a date off the end of Name.
                     if (RegexHelper.IsMatch(created_val, @"\b\d{4}\b"))
@@ -282,8 +283,9 @@ namespace CalleNix.Sites.Lesliehindman
                     // and medium checks.
                     var trim_chars = new[] { '.', ' ' };
                     desc_lines_arr = desc_lines_arr.Select(s => s.Trim(trim_chars)).ToArray();
-                    // A case-insensitive substring test. It yields true or false and never null.
-                    Signed = Array.Exists(desc_lines_arr, s => s.ToLower().Contains("signed"));
+                    // A case-insensitive whole-word test, so "unsigned" does not count. It yields
+                    // true or false and never null.
+                    Signed = Array.Exists(desc_lines_arr, s => Regex.IsMatch(s, @"\bsigned\b", RegexOptions.IgnoreCase));
                     string[] splits = SplitterHelper.resplit_desc_lines(desc_lines_arr, null);
                     Measure = MediumHelper.get_measure_from_description(desc_lines_arr, true);
                     Medium = MediumHelper.get_medium_from_description(splits, true, null).truncate_punctuation();

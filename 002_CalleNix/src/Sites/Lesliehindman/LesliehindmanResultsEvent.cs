@@ -9,8 +9,8 @@ using CalleNix.Interfaces;
 namespace CalleNix.Sites.Lesliehindman
 {
     /// <summary>
-    /// Results view of a sale. It runs the full LesliehindmanEvent parse and keeps only each lot's
-    /// URL, number, hammer price and currency. The lots are built through the event constructor, so
+    /// Results view of a sale. It runs the full LesliehindmanEvent parse (up to MaxLotsCount lots,
+    /// its messages copied here) and keeps only each lot's URL, number, hammer price and currency. The lots are built through the event constructor, so
     /// their own init makes no request.
     /// </summary>
     public class LesliehindmanResultsEvent : ParserBase, IEvent
@@ -25,7 +25,12 @@ namespace CalleNix.Sites.Lesliehindman
             Url = crawlParam.Url;
 
             var evt = new LesliehindmanEvent();
+            evt.MaxLotsCount = MaxLotsCount;
             evt.InternalInit(crawlParam);
+            foreach (ParseExeption err in evt.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (evt.Status == ParseStatus.Error)
+                return;
 
             var _lots = new List<LesliehindmanResultsLot>();
             foreach (var lot in evt.Lots)
