@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using CalleNix;
 using CalleNix.Interfaces;
@@ -83,6 +84,67 @@ namespace Tests.Sites
                 + "<a class='item-title' href='https://fineart.ha.com/itm/prints/blue-dune/a/5002-7.s'>Blue Dune</a></li></ul>", LoginForm);
             var ev = (IEvent)Run(sale, CrawlType.Details);
             Assert.Equal("7", ev.Lots.Single().LotNum);
+        }
+
+        static IEvent RunWithMax(string url, CrawlType type, int max)
+        {
+            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = max;
+            ((IParser)ev).Init(crawl);
+            return ev;
+        }
+
+        [Fact]
+        public void A_count_with_a_thousands_separator_reads_the_later_pages()
+        {
+            const string sale = "https://fineart.ha.com/c/search-results.zx?saleNo=5006";
+            Cache.Put(sale + "&erpp=50&No=0&searchView=list", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages", "Heritage/event.html")).Replace("51 Results", "1,000 Results"));
+            Cache.PutPage(sale + "&erpp=50&No=50&searchView=list", "Heritage/event_page2.html");
+            Assert.Equal(new[] { "12", "13A", "60" }, RunWithMax(sale, CrawlType.Details, 3).Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void A_later_page_without_its_lot_list_keeps_the_lots_before_it()
+        {
+            const string sale = "https://fineart.ha.com/c/search-results.zx?saleNo=5005";
+            Cache.PutPage(sale + "&erpp=50&No=0&searchView=list", "Heritage/event.html");
+            Cache.Put(sale + "&erpp=50&No=50&searchView=list", Welcome);
+            var ev = Run(sale, CrawlType.Details);
+            Assert.Equal(new[] { "12", "13A" }, ((IEvent)ev).Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void Another_account_name_counts_as_signed_in()
+        {
+            const string sale = "https://fineart.ha.com/c/search-results.zx?saleNo=5007";
+            Cache.Put(sale + "&erpp=50&No=0&searchView=list", "<ul><li><span>Welcome, <span>Sam</span></span></li></ul><span class='number-archive-results'>1 Results</span>"
+                + "<ul class='auction-items'><li><div class='item-info'>Lot 8</div><a class='item-title' href='https://fineart.ha.com/itm/prints/red-dune/a/5007-8.s'>Red Dune</a></li></ul>");
+            Assert.Equal("8", ((IEvent)Run(sale, CrawlType.Details)).Lots.Single().LotNum);
+        }
+
+        [Fact]
+        public void Results_event_keeps_the_event_errors_and_MaxLotsCount()
+        {
+            Cache.Put("https://fineart.ha.com/c/search-results.zx?saleNo=5004&erpp=50&No=0&searchView=list", Welcome);
+            var parser = Run("https://fineart.ha.com/c/search-results.zx?saleNo=5004", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, parser.Status);
+            Assert.Contains(parser.Errors, e => e.UserMessage == "Failed to get total_lots element.");
+
+            PutSale();
+            Assert.Equal(new[] { "12" }, RunWithMax(Sale, CrawlType.Results, 1).Lots.Select(l => l.LotNum));
+        }
+
+        [Theory]
+        [InlineData("<p>No description</p>")]
+        [InlineData("<div class='description-block'>Mara Vellin<br>A Quiet Harbor<br>Condition Report:</div>")]
+        public void A_lot_without_a_description_or_with_a_last_label_is_read(string body)
+        {
+            const string lot = "https://fineart.ha.com/itm/paintings/a-quiet-harbor/a/5001-14.s";
+            Cache.Put(lot, Welcome + "<div class='item-carousel'><span>#14</span></div>" + body);
+            var parser = Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, parser.Status);
+            Assert.Equal("14", ((ILot)parser).LotNum);
         }
 
         [Fact]

@@ -79,9 +79,10 @@ namespace CalleNix.Sites.Heritage
                 string total_lots_text = span.InnerText.Trim();
                 if (total_lots_text != "")
                 {
-                    // The first run of digits is taken, e.g. "137 Results" gives 137.
-                    string total_results_number = RegexHelper.GetValue(@"(?<total_lots>\d+)(\s+Results)?", total_lots_text, "total_lots");
-                    total_lots = Convert.ToInt32(total_results_number);
+                    // The first number is taken, thousands separators included, e.g. "1,137
+                    // Results" gives 1137.
+                    string total_results_number = RegexHelper.GetValue(@"(?<total_lots>\d[\d,]*)(\s+Results)?", total_lots_text, "total_lots");
+                    total_lots = Convert.ToInt32(total_results_number?.Replace(",", ""));
                     if (total_lots < 1)
                     {
                         SetStatus(new ParseExeption(ExeptionLevel.Error, "Failed to get total_lots."));
@@ -99,8 +100,8 @@ namespace CalleNix.Sites.Heritage
                     total_lots_text = span.InnerText.Trim();
                     if (total_lots_text != "")
                     {
-                        string total_results_number = RegexHelper.GetValue(@"(?<total_lots>\d+)(\s+Results)?", total_lots_text, "total_lots");
-                        total_lots = Convert.ToInt32(total_results_number);
+                        string total_results_number = RegexHelper.GetValue(@"(?<total_lots>\d[\d,]*)(\s+Results)?", total_lots_text, "total_lots");
+                        total_lots = Convert.ToInt32(total_results_number?.Replace(",", ""));
                         if (total_lots < 1)
                         {
                             SetStatus(new ParseExeption(ExeptionLevel.Error, "Failed to get total_lots."));
@@ -149,6 +150,12 @@ namespace CalleNix.Sites.Heritage
                         curr_page = doc;
 
                     HtmlNodeCollection lots_li_ar = curr_page.DocumentNode.SelectNodes("//ul[@class='auction-items']/li");
+                    // A page without the lot list adds no lots; the lots already collected are kept.
+                    if (lots_li_ar == null)
+                    {
+                        SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get lots elements on page " + pageNum + "."));
+                        continue;
+                    }
                     foreach (HtmlNode li in lots_li_ar)
                     {
                         Uri lot_url = null;

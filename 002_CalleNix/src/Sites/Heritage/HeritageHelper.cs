@@ -60,9 +60,8 @@ namespace CalleNix.Sites.Heritage
 
 		public static bool Is_SignedIn(HtmlDocument event_doc)
 		{
-			// Sign-in counts as successful only when the welcome span holds this exact display
-			// name, so any other account name is never detected.
-			var signed_in_node = event_doc.DocumentNode.SelectSingleNode("//li/span[contains(text(),'Welcome')]/span[text()='Dana']");
+			// Signed in when the welcome span holds a display name, whatever the account's name.
+			var signed_in_node = event_doc.DocumentNode.SelectSingleNode("//li/span[contains(text(),'Welcome')]/span[normalize-space(text())!='']");
 			if (signed_in_node != null) return true;
 			return false;
 		}

@@ -189,7 +189,9 @@ namespace CalleNix.Sites.Heritage
             }
 
             var description_div = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'description-block')]");
-            string[] description_lines_ar = get_description_lines_ar(description_div);
+            if (description_div == null)
+                SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get description_div."));
+            string[] description_lines_ar = description_div == null ? new string[0] : get_description_lines_ar(description_div);
 
 #region Description Lines Extraction
             // Lines are taken in order as artist, then title, then the first medium line, then the
@@ -251,12 +253,14 @@ namespace CalleNix.Sites.Heritage
                 {
                     case "PROVENANCE:":
                         // A label's value is the next non-empty line; ++i consumes it so it is not
-                        // parsed again.
-                        Provenance = description_lines_ar[++i].Trim();
+                        // parsed again. A label on the last line has no value.
+                        if (i + 1 < description_lines_ar.Length)
+                            Provenance = description_lines_ar[++i].Trim();
                         continue;
                     case "Condition Report:":
                     case "Condition Report*:":
-                        Condition = description_lines_ar[++i].Trim();
+                        if (i + 1 < description_lines_ar.Length)
+                            Condition = description_lines_ar[++i].Trim();
                         continue;
 
                     case "LITERATURE:":

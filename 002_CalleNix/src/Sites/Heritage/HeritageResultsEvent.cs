@@ -10,7 +10,7 @@ namespace CalleNix.Sites.Heritage
 {
 	/// <summary>
 	/// Parses the listing with the details event and reduces each lot to URL, lot number, realized
-	/// and currency. Inner errors are not copied here.
+	/// and currency. The details event's messages are copied here, and its Error ends the crawl.
 	/// </summary>
 	public class HeritageResultsEvent : ParserBase, IEvent
 	{
@@ -22,7 +22,12 @@ namespace CalleNix.Sites.Heritage
 			Url = crawlParam.Url;
 
 			var heritage_details_event = new HeritageEvent();
+			heritage_details_event.MaxLotsCount = MaxLotsCount;
 			heritage_details_event.InternalInit(crawlParam);
+			foreach (ParseExeption err in heritage_details_event.Errors)
+				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+			if (heritage_details_event.Status == ParseStatus.Error)
+				return;
 			var lots_list = new List<HeritageResultsLot>();
 			foreach (var l in heritage_details_event.Lots)
 				lots_list.Add(new HeritageResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
