@@ -71,6 +71,50 @@ namespace Tests.Sites
             Assert.Equal("£", lot.Currency);
         }
 
+        [Theory]
+        [InlineData("557", "<div class=\"w-content\"><a href=\"/auctions/lot-details/?saleId=557&lotId=1\"></a><div class=\"w-body\"><p>Lot 1</p></div></div>", new[] { "1" })]
+        [InlineData("558", "<p>No lots</p>", new string[0])]
+        public void A_sale_without_pager_links_is_one_page(string sale_id, string items, string[] lot_nums)
+        {
+            string url = Host + "/sale-details/?saleId=" + sale_id;
+            Cache.Put(url, "<html><body>" + items + "</body></html>");
+            var ev = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ev.Status);
+            Assert.Equal(lot_nums, ((IEvent)ev).Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void Results_event_keeps_the_event_errors_and_MaxLotsCount()
+        {
+            const string url = Host + "/sale-details/?saleId=556";
+            Cache.Put(url, "<html><body><div class=\"w-content\"><a href=\"/auctions/lot-details/?saleId=556&lotId=1\"></a>"
+                + "<div class=\"w-body\"><p>Lot 1</p><p><strong>Sold Price: withheld</strong></p></div></div></body></html>");
+            var failed = Run(url, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, failed.Status);
+            Assert.Contains(failed.Errors, e => e.UserMessage == "failed to parse Sold Price.");
+
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Theory]
+        [InlineData("John Pell<br>The Mill Pond<br>Provenance:<br>Private collection<br><span> </span>", "Private collection")]
+        [InlineData("John Pell<br>The Mill Pond<br>Exhibited:", null)]
+        public void A_header_at_the_end_of_the_description_is_read(string desc, string provenance)
+        {
+            const string url = Host + "/lot-details/?saleId=555&lotId=9004";
+            Cache.Put(url, "<html><body><p class=\"category\">Lot 4</p><img id=\"zoom_lot_4\" src=\"https://images.dreweatts.com/9004.jpg\">"
+                + "<div class=\"product-estimate\">Estimate £100 - £150</div><p>" + desc + "</p></body></html>");
+            var parser = Run(url, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, parser.Status);
+            Assert.Equal("The Mill Pond", ((ILotDetails)parser).Name);
+            Assert.Equal(provenance, ((ILotDetails)parser).Provenance);
+        }
+
         [Fact]
         public void An_unreadable_sold_price_stops_the_sale_with_an_error()
         {

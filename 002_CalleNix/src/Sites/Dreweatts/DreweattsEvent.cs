@@ -36,15 +36,20 @@ namespace CalleNix.Sites.Dreweatts
             doc.LoadHtml(raw_sale_page);
 
             // The page count comes from the last pager link other than "next", e.g. an href ending
-            // in "/page/7/?saleId=…" gives 7. The sale page must have such a link.
+            // in "/page/7/?saleId=…" gives 7. A sale page without pager links has one page.
             var last_page_el_arr = doc.DocumentNode.SelectNodes("//ul[@class='pager']/li[not(contains(@class,'page-control-next'))]/a");
-            var last_page_el = last_page_el_arr.Last();
+            var n_last_page = 1;
+            if (last_page_el_arr != null)
+            {
+                var last_page_el = last_page_el_arr.Last();
 
-            var n_last_page = Int32.Parse(Regex.Match(last_page_el.Attributes["href"].Value, @"/page/(?<n_last_page>\d+)/").Groups["n_last_page"].Value);
+                n_last_page = Int32.Parse(Regex.Match(last_page_el.Attributes["href"].Value, @"/page/(?<n_last_page>\d+)/").Groups["n_last_page"].Value);
+            }
 
             // "https://www.dreweatts.com/auctions/sale-details/page/{0}/?saleId=10548";
 
-            for (var i = 1; i <= n_last_page; i++)
+            // A MaxLotsCount of 0 means no limit.
+            for (var i = 1; i <= n_last_page && (MaxLotsCount == 0 || dlots.Count < MaxLotsCount); i++)
             {
                 // Page 1 is the document already fetched. Later pages are requested by number,
                 // using the saleId from the crawl URL.
@@ -60,7 +65,13 @@ namespace CalleNix.Sites.Dreweatts
 
                 // Each item is the parent of a link inside a w-content div.
                 var lot_items = doc.DocumentNode.SelectNodes("//div[contains(@class, 'w-content')]/a/..");
-                for (var j = 0; j < lot_items.Count; j++)
+                // A page without items adds no lots.
+                if (lot_items == null)
+                {
+                    SetStatus(new ParseExeption(ExeptionLevel.Warning, "found no lot items on page " + i + "."));
+                    continue;
+                }
+                for (var j = 0; j < lot_items.Count && (MaxLotsCount == 0 || dlots.Count < MaxLotsCount); j++)
                 {
                     var lot_item = lot_items[j];
 

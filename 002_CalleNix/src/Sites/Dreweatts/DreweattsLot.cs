@@ -130,7 +130,7 @@ namespace CalleNix.Sites.Dreweatts
 					this.Medium = elem;
 				else if (this.Measure == null && MediumHelper.is_measure_line(elem))
 					this.Measure = elem;
-				else if (elem.EndsWith(":")) // segway
+				else if (elem.EndsWith(":") && i < desc_elems.Length - 1) // segway, with lines after it
 				{
 					string title = elem.TrimEnd(':');
 					do
@@ -160,7 +160,7 @@ namespace CalleNix.Sites.Dreweatts
 						string next_elem = desc_elems[i + 1];
 						if (next_elem.EndsWith(":")) // segway
 							break;
-					} while (true);
+					} while (i < desc_elems.Length - 1); // an empty last line ends the section too
 				}
 				else if ((price_match = Regex.Match(elem, @"(\b(signed|dated|printed)\b)+[\s\S]+?((?<py2>\d{2})|['\./])(?<y2>\d{2})", RegexOptions.IgnoreCase)).Success)
 				{

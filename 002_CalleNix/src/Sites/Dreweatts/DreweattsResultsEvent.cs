@@ -9,8 +9,8 @@ using System.Web;
 namespace CalleNix.Sites.Dreweatts
 {
     /// <summary>
-    /// Runs a full DreweattsEvent crawl and copies each lot's URL, number, realized price and
-    /// currency into DreweattsResultsLot objects. Those count as initialized by the event and fetch
+    /// Runs a DreweattsEvent crawl (up to MaxLotsCount lots, its messages copied here) and copies
+    /// each lot's URL, number, realized price and currency into DreweattsResultsLot objects. Those count as initialized by the event and fetch
     /// no page of their own.
     /// </summary>
     public class DreweattsResultsEvent : ParserBase, IEvent
@@ -28,7 +28,12 @@ namespace CalleNix.Sites.Dreweatts
             var lots = new List<DreweattsResultsLot>();
 
             var dre_event = new DreweattsEvent();
+            dre_event.MaxLotsCount = MaxLotsCount;
             dre_event.InternalInit(crawlParam);
+            foreach (ParseExeption err in dre_event.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (dre_event.Status == ParseStatus.Error)
+                return;
 
             foreach (var lot in dre_event.Lots)
                 lots.Add(new DreweattsResultsLot(lot.URL, lot.LotNum, lot.Realized, lot.Currency));
