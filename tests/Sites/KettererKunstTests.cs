@@ -71,6 +71,22 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void Results_event_keeps_the_event_messages_and_MaxLotsCount()
+        {
+            const string sale = "http://www.kettererkunst.com/result.php?anr=501&shw=1";
+            Cache.Put(sale, "<html><body><form name=\"seiten\"><button>1</button></form><input name=\"obnr\" value=\"2001\"></body></html>");
+            var parser = Run(sale, CrawlType.Results);
+            Assert.Contains(parser.Errors, e => e.Level == ExeptionLevel.Warning && e.UserMessage == "Could not retrieve lot_div element.");
+
+            PutSale();
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
         public void Results_lot_gives_its_price()
         {
             Cache.PutPage(Lot, "KettererKunst/lot.html");

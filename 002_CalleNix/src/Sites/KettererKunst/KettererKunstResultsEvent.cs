@@ -16,8 +16,9 @@ using CalleNix.Helpers;
 namespace CalleNix.Sites.KettererKunst
 {
     /// <summary>
-    /// Builds result lots from the event listing alone, taking each lot's sale price from the
-    /// listing text. Lot pages are not fetched.
+    /// Builds result lots from the event listing alone (up to MaxLotsCount lots, the event's
+    /// messages copied here), taking each lot's sale price from the listing text. Lot pages are not
+    /// fetched.
     /// </summary>
     public class KettererKunstResultsEvent : ParserBase, IEvent
     {
@@ -29,7 +30,12 @@ namespace CalleNix.Sites.KettererKunst
             Url = crawlParam.Url;
 
             var init_event = new KettererKunstEvent();
+            init_event.MaxLotsCount = MaxLotsCount;
             init_event.InternalInit(crawlParam);
+            foreach (ParseExeption err in init_event.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (init_event.Status == ParseStatus.Error)
+                return;
 
             var tmp = new List<KettererKunstResultsLot>();
 
