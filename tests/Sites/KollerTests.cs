@@ -95,6 +95,34 @@ namespace Tests.Sites
         }
 
         [Fact]
+        public void Results_event_keeps_the_event_errors_and_MaxLotsCount()
+        {
+            const string sale = "https://www.kollerauktionen.ch/en/auction-213";
+            Cache.Put(sale, "<div class=\"divBody\"></div>");
+            var failed = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, failed.Status);
+            Assert.Contains(failed.Errors, e => e.UserMessage == "Could not find total Lots element. Aborting.");
+
+            Cache.PutPage(Sale, "Koller/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "3012" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void The_paragraph_after_a_header_read_from_the_following_nodes_is_parsed()
+        {
+            const string url = "https://www.kollerauktionen.ch/en/3016.html";
+            Cache.Put(url, "<section class=\"details\"><div><span>Lot 3016</span><span>ADA BROOK</span><span>Harbour</span>"
+                + "<span>Provenance:</span>Private collection<br></div><p>Signed lower right.</p></section>");
+            var lot = (ILotDetails)Run(url, CrawlType.Details);
+            Assert.Equal("Private collection", lot.Provenance);
+            Assert.True(lot.Signed);
+        }
+
+        [Fact]
         public void Missing_lot_count_or_lot_number_is_an_error()
         {
             const string sale = "https://www.kollerauktionen.ch/en/auction-212";

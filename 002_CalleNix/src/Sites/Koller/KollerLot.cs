@@ -314,6 +314,9 @@ namespace CalleNix.Sites.Koller
                                             seps_max = 0;
                                         }
                                     }
+                                    // i is left on the last node read, so the outer loop's i++
+                                    // reaches the <p> node that ended the content.
+                                    i--;
                                 }
                             }
                             else

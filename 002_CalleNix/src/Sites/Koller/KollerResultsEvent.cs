@@ -6,8 +6,9 @@ using CalleNix.Interfaces;
 namespace CalleNix.Sites.Koller
 {
     /// <summary>
-    /// Reuses the KollerEvent listing crawl and copies each lot's number, result and currency, so
-    /// the results lots it builds do not fetch their own pages.
+    /// Reuses the KollerEvent listing crawl (up to MaxLotsCount lots, its messages copied here) and
+    /// copies each lot's number, result and currency, so the results lots it builds do not fetch
+    /// their own pages.
     /// </summary>
     public class KollerResultsEvent : ParserBase, Interfaces.IEvent
     {
@@ -19,7 +20,12 @@ namespace CalleNix.Sites.Koller
             Url = crawlParam.Url;
 
             KollerEvent event_lots = new KollerEvent();
+            event_lots.MaxLotsCount = MaxLotsCount;
             event_lots.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_lots.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_lots.Status == ParseStatus.Error)
+                return;
 
             List<KollerResultsLot> lots_tmp = new List<KollerResultsLot>();
             foreach(KollerLot lot_tmp in event_lots.Lots)
