@@ -103,6 +103,17 @@ namespace Tests.Sites
             Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
         }
 
+        [Fact]
+        public void A_results_lot_page_without_details_is_an_error()
+        {
+            const string url = Host + "/asp/fullCatalogue.asp?salelot=100-5";
+            Cache.Put(url, "<html><body><span class=\"lot-no\">Lot 5</span></body></html>");
+            var lot = Run(url, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, lot.Status);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "could not get details_el. Aborting.");
+            Assert.Equal("5", ((ILot)lot).LotNum);
+        }
+
         [Theory]
         [InlineData("PROVENANCE:")]
         [InlineData("EXHIBITIONS:")]

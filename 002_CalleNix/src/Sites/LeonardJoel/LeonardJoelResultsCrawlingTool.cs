@@ -91,8 +91,10 @@ namespace CalleNix.Sites.LeonardJoel
                 LotNum = lot.LotNum;
                 Realized = lot.Realized;
                 Currency = lot.Currency;
+                // An inner Error stays this lot's status.
+                if (lot.Status == ParseStatus.Error)
+                    return;
             }
-            // Set even when the inner lot failed; its errors were copied above.
             SetStatus(ParseStatus.Success);
         }
 
