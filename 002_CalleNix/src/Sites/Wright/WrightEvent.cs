@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 namespace CalleNix.Sites.Wright {
     public class WrightEvent : ParserBase, IEvent {
 
-        private IEnumerable<WrightLot> lots;      
+        private IEnumerable<WrightLot> lots = new List<WrightLot>();      
 
         internal WrightEvent () {
         }
@@ -27,7 +27,7 @@ namespace CalleNix.Sites.Wright {
             doc.LoadHtml (html);
 
             // Lots are collected locally and stored in the field only at the end. The abort path
-            // returns before the field is set and before success is reported.
+            // returns before the field is set, leaving it empty, and before success is reported.
             var lots= new List<WrightLot>();
 
             // The older layout is tried first and, when found, is parsed by the else branch; the
@@ -155,10 +155,11 @@ namespace CalleNix.Sites.Wright {
 
                     /*******text_el********************************/
                     var text_el = lot_el.SelectSingleNode ("./div[@class='text']");
-                    if (text_el != lot_childs [1])
+                    if (lot_childs.Length < 2 || text_el != lot_childs [1])
                         SetStatus (new ParseExeption (ExeptionLevel.Warning, "text_el is expected to be Second Child. Ignoring."));
 
-                    var details_col = text_el.SelectNodes (".//p|.//div");
+                    // Without a text block there are no details, so the lot is reported and skipped below.
+                    var details_col = text_el == null ? null : text_el.SelectNodes (".//p|.//div");
                     if (details_col == null) {
                         SetStatus (new ParseExeption (ExeptionLevel.Error, "Could not retrieve details_col. Ignoring."));
                     } else {
@@ -186,7 +187,8 @@ namespace CalleNix.Sites.Wright {
                             //remove usefull headers from de text result
                             details_val = remove_header (details_val);
 
-                            switch (details_el.Attributes ["class"].Value) {
+                            // A paragraph without a class falls to the default warning.
+                            switch (details_el.GetAttributeValue ("class", "")) {
                             case "lot_no":
                                 lot_num = details_val;
                                 break;

@@ -78,12 +78,11 @@ namespace CalleNix.Sites.Wright
                 m = Regex.Match(lot_html, @"window\.lot_data_cache = (?<json>{[\S\s]*?};)", RegexOptions.Multiline);
                 string json = m.Groups["json"].Value;
 
-                //I'm ashamed on this hack, but cannot find any way to remove comments from json correctly,
-                json = Regex.Replace(json, @"//[\s\S]*", "").TrimEnd(new char[] { ';' });
+                // Removes each "//" comment up to the end of its line; string literals are matched
+                // first and kept as they are, so a "//" inside a string such as a URL stays.
+                json = Regex.Replace(json, @"(""(?:[^""\\]|\\.)*"")|//[^\n]*", "$1").TrimEnd(new char[] { ';' });
 
-                // The capture runs lazily to the first "};". Everything from the first "//" to the
-                // end of the capture is then cut, along with the trailing semicolon. Any "//"
-                // earlier in the data, including inside a string, therefore truncates the JSON.
+                // The capture runs lazily to the first "};"; the trailing semicolon is then cut.
                 JToken lot_data = JsonConvert.DeserializeObject<JToken>(json);
                 // The item is keyed by the raw lot number, so LotNum "12" selects
                 // lot_data["lot_12"]["item"].
@@ -372,8 +371,7 @@ namespace CalleNix.Sites.Wright
                                     string txt = get_header_content(header_el);
 
                                     // Heading text must match exactly, in lower case with its
-                                    // colon. Any other heading throws and ends the whole parse
-                                    // with an exception instead of a status.
+                                    // colon. Any other heading is skipped with a warning.
                                     switch (header_el.InnerText)
                                     {
                                         case "provenance:":
@@ -385,7 +383,8 @@ namespace CalleNix.Sites.Wright
                                         case "literature:":
                                             break;
                                         default:
-                                            throw new Exception("Handle this");
+                                            this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "unrecognized header: " + header_el.InnerText));
+                                            break;
                                     }
                                     lots_n++;
                                 }
@@ -541,10 +540,12 @@ namespace CalleNix.Sites.Wright
                             this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "event_lot_num != LotNum."));
                         // Warns only when the page artist does not start with the listing name and
                         // the two still differ after parentheses are removed and en dashes in the
-                        // listing name become hyphens.
-                        if (!Artist.FullSourceName.StartsWith(event_artist_name) //The lot artist source name starts with the event artist name, but contains a date as well
-                                && ((!string.IsNullOrEmpty(event_artist_name) || string.IsNullOrEmpty(Artist.FullSourceName)) //One string is empty and the other one is not
-                                && Regex.Replace(event_artist_name, @"\(|\)", "").Replace("–", "-") != Regex.Replace(Artist.FullSourceName, @"\(|\)", "")))
+                        // listing name become hyphens. A missing name on either side counts as "".
+                        string event_artist = event_artist_name ?? "";
+                        string page_artist = Artist == null ? "" : Artist.FullSourceName ?? "";
+                        if (!page_artist.StartsWith(event_artist) //The lot artist source name starts with the event artist name, but contains a date as well
+                                && ((!string.IsNullOrEmpty(event_artist) || string.IsNullOrEmpty(page_artist)) //One string is empty and the other one is not
+                                && Regex.Replace(event_artist, @"\(|\)", "").Replace("–", "-") != Regex.Replace(page_artist, @"\(|\)", "")))
                             this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "event_artist_name != Artist.FullSourceName."));
                         if (event_name != Name)
                             this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "event_name != Name."));
@@ -757,7 +758,10 @@ namespace CalleNix.Sites.Wright
             }
 
             HtmlNode desc_p_el = right_div_page_style_2_el.SelectSingleNode(@"./div[@id='description_text']/p");
-            get_Created_Medium_and_Measure(desc_p_el);
+            if (desc_p_el == null)
+                this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Could not retrieve description_text_el. Ignoring."));
+            else
+                get_Created_Medium_and_Measure(desc_p_el);
 
             get_other_Lot_properties(right_div_page_style_2_el, page_style: 2);
         }
@@ -842,6 +846,11 @@ namespace CalleNix.Sites.Wright
         private void get_other_Lot_properties(HtmlNode info_wrapper_el, int page_style)
         {
             HtmlNode desc_el = info_wrapper_el.SelectSingleNode("./div[@id='description_text']");
+            if (desc_el == null)
+            {
+                this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Could not retrieve description_text_el. Ignoring."));
+                return;
+            }
             HtmlNodeCollection first_els = desc_el.SelectNodes("./*");
 
             bool first_p_skipped = false;

@@ -18,13 +18,18 @@ namespace CalleNix.Sites.Wright
     public class WrightResultsEvent : ParserBase, IEvent
     {
         public Uri Url { get; set; }
-        private IEnumerable<WrightResultsLot> lots;
+        private IEnumerable<WrightResultsLot> lots = new List<WrightResultsLot> ();
 
         internal override void InternalInit (SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
             WrightEvent eventPageInstance = new WrightEvent ();
+            eventPageInstance.MaxLotsCount = MaxLotsCount;
             eventPageInstance.InternalInit(crawlParam);
+            foreach (ParseExeption err in eventPageInstance.Errors)
+                SetStatus (new ParseExeption (err.Level, err.ErrorDetails));
+            if (eventPageInstance.Status == ParseStatus.Error)
+                return;
             List<WrightResultsLot> wright_results_lots = new List<WrightResultsLot> ();
             foreach (ILot ilot in eventPageInstance.Lots) {
                 // The cast throws InvalidCastException if WrightEvent yields any lot that is not a
@@ -37,7 +42,7 @@ namespace CalleNix.Sites.Wright
         }
 
         /// <summary>
-        /// Valid only after InternalInit. Before that, lots is null and Cast throws.
+        /// Empty until InternalInit has read the event page, and after it failed.
         /// </summary>
         public IEnumerable<ILot> Lots { get { return lots.Cast<ILot> (); } }
         public bool HasLots { get { return Lots.Count () > 0; } }
