@@ -101,5 +101,74 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, parser.Status);
             Assert.Equal("number of lots found in Event page is not equal to lots_per_page", parser.Errors.Single().UserMessage);
         }
+
+        [Fact]
+        public void The_results_event_reports_the_event_errors_and_keeps_its_lot_limit()
+        {
+            const string sale = "https://catalogue.swanngalleries.com/asp/searchresults.asp?sale_no=2503";
+            Cache.Put(sale + "&ps=200&pg=1", "<html><body><p>No such sale</p></body></html>");
+            var ev = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve catalogue_lots element.");
+            Assert.Empty(((IEvent)ev).Lots);
+
+            Cache.PutPage(Sale + "&ps=200&pg=1", "SwannGalleries/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
+            limited.MaxLotsCount = 1;
+            ((IParser)limited).Init(crawl);
+            Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void Listing_pages_without_lots_or_a_lot_number_are_reported()
+        {
+            const string sale = "https://catalogue.swanngalleries.com/asp/searchresults.asp?sale_no=2504";
+            Cache.Put(sale + "&ps=200&pg=1", Page(1, 200, 2));
+            Cache.Put(sale + "&ps=200&pg=2", "<html><body><p>Page not found</p></body></html>");
+            var ev = Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve lot elements.");
+            Assert.Empty(((IEvent)ev).Lots);
+
+            Cache.Put(sale + "&ps=200&pg=1", Page(1, 0, 1));
+            Assert.Equal(ParseStatus.Error, Run(sale, CrawlType.Details).Status);
+
+            Cache.Put(sale + "&ps=200&pg=1", Page(1, 2, 1).Replace("<p class='list_lot_num'></p><p>Lot 1</p>", "<p>Lot 1</p>"));
+            ev = Run(sale, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ev.Status);
+            Assert.Equal(new[] { "2" }, ((IEvent)ev).Lots.Select(l => l.LotNum));
+            Assert.Contains(ev.Errors, e => e.UserMessage == "could not find: lot_num element");
+        }
+
+        [Fact]
+        public void A_lot_page_missing_its_description_or_ending_at_the_lot_line_is_reported()
+        {
+            const string lot = "https://catalogue.swanngalleries.com/Asp/FullCatalogue.asp?salelot=2501-14&refno=700014";
+            Cache.Put(lot, "<html><body><div>Sale 2501 Lot 14</div></body></html>");
+            var p = Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, p.Status);
+            Assert.Contains(p.Errors, e => e.UserMessage == "Could not retrieve lot-general-info element.");
+
+            foreach (string tail in new[] { "", "<p>(Printmaker)</p>" })
+            {
+                Cache.Put(lot, "<html><body><div class='lot-general-info'><div>Sale 2501 Lot 14</div>" + tail + "</div></body></html>");
+                p = Run(lot, CrawlType.Details);
+                Assert.Equal(ParseStatus.Success, p.Status);
+                Assert.Equal("14", ((ILot)p).LotNum);
+                Assert.Contains(p.Errors, e => e.UserMessage == "Not much info to parse...");
+            }
+        }
+
+        [Fact]
+        public void A_lot_url_with_sale_number_and_sale_lot_is_parsed()
+        {
+            const string lot = "https://catalogue.swanngalleries.com/BidNow/Asp/FullCatalogue.asp?Datapage=1&SaleNo=2501&SaleLot=12";
+            Cache.PutPage(lot, "SwannGalleries/lot.html");
+            var details = Run(lot, CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, details.Status);
+            Assert.Equal("Harbor at Dusk", ((ILotDetails)details).Name);
+            Assert.Equal("1200", ((ILot)Run(lot, CrawlType.Results)).Realized);
+        }
     }
 }

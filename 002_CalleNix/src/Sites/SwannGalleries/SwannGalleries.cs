@@ -72,7 +72,12 @@ namespace CalleNix.Sites.SwannGalleries
             // crawlParam.Url with page-size and page query values.
             this.Url = crawlParam.Url;
             SwannGalleriesEvent swannGalleriesEventDetails = new SwannGalleriesEvent();
+            swannGalleriesEventDetails.MaxLotsCount = this.MaxLotsCount;
             swannGalleriesEventDetails.InternalInit(crawlParam);
+            foreach (ParseExeption err in swannGalleriesEventDetails.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (swannGalleriesEventDetails.Status == ParseStatus.Error)
+                return;
 
             List<SwannGalleriesResultsLot> tmpLots = new List<SwannGalleriesResultsLot>();
 
@@ -108,7 +113,7 @@ namespace CalleNix.Sites.SwannGalleries
 			set;
 		}
 
-        private IEnumerable<SwannGalleriesResultsLot> lots;
+        private IEnumerable<SwannGalleriesResultsLot> lots = new List<SwannGalleriesResultsLot>();
 
         public override bool CanParseThisURL(SiteCrawlParams crawlParam)
         {
@@ -342,7 +347,13 @@ namespace CalleNix.Sites.SwannGalleries
                     catalogue_lots_html = HTTPHelper.get_html_Request_with_Cookie(url, cookies, null);
                 HtmlAgilityPack.HtmlDocument catalogue_lots_doc = new HtmlDocument();
                 catalogue_lots_doc.LoadHtml(catalogue_lots_html);
-                HtmlNodeCollection lot_els = get_catalogue_lots_el(catalogue_lots_doc).SelectNodes(".//div[@class='wrdLatest']/li[1]");
+                catalogue_lots_el = get_catalogue_lots_el(catalogue_lots_doc);
+                HtmlNodeCollection lot_els = catalogue_lots_el == null ? null : catalogue_lots_el.SelectNodes(".//div[@class='wrdLatest']/li[1]");
+                if (lot_els == null)
+                {
+                    SetStatus(new ParseExeption(ExeptionLevel.Error, "Could not retrieve lot elements."));
+                    return;
+                }
 
                 // Every page before the last must be full, e.g. 200 lots. A short middle page ends
                 // the crawl with an error instead of returning missing lots.
@@ -353,7 +364,9 @@ namespace CalleNix.Sites.SwannGalleries
                 }
                 foreach(HtmlNode cur_lot_el in lot_els)
                 {
-                    HtmlNode lot_num_P_el = cur_lot_el.SelectSingleNode("./div/ul/li[2]/p[@class='list_lot_num']").NextSibling;
+                    HtmlNode lot_num_P_el = cur_lot_el.SelectSingleNode("./div/ul/li[2]/p[@class='list_lot_num']");
+                    if (lot_num_P_el != null)
+                        lot_num_P_el = lot_num_P_el.NextSibling;
                     if (lot_num_P_el == null)
                     {
                         SetStatus(new ParseExeption(ExeptionLevel.Warning, "could not find: lot_num element"));
@@ -424,7 +437,7 @@ namespace CalleNix.Sites.SwannGalleries
 			set;
 		}
 
-        private IEnumerable<SwannGalleriesLot> lots;
+        private IEnumerable<SwannGalleriesLot> lots = new List<SwannGalleriesLot>();
 
         static public void get_realized_details(HtmlNode price_el, ref string realized, ref string currency)
         {

@@ -138,6 +138,12 @@ namespace CalleNix.Sites.SwannGalleries
                     return;
                 }
 
+            if (descr_el == null)
+            {
+                SetStatus(new ParseExeption(ExeptionLevel.Error, "Could not retrieve lot-general-info element."));
+                return;
+            }
+
             var descr_html = descr_el.InnerHtml.ClearHTML(true);
             var delim = "  |\\*|\\. |\\r|\\n";
             // Splits on double spaces, asterisks, ". " and line breaks, so one sentence-like field
@@ -171,8 +177,10 @@ namespace CalleNix.Sites.SwannGalleries
             // artist line
             i++;
             // A line opening with "(" right after the title line is skipped before the artist is
-            // read.
+            // read. Stops with Success if the list ends before the artist.
+            if (is_last_line(this, descr_lst, i)) return;
             if (descr_lst[i].StartsWith("(")) i++;
+            if (is_last_line(this, descr_lst, i)) return;
             Artist = new Artists(descr_lst[i]);
 
             // name line
@@ -348,12 +356,12 @@ namespace CalleNix.Sites.SwannGalleries
         {
             // The query is HTML-decoded first so "&amp;" separators split correctly. Keys are
             // looked up case-insensitively, so "SaleLot" matches "salelot". The host suffix, the
-            // path ending and both salelot and refno are required.
+            // path ending, salelot and either refno or saleno are required.
             NameValueCollection query_collection = HttpUtility.ParseQueryString(URL.Query.HtmlDecode());
 
             return URL.Host.ToLower().EndsWith(site_end_url)
                     && query_collection["salelot"] != null
-                    && query_collection["refno"] != null
+                    && (query_collection["refno"] != null || query_collection["saleno"] != null)
                     && URL.AbsolutePath.ToLower().EndsWith("/asp/fullcatalogue.asp");
         }
 
