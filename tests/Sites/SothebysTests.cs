@@ -114,5 +114,22 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, p.Status);
             Assert.Contains(p.Errors, e => e.UserMessage == "Failed to get lot_num_el");
         }
+
+        [Fact]
+        public void The_results_event_reports_the_event_errors_and_keeps_its_lot_limit()
+        {
+            const string sale = "https://www.sothebys.com/en/auctions/2019/empty-sale-n04.html";
+            Cache.Put(sale, "<html><body><div class=\"lots\"></div></body></html>");
+            var ev = Run(sale, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get lots_el_col");
+            Assert.Empty(((IEvent)ev).Lots);
+
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
+            limited.MaxLotsCount = 1;
+            ((IParser)limited).Init(crawl);
+            Assert.Equal(new[] { Lot1 }, limited.Lots.Select(l => l.URL.ToString()));
+        }
     }
 }

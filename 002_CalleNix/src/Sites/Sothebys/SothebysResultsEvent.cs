@@ -13,10 +13,12 @@ namespace CalleNix.Sites.Sothebys
         {
             Url = crawlParam.Url;
 
-            // Loads the whole event through SothebysEvent, by GraphQL or by page according to the
-            // URL flag. Only each lot's URL is kept; number, price and currency are read later by
-            // each SothebysResultsLot.
+            // Loads the event through SothebysEvent, by GraphQL or by page according to the URL
+            // flag, up to MaxLotsCount lots (0 means all). Only each lot's URL is kept; number,
+            // price and currency are read later by each SothebysResultsLot. The event's errors are
+            // copied here, and its failure ends this parse.
             SothebysEvent sothebys_lots_event = new SothebysEvent();
+            sothebys_lots_event.MaxLotsCount = MaxLotsCount;
 
             if (SothebysHelper.is_url_use_graphql_param(crawlParam))
             {
@@ -26,6 +28,10 @@ namespace CalleNix.Sites.Sothebys
             {
                 sothebys_lots_event.InternalInit(crawlParam);
             }
+            foreach (ParseExeption err in sothebys_lots_event.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (sothebys_lots_event.Status == ParseStatus.Error)
+                return;
 
             List<SothebysResultsLot> results = new List<SothebysResultsLot>();
             foreach (var lot in sothebys_lots_event.Lots) results.Add(new SothebysResultsLot(lot.URL));
@@ -35,7 +41,7 @@ namespace CalleNix.Sites.Sothebys
             SetStatus(ParseStatus.Success);
         }
 
-        IEnumerable<SothebysResultsLot> lots;
+        IEnumerable<SothebysResultsLot> lots = new List<SothebysResultsLot>();
 
         public IEnumerable<ILot> Lots
         {
