@@ -80,5 +80,43 @@ namespace Tests.Sites
             Assert.Contains(lot.Errors, e => e.Level == ExeptionLevel.Error && e.UserMessage == "Failed to get lot_num_el");
             Assert.Null(((ILot)lot).LotNum);
         }
+
+        [Fact]
+        public void An_empty_listing_leaves_no_lots_and_the_results_event_reports_it()
+        {
+            Cache.Put(Site + "/catalogue/empty2?per_page=1000", "<div class='listContent'><div class='listItems'></div></div>");
+            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(Site + "/catalogue/empty2", type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get lots_el_col");
+                Assert.Empty(((IEvent)ev).Lots);
+            }
+        }
+
+        [Fact]
+        public void The_results_event_keeps_its_lot_limit()
+        {
+            // The limit is also the page size the listing is asked for.
+            Cache.PutPage(Site + "/catalogue/ab12?per_page=1", "SothebysAustralia/event.html");
+            Cache.PutPage(Site + "/catalogue/ab12?per_page=1000", "SothebysAustralia/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Site + "/list/ab12"), Type = CrawlType.Results };
+            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
+            limited.MaxLotsCount = 1;
+            ((IParser)limited).Init(crawl);
+            Assert.Equal(new[] { "1" }, limited.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void A_lot_page_without_its_title_heading_is_read_with_a_warning()
+        {
+            Cache.Put(Site + "/lot/notitle", "<div class='listContent'><div class='lotHeader'><span class='lotNumber'>3</span></div></div>"
+                + "<div class='lotInfo'><h2>Details</h2><p>Lot 3</p><p>oil on board<br>30 x 40 cm</p></div>");
+            var lot = Run(Site + "/lot/notitle", CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, lot.Status);
+            Assert.Equal("3", ((ILot)lot).LotNum);
+            Assert.Equal("30 x 40 cm", ((ILotDetails)lot).Measure);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to get artist_el");
+        }
     }
 }

@@ -51,7 +51,8 @@ namespace CalleNix.Sites.SothebysAustralia
             HtmlNodeCollection lots_el_col = doc_url_widh_lots_count.DocumentNode.SelectNodes(
                 "//div[@class='listContent']/div[@class='listItems']/div");
 
-            // A listing with no items is reported as an error, and Success is not set.
+            // A listing with no items is reported as an error, Success is not set and Lots stays
+            // empty.
             if (lots_el_col.IsNullOrEmpty())
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Error, "Failed to get lots_el_col"));
@@ -114,7 +115,7 @@ namespace CalleNix.Sites.SothebysAustralia
             }
         }
         public IEnumerable<ILot> Lots { get { return this.lots.Cast<ILot>(); } }
-        private IEnumerable<SothebysAustraliaLot> lots;
+        private IEnumerable<SothebysAustraliaLot> lots = new List<SothebysAustraliaLot>();
         public bool HasLots { get { return Lots.Count() > 0; } }
 
         public int MaxLotsCount { get; set; }

@@ -101,12 +101,12 @@ namespace CalleNix.Sites.SothebysAustralia
                 this.Artist = new CalleNix.Interfaces.Artists(replaced_artist);
             }
 
-            HtmlNode name_el = artist_el.SelectSingleNode("./following-sibling::em");
-            // With no em element after the heading, the heading text becomes the title and Artist
-            // is cleared.
+            HtmlNode name_el = artist_el == null ? null : artist_el.SelectSingleNode("./following-sibling::em");
+            // With no em element after the heading, the heading text, if any, becomes the title
+            // and Artist is cleared.
             if (name_el == null)
             {
-                this.Name = this.Artist.FullSourceName;
+                if (this.Artist != null) this.Name = this.Artist.FullSourceName;
                 this.Artist = null;
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get Artist"));
             }

@@ -20,7 +20,12 @@ namespace CalleNix.Sites.SothebysAustralia
         {
             Url = crawlParam.Url;
             SothebysAustraliaEvent event_parser = new SothebysAustraliaEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_parser.Status == ParseStatus.Error)
+                return;
             List<SothebysAustraliaResultsLot> lots = new List<SothebysAustraliaResultsLot>();
 
             // Each lot is built with the four-argument constructor, which marks it as set by the
@@ -32,7 +37,7 @@ namespace CalleNix.Sites.SothebysAustralia
             SetStatus(ParseStatus.Success);
         }
         public IEnumerable<ILot> Lots { get { return this.lots.Cast<ILot>(); } }
-        private IEnumerable<SothebysAustraliaResultsLot> lots;
+        private IEnumerable<SothebysAustraliaResultsLot> lots = new List<SothebysAustraliaResultsLot>();
         public bool HasLots { get { return Lots.Count() > 0; } }
 
         public int MaxLotsCount { get; set; }
