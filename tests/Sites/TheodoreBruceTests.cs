@@ -88,5 +88,22 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "Found No lots in Event page. Aborting.");
         }
+
+        [Fact]
+        public void The_results_event_reports_the_event_errors_and_keeps_its_lot_limit()
+        {
+            Cache.Put(Host + "/asp/searchresults.asp?salenum=92&pg=1", "<div id=\"catalogue_lots\"></div>");
+            var ev = Run(Host + "/asp/searchresults.asp?salenum=92", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Found No lots in Event page. Aborting.");
+            Assert.Empty(((IEvent)ev).Lots);
+
+            Cache.PutPage(Host + "/asp/searchresults.asp?salenum=88&pg=1", "TheodoreBruce/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Host + "/asp/searchresults.asp?salenum=88"), Type = CrawlType.Results };
+            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
+            limited.MaxLotsCount = 1;
+            ((IParser)limited).Init(crawl);
+            Assert.Equal(new[] { "5" }, limited.Lots.Select(l => l.LotNum));
+        }
     }
 }

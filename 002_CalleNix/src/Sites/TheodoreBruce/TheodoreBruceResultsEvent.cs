@@ -14,15 +14,20 @@ namespace CalleNix.Sites.TheodoreBruce
 
 
         public Uri Url { get; set; }
-        IEnumerable<TheodoreBruceResultsLot> lots;
+        IEnumerable<TheodoreBruceResultsLot> lots = new List<TheodoreBruceResultsLot>();
 
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             this.Url = crawlParam.Url;
             var event_parser = new TheodoreBruceEvent();
-            // This wrapper's MaxLotsCount is not passed on. The inner parser keeps its default of
-            // 0, which means no limit, so it pages through every lot.
+            // This wrapper's MaxLotsCount is passed on; 0 means no limit, so the inner parser pages
+            // through every lot.
+            event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (event_parser.Status == ParseStatus.Error)
+                return;
             List<TheodoreBruceResultsLot> lots = new List<TheodoreBruceResultsLot>();
             foreach (var lot in event_parser.Lots)
             {
