@@ -76,5 +76,22 @@ namespace Tests.Sites
             Assert.Contains(lot.Errors, e => e.Level == ExeptionLevel.Error && e.UserMessage == "Failed to get lot_medium_el");
             Assert.Contains(lot.Errors, e => e.Level == ExeptionLevel.Error && e.UserMessage == "Some Fields might not be processed.");
         }
+
+        [Fact]
+        public void The_results_event_reports_the_event_errors_and_keeps_its_lot_limit()
+        {
+            Cache.Put(Host + "/63-empty-sale", "<html><body><div class=\"summary\"></div></body></html>");
+            var ev = Run(Host + "/63-empty-sale", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get lots_el_col");
+            Assert.Empty(((IEvent)ev).Lots);
+
+            Cache.PutPage(Host + "/62-important-art", "DeutscherAndHackett/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Host + "/62-important-art"), Type = CrawlType.Results };
+            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
+            limited.MaxLotsCount = 1;
+            ((IParser)limited).Init(crawl);
+            Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
+        }
     }
 }

@@ -14,15 +14,21 @@ namespace CalleNix.Sites.DeutscherAndHackett
     {
         public Uri Url { get; set; }
 
-        private IEnumerable<DeutscherAndHackettResultsLot> lots;
+        private IEnumerable<DeutscherAndHackettResultsLot> lots = new List<DeutscherAndHackettResultsLot>();
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
 
             DeutscherAndHackettEvent parsedEvent = new DeutscherAndHackettEvent();
-            // The inner event's InternalInit runs directly with the same crawl parameters. Its
-            // status is not copied onto this event.
+            // The inner event's InternalInit runs directly with the same crawl parameters and this
+            // event's MaxLotsCount. Its errors are copied onto this event, and its failure ends
+            // this parse.
+            parsedEvent.MaxLotsCount = MaxLotsCount;
             parsedEvent.InternalInit(crawlParam);
+            foreach (ParseExeption err in parsedEvent.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (parsedEvent.Status == ParseStatus.Error)
+                return;
 
             var l = new List<DeutscherAndHackettResultsLot>();
             foreach (var lot in parsedEvent.Lots)
@@ -48,7 +54,7 @@ namespace CalleNix.Sites.DeutscherAndHackett
         /// </summary>
         public bool HasLots
         {
-            // Lots is null until InternalInit has set it.
+            // Lots is empty until InternalInit has set it.
             get { return Lots.Count() > 0; }
         }
 
