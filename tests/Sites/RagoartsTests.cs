@@ -97,5 +97,68 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get Lot Info Element. Aborting.");
         }
+    
+
+        [Fact]
+        public void A_listing_without_lot_blocks_is_an_error_in_both_jobs()
+        {
+            const string empty = "https://www.ragoarts.com/auctions/2019/06/18/empty";
+            Cache.Put(empty + "?page=1", "<html><body><div id=\"lots\"></div></body></html>");
+            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(empty, type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get Lot Elements. Aborting.");
+            }
+        }
+
+        [Fact]
+        public void Results_event_keeps_to_MaxLotsCount()
+        {
+            Cache.PutPage(Sale + "?page=1", "Ragoarts/event.html");
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "101" }, ev.Lots.Select(l => l.LotNum));
+        }
+
+        [Fact]
+        public void Listing_lines_a_price_before_NO_LOT_or_no_price_at_all()
+        {
+            const string mixed = "https://www.ragoarts.com/auctions/2019/06/18/mixed";
+            Cache.Put(mixed + "?page=1", "<div><div class=\"lot-set\"><div class=\"lot-img\"><a href=\"/auctions/2019/06/15/modern-design/101-blue-bowl\"></a></div>"
+                + "<div class=\"lot-info\"><p class=\"lot-number\">101</p><p class=\"lot-detail\">Estimate: $1,000 - 2,000</p></div></div>"
+                + "<div class=\"lot-set\"><div class=\"lot-img\"><a href=\"/x/2\"></a></div>"
+                + "<div class=\"lot-info\"><p class=\"lot-number\">2</p><p class=\"lot-detail\">Sale Price: $0\nNO LOT</p></div></div></div>");
+            Assert.Equal(new[] { Lot101 }, ((IEvent)RunSale(mixed, CrawlType.Details)).Lots.Select(l => l.URL.ToString()));
+            // Lot 101 has no price in the listing, so its lot page gives it.
+            var lot = ((IEvent)RunSale(mixed, CrawlType.Results)).Lots.Single();
+            Assert.Equal("1,200", lot.Realized);
+        }
+
+        [Fact]
+        public void Lot_pages_missing_parts_still_parse()
+        {
+            var pages = new[]
+            {
+                // No lot number paragraph and no description block.
+                new[] { "<div class=\"lot-info\"><p>Ada Brook</p><div><p>Blue Bowl</p></div></div>", null },
+                // Nothing after the artist paragraph, and a description without paragraphs.
+                new[] { "<p class=\"lot-number\">7</p><p>Ada Brook</p><div class=\"description\"></div>", null },
+                // Footer layout: a title without paragraphs, then one ending in the estimate label.
+                new[] { "<div id=\"lot-footer\"><div class=\"lot-title\"></div><div id=\"lot-body\">Blue Bowl</div></div>", "Blue Bowl" },
+                new[] { "<div id=\"lot-footer\"><div class=\"lot-title\"><p class=\"lot-title\">Ada Brook</p><p>Estimate:</p></div>"
+                    + "<div id=\"lot-body\">Blue Bowl</div></div>", "Blue Bowl" },
+            };
+            for (int i = 0; i < pages.Length; i++)
+            {
+                string url = Sale + "/20" + i;
+                Cache.Put(url, "<html><body>" + pages[i][0] + "</body></html>");
+                var lot = (ILotDetails)Run(url, CrawlType.Details);
+                Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+                Assert.Equal(pages[i][1], lot.Name);
+            }
+        }
     }
 }

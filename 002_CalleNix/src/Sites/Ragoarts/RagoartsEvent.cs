@@ -61,6 +61,18 @@ namespace CalleNix.Sites.Ragoarts
                     "//div/div[@class='lot-set']"
 				);
 
+			// A page without lot-set blocks ends the event like a missing lot info does.
+			if ( lot_tables == null )
+			{
+				SetStatus(
+					new ParseExeption(
+						ExeptionLevel.Error,
+						"Failed to get Lot Elements. Aborting."
+					)
+				);
+				return;
+			}
+
 			// for each lot table...
 			foreach ( HtmlNode lot in lot_tables )
 			{
@@ -218,12 +230,11 @@ namespace CalleNix.Sites.Ragoarts
 								@"^\s*Sale Price:\s+(?<price>.+)$"
 							);
 							
-							if ( realized.Success )
+							if ( realized.Success && price_realized == null )
 							{
 								// The first Sale Price line wins. "Sale Price:  $1,200" gives
 								// "$1,200". At least one space must follow the colon.
 								price_realized = realized.Groups["price"].Value.Trim();
-								break;
 							}
 						}
 					}

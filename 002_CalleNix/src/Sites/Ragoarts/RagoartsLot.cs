@@ -101,7 +101,7 @@ namespace CalleNix.Sites.Ragoarts
                 }
             }
 
-            HtmlNode artist_el = number_el.SelectSingleNode("./following-sibling::p");
+            HtmlNode artist_el = number_el == null ? null : number_el.SelectSingleNode("./following-sibling::p");
             string artist_name = null;
             if (Artist == null)
             {
@@ -122,8 +122,9 @@ namespace CalleNix.Sites.Ragoarts
             }
 
             // InnerHtml is kept rather than text so the line breaks survive for the resplit below.
-            HtmlNodeCollection desc_li_col = artist_el.SelectNodes("./following-sibling::div/*");
+            HtmlNodeCollection desc_li_col = artist_el == null ? null : artist_el.SelectNodes("./following-sibling::div/*");
             var desc_line_raw_col = new List<string>();
+            if (desc_li_col != null)
             for (int i = 0; i < desc_li_col.Count; i++) {
                 desc_line_raw_col.Add(desc_li_col[i].InnerHtml.HtmlDecode().Trim());
             }
@@ -240,10 +241,10 @@ namespace CalleNix.Sites.Ragoarts
                     }
                 }
 
-				List<string> desc_col = null;
+				List<string> desc_col = new List<string>();
                 HtmlNode description_el = lot_doc.DocumentNode.SelectSingleNode(
                     "//div[@class='description'] | //div[@class='col-md-6']");
-                HtmlNodeCollection desc_p_col = description_el.SelectNodes("./p");
+                HtmlNodeCollection desc_p_col = description_el == null ? null : description_el.SelectNodes("./p");
                 if (desc_p_col == null)
 				{
 					//Unlikely this ever happens.
@@ -437,7 +438,7 @@ namespace CalleNix.Sites.Ragoarts
                     HtmlNodeCollection title_col = title_el.SelectNodes("./p");
                     // Paragraphs with class lot-title hold the artist. An artist already set is
                     // kept, and a different name only warns. Bid button caption lines are ignored.
-                    for (int i = 0; i < title_col.Count; i++)
+                    for (int i = 0; title_col != null && i < title_col.Count; i++)
                     {
                         HtmlNode p_el = title_col[i];
                         string p_str = p_el.InnerText.HtmlDecode().Trim();
@@ -459,7 +460,7 @@ namespace CalleNix.Sites.Ragoarts
                         else if (handle_if_Estimate(p_str)) {}
                         //By definition title_el never contains 'Realized' price; Check http://ragoarts.com/focus/magazine-view.php?id=271&aid=157
                         else if (Regex.IsMatch(p_str, @"Add To Bid Form|Login To Bid")) { }
-                        else if (p_str == "Estimate:" && title_col[i + 1].InnerText == "Add To Bid Form") {  }
+                        else if (p_str == "Estimate:" && i + 1 < title_col.Count && title_col[i + 1].InnerText == "Add To Bid Form") {  }
                         else SetStatus(new ParseExeption( ExeptionLevel.Warning, "Desc line not parsed. Ignoring." ));
                     }
                 }

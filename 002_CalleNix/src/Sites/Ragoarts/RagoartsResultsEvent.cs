@@ -33,7 +33,12 @@ namespace CalleNix.Sites.Ragoarts
             RagoartsEvent crawledEvent = new RagoartsEvent();
             // The inner event rewrites crawlParam.Url to page=1. Url was stored first, so it keeps
             // the caller's query.
+            crawledEvent.MaxLotsCount = MaxLotsCount;
             crawledEvent.InternalInit( crawlParam );
+            foreach ( ParseExeption err in crawledEvent.Errors )
+                SetStatus( new ParseExeption( err.Level, err.ErrorDetails ) );
+            if ( crawledEvent.Status == ParseStatus.Error )
+                return;
             
             // Step 3. Parse the results
             List<RagoartsResultsLot> unsold_hammer_lots 
@@ -45,8 +50,9 @@ namespace CalleNix.Sites.Ragoarts
                 // see if the lot is unsold first.
                 HtmlDocument result_doc = new HtmlDocument();
                 // The realized text is an HTML fragment. Loaded alone, its spans sit at the
-                // document root, which the absolute XPaths below rely on.
-                result_doc.LoadHtml( lot.realized_str_from_event );
+                // document root, which the absolute XPaths below rely on. A lot listed without a
+                // Sale Price line has none, and goes to its lot page below.
+                result_doc.LoadHtml( lot.realized_str_from_event ?? "" );
 
                 // Is Unsold?
                 HtmlNode spa = result_doc.DocumentNode.SelectSingleNode( "/span[text()='Unsold']" );
@@ -124,7 +130,7 @@ namespace CalleNix.Sites.Ragoarts
         }
 
         /// <summary>
-        /// Read only after InternalInit. Before that, lots is null and LINQ throws.
+        /// Read only after InternalInit. Before that, or after an Error, lots is null and LINQ throws.
         /// </summary>
         public IEnumerable<ILot> Lots
         { 
