@@ -95,5 +95,49 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, lot.Status);
             Assert.Contains(lot.Errors, e => e.UserMessage == "Couldn't get col_left_details element. Aborting");
         }
+    
+
+        [Fact]
+        public void A_small_sale_counter_and_prices_with_thousands_separators()
+        {
+            Cache.Put(Host + "/en/Auktion/Q50?kindOfListView=listView&Language=eng", "<section>All Lots<nav><a>1</a>1 to 2 from 2</nav></section><section>"
+                + Item(1).Replace("10 EUR", "1,200 EUR") + Item(2) + "</section>");
+            var ev = (IEvent)Run(Host + "/en/Auktion/Q50", CrawlType.Details);
+            Assert.Equal(new[] { "1,200", "20" }, ev.Lots.Select(l => l.Realized));
+
+            // The lot page reads them the same way, and a description ending in "cat" is no notes.
+            Cache.Put(Host + "/en/objectDetail.php?objId=703&Language=eng", "<article><aside><h2>Vase</h2><dl><dt>Lot</dt><dd>Nr. 1</dd>"
+                + "<dt>Estimate</dt><dd>1,000 - 1,500 EUR</dd><dt>Award:</dt><dd>1,200 EUR</dd></dl></aside><aside><p>Brass</p><p>cat</p></aside></article>");
+            var lot = (ILotDetails)Run(Host + "/en/objectDetail.php?objId=703", CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Equal("1,000 - 1,500", lot.Estimate);
+            Assert.Equal("1,200", lot.Realized);
+            Assert.Equal("EUR", lot.Currency);
+        }
+
+        [Fact]
+        public void Lots_short_of_the_counter_are_an_error_unless_MaxLotsCount_stopped_them()
+        {
+            Cache.Put(Host + "/en/Auktion/Q51?kindOfListView=listView&Language=eng", "<section>All Lots<nav><a>1</a>1 to 20 from 3</nav></section><section>"
+                + Item(1) + Item(2) + "</section>");
+            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var ev = Run(Host + "/en/Auktion/Q51", type);
+                Assert.Equal(ParseStatus.Error, ev.Status);
+                Assert.Contains(ev.Errors, e => e.UserMessage == "Total Lots is not as expected. Aborting.");
+            }
+
+            Cache.PutPage(Host + "/en/Auktion/Q42?kindOfListView=listView&Language=eng", "Quittenbaum/event.html");
+            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var crawl = new SiteCrawlParams { Url = new Uri(Host + "/en/Auktion/Q42"), Type = type };
+                var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+                ev.MaxLotsCount = 1;
+                ((IParser)ev).Init(crawl);
+                Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
+                Assert.Empty(((IParser)ev).Errors);
+                Assert.Equal(new[] { "101" }, ev.Lots.Select(l => l.LotNum));
+            }
+        }
     }
 }

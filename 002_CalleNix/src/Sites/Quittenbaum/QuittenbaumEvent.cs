@@ -55,9 +55,9 @@ namespace CalleNix.Sites.Quittenbaum
 
             var auc_num = get_auction_number(doc);
             var total_lots_node = doc.DocumentNode.SelectSingleNode("//section[contains(text(),'All Lots')]/nav/a[1]/following-sibling::text()");
-            // The counter reads "1 to 20 from N" and N is the sale's lot count. Pages hold 20
-            // lots, so 45 lots give Ceiling(45 / 20) = 3 pages.
-            var total_lots = int.Parse(Regex.Match(total_lots_node.InnerText, "1 to 20 from (?<total>[\\d]+)").Groups["total"].Value);
+            // The counter reads "1 to 20 from N" ("1 to N from N" for a smaller sale) and N is the
+            // sale's lot count. Pages hold 20 lots, so 45 lots give Ceiling(45 / 20) = 3 pages.
+            var total_lots = int.Parse(Regex.Match(total_lots_node.InnerText, "1 to \\d+ from (?<total>[\\d]+)").Groups["total"].Value);
 
             var _lots = new List<QuittenbaumLot>();
             bool stop_parsing_lots = false;
@@ -93,9 +93,10 @@ namespace CalleNix.Sites.Quittenbaum
                     // Unsold lots keep a null price and currency.
                     if (!awardN.InnerText.Contains("Unsold"))
                     {
-                        // The digit run before the whitespace is the price and the rest is the
-                        // currency. Without digits the method returns before Lots is assigned.
-                        var groupCollection = RegexHelper.GetGroupCollection("(?<pri>\\d+)\\s+(?<cur>.*)$",
+                        // The number before the whitespace, with any thousands separators, is the
+                        // price and the rest is the currency. Without digits the method returns
+                        // before Lots is assigned.
+                        var groupCollection = RegexHelper.GetGroupCollection("(?<pri>\\d[\\d,.]*)\\s+(?<cur>.*)$",
                             awardN.InnerText.HtmlDecode(), new string[] { "cur", "pri" });
                         realized = groupCollection["pri"];
                         if (string.IsNullOrEmpty(realized))
@@ -125,10 +126,12 @@ namespace CalleNix.Sites.Quittenbaum
                
             }
 
-            // The comparison is against the sale's full total from the counter.
-            if (_lots.Count != total_lots)
+            // The comparison is against the sale's full total from the counter, unless MaxLotsCount
+            // stopped the parse early. A mismatch returns before Lots is assigned.
+            if (!stop_parsing_lots && _lots.Count != total_lots)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Error, "Total Lots is not as expected. Aborting."));
+                return;
             }
             lots = _lots;
             SetStatus(ParseStatus.Success);

@@ -124,9 +124,9 @@ namespace CalleNix.Sites.Quittenbaum
             var est_node = col_left_details.SelectSingleNode(".//dt[text() = 'Estimate' or text() = 'estimate']/following-sibling::dd");
             if (est_node != null)
             {
-                // The price takes digits, spaces and hyphens, so "1000 - 1500 EUR" keeps the whole
-                // range and "EUR" becomes the currency.
-                var groupCollection = RegexHelper.GetGroupCollection("(?<price>[\\d -]+)(?<cur>.+)", est_node.InnerHtml.HtmlDecode(),
+                // The price takes digits, thousands separators, spaces and hyphens, so "1000 - 1500
+                // EUR" keeps the whole range and "EUR" becomes the currency.
+                var groupCollection = RegexHelper.GetGroupCollection("(?<price>[\\d,. -]+)(?<cur>.+)", est_node.InnerHtml.HtmlDecode(),
                     new string[] { "price", "cur" });
                 Estimate = groupCollection["price"].Trim();
                 if (string.IsNullOrEmpty(Estimate))
@@ -144,9 +144,9 @@ namespace CalleNix.Sites.Quittenbaum
             var award_node = col_left_details.SelectSingleNode(".//dt[text() = 'Award:']/following-sibling::dd");
             if (award_node != null) //it doesn't have to be if lot in sale
             {
-                // Same pattern as the event list: digits before whitespace are the price, the rest
-                // is the currency. It replaces any price that came from the event.
-                var groupCollection = RegexHelper.GetGroupCollection("(?<pri>\\d+)\\s+(?<cur>.*)$",
+                // Same pattern as the event list: the number before whitespace is the price, the
+                // rest is the currency. It replaces any price that came from the event.
+                var groupCollection = RegexHelper.GetGroupCollection("(?<pri>\\d[\\d,.]*)\\s+(?<cur>.*)$",
                     award_node.InnerText, new string[] { "cur", "pri" });
                 Realized = groupCollection["pri"];
                 if (string.IsNullOrEmpty(Realized))
@@ -241,7 +241,7 @@ namespace CalleNix.Sites.Quittenbaum
                     if (string.IsNullOrEmpty(Edition) && Edition_detail != null && line.ToLower().Contains("edition"))
                         Edition = line;
 
-                    else if (line.ToLower() == "cat") //text becomes CATALOGUE NOTES inside center div
+                    else if (line.ToLower() == "cat" && i + 1 < separators.Length) //text becomes CATALOGUE NOTES inside center div
                     {
                         // The next segment is taken as the notes and skipped by the loop.
                         i += 1;

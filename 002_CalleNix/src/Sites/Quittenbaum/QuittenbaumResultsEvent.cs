@@ -22,7 +22,12 @@ namespace CalleNix.Sites.Quittenbaum
             Url = crawlParam.Url;
 
             QuittenbaumEvent ne = new QuittenbaumEvent();
+            ne.MaxLotsCount = MaxLotsCount;
             ne.InternalInit(crawlParam);
+            foreach (ParseExeption err in ne.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (ne.Status == ParseStatus.Error)
+                return;
             var z = new List<QuittenbaumResultsLot>();
             foreach (ILot l in ne.Lots)
                 z.Add(new QuittenbaumResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
