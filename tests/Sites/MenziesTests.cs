@@ -93,5 +93,49 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, lot.Status);
             Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to get lot_details_el");
         }
+    
+
+        [Fact]
+        public void A_one_page_listing_has_no_pager_and_MaxLotsCount_ends_the_paging()
+        {
+            Cache.Put(Host + "/catelogue-details/sale-303?all=1", Cell("1", "Ida Berg") + Cell("2", "Ida Berg"));
+            Assert.Equal(new[] { "1", "2" }, ((IEvent)Run(Host + "/catelogue-details/sale-303", CrawlType.Details)).Lots.Select(l => l.LotNum));
+
+            Cache.Put(Host + "/catelogue-details/sale-505?all=1",
+                Cell("1", "Ida Berg") + "<li class=\"pager-last\"><a href=\"/catelogue-details/sale-505?all=1&amp;page=2\">last</a></li>");
+            Cache.Put(Host + "/catelogue-details/sale-505?all=1&page=2", Cell("2", "Ida Berg"));
+            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
+            {
+                var crawl = new SiteCrawlParams { Url = new Uri(Host + "/catelogue-details/sale-505"), Type = type };
+                var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+                ev.MaxLotsCount = 1;
+                ((IParser)ev).Init(crawl);
+                Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
+            }
+        }
+
+        [Fact]
+        public void Results_event_hands_on_the_error_of_a_listing_without_lots()
+        {
+            Cache.Put(Host + "/catelogue-details/sale-404?all=1", "<ul class=\"pager\"><li class=\"pager-item\">1</li></ul>");
+            var ev = Run(Host + "/catelogue-details/sale-404", CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ev.Status);
+            Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get lots_el_col on page = 1");
+        }
+
+        [Fact]
+        public void A_lot_page_without_its_lot_number_still_gives_its_fields()
+        {
+            string page = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages", "Menzies", "lot.html"));
+            Cache.Put(Host + "/items/no-number", page.Replace("<div class=\"field-content\">Lot 12</div>", ""));
+            var lot = (ILotDetails)Run(Host + "/items/no-number", CrawlType.Details);
+            Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            Assert.Contains(((IParser)lot).Errors, e => e.UserMessage == "Failed to get lot_n_el");
+            Assert.Null(lot.LotNum);
+            Assert.Equal("Mara Quell", lot.Artist.FullSourceName);
+            Assert.Equal("Harbour at Dusk", lot.Name);
+            Assert.Equal("60 x 90 cm", lot.Measure);
+            Assert.True(lot.Signed);
+        }
     }
 }

@@ -50,8 +50,8 @@ namespace CalleNix.Sites.Menzies
             doc.LoadHtml(html);
 
             // The last page number comes from "page=N" in the pager-last link, or else from the
-            // text of the last numbered pager item. If that number is 0 or less, no page is read
-            // and the event ends as Success with no lots.
+            // text of the last numbered pager item. A listing without either fits on one page. If
+            // that number is 0 or less, no page is read and the event ends as Success with no lots.
             int pages = -1;
             var last_page_el = doc.DocumentNode.SelectSingleNode("//li[contains(@class,'pager-last')]/a");
             if (last_page_el != null)
@@ -72,7 +72,9 @@ namespace CalleNix.Sites.Menzies
             else
             {
                 last_page_el = doc.DocumentNode.SelectSingleNode("//li[contains(@class,'pager-item')][last()]");
-                if (!int.TryParse(last_page_el.InnerText, out pages))
+                if (last_page_el == null)
+                    pages = 1;
+                else if (!int.TryParse(last_page_el.InnerText, out pages))
                 {
                     SetStatus(new ParseExeption(ExeptionLevel.Error, "Failed to get Last page number. Aborting."));
                     return;
@@ -80,7 +82,7 @@ namespace CalleNix.Sites.Menzies
             }
 
             var _lots = new List<MenziesLot>();
-            for (int i = 1; i <= pages; i++)
+            for (int i = 1; i <= pages && (MaxLotsCount == 0 || _lots.Count < MaxLotsCount); i++)
             {
                 // Page 1 reuses the document already loaded. Later pages are fetched with a fresh
                 // collection that adds page=i.

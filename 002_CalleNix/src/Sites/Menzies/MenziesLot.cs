@@ -94,8 +94,11 @@ namespace CalleNix.Sites.Menzies
 
             #region Artist
             // Artist, title, medium, size and inscription are sibling divs of the lot number's
-            // field, reached through its parent.
-            var artist_el = lot_n_el.SelectSingleNode(@"../following-sibling::div[@class='views-field views-field-field-artistname']/h1");
+            // field, reached through its parent. Without that field they are looked up anywhere in
+            // the details block.
+            var fields_el = lot_n_el ?? lot_details_el;
+            var siblings = lot_n_el == null ? ".//div" : "../following-sibling::div";
+            var artist_el = fields_el.SelectSingleNode(siblings + @"[@class='views-field views-field-field-artistname']/h1");
             if (artist_el == null) SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get artist_el"));
             else
             {
@@ -111,7 +114,7 @@ namespace CalleNix.Sites.Menzies
             #endregion
 
             #region Name
-            var name_el = lot_n_el.SelectSingleNode(@"../following-sibling::div[@class='views-field views-field-title']/h2");
+            var name_el = fields_el.SelectSingleNode(siblings + @"[@class='views-field views-field-title']/h2");
             if (name_el == null)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Error, "Failed to get name_el. Aborting."));
@@ -141,7 +144,7 @@ namespace CalleNix.Sites.Menzies
             #endregion
 
             #region Medium
-            var medium_el = lot_n_el.SelectSingleNode(@"../following-sibling::div[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-art-medium']");
+            var medium_el = fields_el.SelectSingleNode(siblings + @"[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-art-medium']");
             if (medium_el == null)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get medium_el"));
@@ -155,7 +158,7 @@ namespace CalleNix.Sites.Menzies
             #endregion
 
             #region Measure
-            var measure_el = lot_n_el.SelectSingleNode(@"../following-sibling::div[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-size']");
+            var measure_el = fields_el.SelectSingleNode(siblings + @"[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-size']");
             if (measure_el == null)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get measure_el"));
@@ -168,7 +171,7 @@ namespace CalleNix.Sites.Menzies
             #endregion
 
             #region Signed
-            var inscription_el = lot_n_el.SelectSingleNode(@"../following-sibling::div[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-inscriptions']");
+            var inscription_el = fields_el.SelectSingleNode(siblings + @"[@class='fieldset views-fieldset']/div[@class='views-field views-field-field-inscriptions']");
             // Signed stays null when there is no inscription text. It becomes true only if the
             // inscription contains the word "signed". Any other inscription warns and leaves it
             // null.

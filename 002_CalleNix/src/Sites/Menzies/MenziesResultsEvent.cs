@@ -23,8 +23,14 @@ namespace CalleNix.Sites.Menzies
         {
             Url = crawlParam.Url;
             MenziesEvent ev = new MenziesEvent();
-            // Exceptions from the event parse propagate; lots then stays null.
+            // Exceptions from the event parse propagate; lots then stays null, as it does when the
+            // event ends in Error.
+            ev.MaxLotsCount = MaxLotsCount;
             ev.InternalInit(crawlParam);
+            foreach (ParseExeption err in ev.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            if (ev.Status == ParseStatus.Error)
+                return;
 
             List<MenziesResultsLot> list = new List<MenziesResultsLot>();
             foreach (ILot l in ev.Lots)
@@ -39,7 +45,7 @@ namespace CalleNix.Sites.Menzies
         {
             get
             {
-                // Throws until InternalInit has set lots.
+                // Throws until InternalInit has set lots, and after an Error.
                 return lots.Cast<ILot>();
             }
         }
