@@ -45,6 +45,8 @@ namespace Tests.Sites
             Assert.Equal("60 x 80 cm", lot.Measure);
             Assert.Equal("Private collection, Ostend", lot.Provenance);
             Assert.Equal("https://img.example.org/l1.jpg", lot.Image);
+            // The listing's estimate bounds read as the lot page's range.
+            Assert.DoesNotContain(((IParser)lot).Errors, e => e.UserMessage.StartsWith("Estiame value"));
         }
 
         [Fact]
@@ -66,6 +68,7 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, alone.Status);
             Assert.Contains(alone.Errors, e => e.UserMessage.StartsWith("Crawling should be in Event level only"));
             var result = (ILot)Run(Lot1, CrawlType.Results);
+            Assert.Equal(ParseStatus.Error, ((IParser)result).Status);
             Assert.Null(result.Realized);
             Assert.Contains(((IParser)result).Errors, e => e.Level == ExeptionLevel.Error);
 
@@ -92,6 +95,48 @@ namespace Tests.Sites
             Assert.Equal(51, lots.Count);
             Assert.Equal("51", lots[50].LotNum);
             Assert.Equal("5100", lots[50].Realized);
+        }
+    
+
+        [Fact]
+        public void Lot_pages_and_descriptions_of_other_shapes_parse()
+        {
+            const string sale = "https://www.lempertz.com/en/catalogues/detail/1103-1.html";
+            const string lots = "https://www.lempertz.com/en/catalogues/lot/1103-1/";
+            Cache.Put(sale, "<div class=\"detailview\" data-catalogue-uid=\"780\"></div>");
+            Func<int, string, string, string, string> product = (n, artist, name, desc) => "{\"number\":\"" + n + "\",\"title\":\"" + artist
+                + "\",\"subtitle\":\"" + name + "\",\"estimated_price\":{\"lower\":\"EUR 500\",\"upper\":\"\"},\"hammerprice\":\"\",\"description\":\"" + desc
+                + "\",\"media\":{\"resource\":\"\"},\"detailUrl\":\"" + lots + n + ".html\"}";
+            Cache.Put(string.Format(Feed, 780, 1), "{\"products\":[" + product(1, "Mara Kestel", "Harbour", "Mara Kestel\\nHarbour\\nOil on canvas, 60 x 80 cm, signed lower right")
+                + "," + product(2, "Otto Brenn", "Still Life", "Otto Brenn") + "," + product(3, "Ida Berg", "Vase", "Ida Berg\\nVase") + "]}");
+            Func<int, string, string, string> page = (n, head, main) => "<h1 class=\"hr\">" + head + "</h1>" + main
+                + "<div class=\"asidecontent-InnerWrap\"><h2>Lot " + n + "</h2><div class=\"infos\"></div></div>";
+            // The lot page lists fewer lines than the listing's description.
+            Cache.Put(lots + "1.html", page(1, "Mara Kestel, Harbour", "<div class=\"maincontent-InnerWrap\"><div></div><p>Mara Kestel</p><p>Harbour</p></div>"));
+            // The listing's description is one line.
+            Cache.Put(lots + "2.html", page(2, "Otto Brenn, Still Life", "<div class=\"maincontent-InnerWrap\"><div></div><p>Otto Brenn</p></div>"));
+            // The lot page has no main content.
+            Cache.Put(lots + "3.html", page(3, "Ida Berg, Vase", ""));
+
+            var parsed = ((IEvent)Run(sale, CrawlType.Details)).Lots.Cast<ILotDetails>().ToList();
+            foreach (ILotDetails lot in parsed)
+            {
+                ((IParser)lot).Init(new SiteCrawlParams { Url = lot.URL, Type = CrawlType.Details });
+                Assert.Equal(ParseStatus.Success, ((IParser)lot).Status);
+            }
+            Assert.Equal("Oil on canvas", parsed[0].Medium);
+            Assert.Equal("60 x 80 cm, signed lower right", parsed[0].Measure);
+            Assert.Equal(new[] { "Harbour", "Still Life", "Vase" }, parsed.Select(l => l.Name));
+        }
+
+        [Fact]
+        public void Results_event_keeps_to_MaxLotsCount()
+        {
+            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = 1;
+            ((IParser)ev).Init(crawl);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
         }
     }
 }

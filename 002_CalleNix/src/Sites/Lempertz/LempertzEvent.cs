@@ -93,7 +93,8 @@ namespace CalleNix.Sites.Lempertz
                     string subtitle = ((string)(product["subtitle"])).HtmlDecode();
                     
                     var est = product["estimated_price"];
-                    string estimate = ((string)est["lower"]) + est["upper"];
+                    // Joined as the lot page shows a range, e.g. "EUR 1.000 - EUR 1.500".
+                    string estimate = ((string)est["lower"]) + (string.IsNullOrEmpty((string)est["upper"]) ? "" : " - " + (string)est["upper"]);
 
                     string realized = ((string)product["hammerprice"]);
                     string description = ((string)product["description"]);

@@ -78,9 +78,9 @@ namespace CalleNix.Sites.Lempertz
 
             HtmlNode root_div_el = lot_page_doc.DocumentNode.SelectSingleNode("//div[@class='maincontent-InnerWrap']");
 
-            Description = root_div_el.InnerHtml.ClearHTML(true);
+            Description = root_div_el == null ? null : root_div_el.InnerHtml.ClearHTML(true);
 
-            HtmlNodeCollection details_el_all = root_div_el.SelectNodes("./*");
+            HtmlNodeCollection details_el_all = root_div_el == null ? null : root_div_el.SelectNodes("./*");
             
             if (details_el_all == null)
             {
@@ -171,7 +171,7 @@ namespace CalleNix.Sites.Lempertz
 
                     //Since the Event page does not have Provenance & Exhibition History, validate the rest of the description Match:
                     for (int i = 0; i < description_ar.Length; i++)
-                        if (description_ar[i] != description_ar_tmp[i])
+                        if (i >= description_ar_tmp.Count || description_ar[i] != description_ar_tmp[i])
                             SetStatus(new ParseExeption(ExeptionLevel.Warning, "Event and Lot pages have Different description. Ignoring."));
                 }
                 else
@@ -181,7 +181,8 @@ namespace CalleNix.Sites.Lempertz
 
                 skeep_year_line_if_exist(description_ar, ref cur_pos);
 
-                string name_tmp = description_ar[cur_pos];
+                // A description too short to hold a name line keeps the listing name.
+                string name_tmp = cur_pos < description_ar.Length ? description_ar[cur_pos] : name_from_event_page;
                 if (initialized_by_event)
                 {
                     // Only the text before the first "..." or line break is kept, so a shortened
@@ -478,6 +479,8 @@ namespace CalleNix.Sites.Lempertz
 
         private static void skeep_year_line_if_exist(string[] description_ar, ref int i)
         {
+            if (description_ar.Length < 2)
+                return;
             Match m = Regex.Match(description_ar[1], "\\d{2}th century", RegexOptions.IgnoreCase);
             if (m.Success)
             {
@@ -561,7 +564,7 @@ namespace CalleNix.Sites.Lempertz
                     }
 
                     measure = line_ar[last_valid_measure_i];
-                    for (int k = last_valid_measure_i; k < line_ar.Length - 1; k++)
+                    for (int k = last_valid_measure_i + 1; k < line_ar.Length; k++)
                     {
                         measure += _separators[k] + line_ar[k];
                     }

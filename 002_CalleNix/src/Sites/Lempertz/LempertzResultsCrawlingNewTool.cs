@@ -46,6 +46,7 @@ namespace CalleNix.Sites.Lempertz
             Url = crawlParam.Url;
 
             LempertzEvent le = new LempertzEvent();
+            le.MaxLotsCount = MaxLotsCount;
             le.InternalInit(crawlParam);
 
             var lots = new List<LempertzResultsLot>();
@@ -109,7 +110,8 @@ namespace CalleNix.Sites.Lempertz
             URL = crawlParam.Url;
 
             // A lot built from an event already holds its data. Only a lot opened directly fetches
-            // its own page, and that page's errors and warnings are copied here.
+            // its own page, and that page's errors and warnings are copied here; its Error ends
+            // this lot as an Error too.
             if (!initialized_by_event)
             {
                 LempertzLot ll = new LempertzLot(this.URL);
@@ -119,6 +121,8 @@ namespace CalleNix.Sites.Lempertz
                 {
                     SetStatus(new ParseExeption(error.Level, error.ErrorDetails));
                 }
+                if (ll.Status == ParseStatus.Error)
+                    return;
 
                 LotNum = ll.LotNum;
                 Realized = ll.Realized;
