@@ -15,7 +15,7 @@ namespace CalleNix.Sites.ArtAndObject
     /// </summary>
     public class ArtAndObjectResultsEvent : ParserBase, IEvent
     {
-        private IEnumerable<ArtAndObjectResultsLot> lots;
+        private IEnumerable<ArtAndObjectResultsLot> lots = new List<ArtAndObjectResultsLot>();
 
         public Uri Url { get; set; }
 

@@ -11,7 +11,7 @@ namespace CalleNix.Sites.Artcurial
     public class ArtcurialResultsEvent : ParserBase, IEvent
     {
         //from_event variable
-        IEnumerable<ArtcurialResultsLot> lots;
+        IEnumerable<ArtcurialResultsLot> lots = new List<ArtcurialResultsLot>();
 
 
 

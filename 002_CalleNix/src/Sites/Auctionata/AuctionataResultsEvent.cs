@@ -41,14 +41,14 @@ namespace CalleNix.Sites.Auctionata
             SetStatus(ParseStatus.Success);
         }
 
-        IEnumerable<AuctionataResultsLot> lots;
+        IEnumerable<AuctionataResultsLot> lots = new List<AuctionataResultsLot>();
         public IEnumerable<ILot> Lots
         {
             get { return lots.Cast<ILot>(); }
         }
 
         /// <summary>
-        /// Lots and HasLots need InternalInit to have run first, because lots is null until then.
+        /// Lots stays empty until InternalInit has filled it, and when the inner event ends in Error.
         /// </summary>
         public bool HasLots { get { return Lots.Count() > 0; } }
 

@@ -13,7 +13,7 @@ namespace CalleNix.Sites.Auctionata
     public class ChristiesResultsEvent : ParserBase, IEvent
     {
         //from_event variable
-        IEnumerable<ChristiesResultsLot> lots;
+        IEnumerable<ChristiesResultsLot> lots = new List<ChristiesResultsLot>();
 
 
 

@@ -17,7 +17,7 @@ namespace CalleNix.Sites.Bonhams
     /// </summary>
     public class BonhamsResultsEvent : ParserBase, IEvent
     {
-        IEnumerable<BonhamsResultsLot> lots;
+        IEnumerable<BonhamsResultsLot> lots = new List<BonhamsResultsLot>();
 
         public Uri Url { get; set; }
 

@@ -19,7 +19,7 @@ namespace CalleNix.Sites.Catawiki
 		public Uri Url { get; set; }
 
 
-		IEnumerable<CatawikiResultsLot> lots;
+		IEnumerable<CatawikiResultsLot> lots = new List<CatawikiResultsLot>();
 
 		internal override void InternalInit(SiteCrawlParams crawlParam)
 		{

@@ -21,7 +21,7 @@ namespace CalleNix.Sites.ChinaGuardian
 		public Uri Url { get; set; }
 
 
-		IEnumerable<ChinaGuardianResultsLot> lots;
+		IEnumerable<ChinaGuardianResultsLot> lots = new List<ChinaGuardianResultsLot>();
 
 		internal override void InternalInit(SiteCrawlParams crawlParam)
 		{

@@ -13,7 +13,7 @@ namespace CalleNix.Sites.DeVuyst
     {
         public Uri Url { get; set; }
 
-        private IEnumerable<DeVuystResultsLot> lots;
+        private IEnumerable<DeVuystResultsLot> lots = new List<DeVuystResultsLot>();
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
@@ -48,7 +48,7 @@ namespace CalleNix.Sites.DeVuyst
         /// </summary>
         public bool HasLots
         {
-            // Lots is null until InternalInit has set it.
+            // Lots is empty until InternalInit has filled it.
             get { return Lots.Count() > 0; }
         }
 

@@ -18,7 +18,7 @@ namespace CalleNix.Sites.Dorotheum
 	public class DorotheumResultsEvent : ParserBase, IEvent
 	{
 		private Uri event_url;
-		private IEnumerable<DorotheumResultsLot> lots;
+		private IEnumerable<DorotheumResultsLot> lots = new List<DorotheumResultsLot>();
 		public Uri Url { get { return event_url; } }
 
 		internal override void InternalInit(SiteCrawlParams crawlParam)

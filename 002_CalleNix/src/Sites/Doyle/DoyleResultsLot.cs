@@ -17,7 +17,7 @@ namespace CalleNix.Sites.Doyle
     {
         public Uri Url { get; set; }
 
-        private IEnumerable<DoyleResultsLot> lots;
+        private IEnumerable<DoyleResultsLot> lots = new List<DoyleResultsLot>();
 
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {

@@ -17,7 +17,7 @@ namespace CalleNix.Sites.Dreweatts
     {
         public DreweattsResultsEvent() { }
 
-        IEnumerable<DreweattsResultsLot> lots;
+        IEnumerable<DreweattsResultsLot> lots = new List<DreweattsResultsLot>();
 
         public Uri Url { get; set; }
 

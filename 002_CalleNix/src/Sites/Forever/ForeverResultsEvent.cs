@@ -51,7 +51,7 @@ namespace CalleNix.Sites.Forever
 
         public int MaxLotsCount { get; set; }
 
-        private IEnumerable<ForeverResultsLot> lots;
+        private IEnumerable<ForeverResultsLot> lots = new List<ForeverResultsLot>();
 
         #endregion
 

@@ -15,7 +15,7 @@ namespace CalleNix.Sites.Freemans
     /// </summary>
     public class FreemansResultsEvent : ParserBase, IEvent
     {
-        private IEnumerable<FreemansResultsLot> lots;
+        private IEnumerable<FreemansResultsLot> lots = new List<FreemansResultsLot>();
 
         public Uri Url { get; set; }
 

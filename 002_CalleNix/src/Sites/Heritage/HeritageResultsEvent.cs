@@ -14,7 +14,7 @@ namespace CalleNix.Sites.Heritage
 	/// </summary>
 	public class HeritageResultsEvent : ParserBase, IEvent
 	{
-		private IEnumerable<HeritageResultsLot> lots;
+		private IEnumerable<HeritageResultsLot> lots = new List<HeritageResultsLot>();
 		public Uri Url { get; set; }
 
 		internal override void InternalInit(SiteCrawlParams crawlParam)

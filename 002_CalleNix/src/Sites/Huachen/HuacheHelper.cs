@@ -29,7 +29,7 @@ namespace CalleNix.Sites.Huachen
 	/// </summary>
 	public class HuachenResultsEvent : ParserBase, IEvent
 	{
-		private IEnumerable<HuachenResultsLot> lots;
+		private IEnumerable<HuachenResultsLot> lots = new List<HuachenResultsLot>();
 		public Uri Url { get; set; }
 
 		internal override void InternalInit(SiteCrawlParams crawlParam)

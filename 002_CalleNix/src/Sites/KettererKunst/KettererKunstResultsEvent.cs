@@ -23,7 +23,7 @@ namespace CalleNix.Sites.KettererKunst
     public class KettererKunstResultsEvent : ParserBase, IEvent
     {
         public Uri Url { get; set; }
-        private IEnumerable<KettererKunstResultsLot> lots;
+        private IEnumerable<KettererKunstResultsLot> lots = new List<KettererKunstResultsLot>();
 
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
@@ -64,7 +64,7 @@ namespace CalleNix.Sites.KettererKunst
         }
 
         /// <summary>
-        /// This needs InternalInit to have run first. Before then lots is null, and Cast throws.
+        /// False until InternalInit has filled lots.
         /// </summary>
         public bool HasLots { get { return Lots.Count() > 0; } }
 

@@ -13,7 +13,7 @@ namespace CalleNix.Sites.Koller
     public class KollerResultsEvent : ParserBase, Interfaces.IEvent
     {
         public Uri Url { get; set; }
-        private IEnumerable<KollerResultsLot> lots;
+        private IEnumerable<KollerResultsLot> lots = new List<KollerResultsLot>();
 
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {

@@ -15,7 +15,7 @@ namespace CalleNix.Sites.LeonardJoel
     /// </summary>
     public class LeonardJoelResultsEvent : ParserBase, IEvent
     {
-        private IEnumerable<LeonardJoelResultsLot> lots;
+        private IEnumerable<LeonardJoelResultsLot> lots = new List<LeonardJoelResultsLot>();
         public Uri Url { get; set; }
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {

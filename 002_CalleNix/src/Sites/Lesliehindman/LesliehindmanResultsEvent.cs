@@ -43,7 +43,7 @@ namespace CalleNix.Sites.Lesliehindman
         }
 
 
-        private IEnumerable<LesliehindmanResultsLot> lots;
+        private IEnumerable<LesliehindmanResultsLot> lots = new List<LesliehindmanResultsLot>();
         public IEnumerable<ILot> Lots
         {
             get{ return lots.Cast<ILot>(); }

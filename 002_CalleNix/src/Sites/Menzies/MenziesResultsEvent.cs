@@ -23,7 +23,7 @@ namespace CalleNix.Sites.Menzies
         {
             Url = crawlParam.Url;
             MenziesEvent ev = new MenziesEvent();
-            // Exceptions from the event parse propagate; lots then stays null, as it does when the
+            // Exceptions from the event parse propagate; lots then stays empty, as it does when the
             // event ends in Error.
             ev.MaxLotsCount = MaxLotsCount;
             ev.InternalInit(crawlParam);
@@ -40,12 +40,11 @@ namespace CalleNix.Sites.Menzies
             SetStatus(ParseStatus.Success);
         }
 
-        private IEnumerable<MenziesResultsLot> lots;
+        private IEnumerable<MenziesResultsLot> lots = new List<MenziesResultsLot>();
         public IEnumerable<ILot> Lots
         {
             get
             {
-                // Throws until InternalInit has set lots, and after an Error.
                 return lots.Cast<ILot>();
             }
         }

@@ -37,13 +37,13 @@ namespace CalleNix.Sites.Phillips
             SetStatus(ParseStatus.Success);
         }
 
-        private IEnumerable<PhillipsResultsLot> lots;
+        private IEnumerable<PhillipsResultsLot> lots = new List<PhillipsResultsLot>();
         public IEnumerable<ILot> Lots
         {
             get
             {
-                // lots is set only by InternalInit, and not when the inner event ends in Error;
-                // Lots and HasLots throw until it is set.
+                // lots is filled only by InternalInit, and stays empty when the inner event ends
+                // in Error.
                 return lots.Cast<ILot>();
             }
         }

@@ -12,7 +12,7 @@ namespace CalleNix.Sites.Poly
     /// </summary>
     public class PolyResultsEvent : ParserBase, IEvent
     {
-        IEnumerable<PolyResultsLot> lots;
+        IEnumerable<PolyResultsLot> lots = new List<PolyResultsLot>();
 
         #region ParserBase methods
         public Uri Url { get; set; }

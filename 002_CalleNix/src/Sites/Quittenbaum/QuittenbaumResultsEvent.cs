@@ -9,7 +9,7 @@ namespace CalleNix.Sites.Quittenbaum
 {
     public class QuittenbaumResultsEvent : ParserBase, IEvent
     {
-        private IEnumerable<QuittenbaumResultsLot> lots;
+        private IEnumerable<QuittenbaumResultsLot> lots = new List<QuittenbaumResultsLot>();
 
         public Uri Url { get; set; }
 

@@ -16,7 +16,7 @@ namespace CalleNix.Sites.Ragoarts
     /// </summary>
     public class RagoartsResultsEvent : ParserBase, IEvent
     {
-        private IEnumerable<RagoartsResultsLot> lots;
+        private IEnumerable<RagoartsResultsLot> lots = new List<RagoartsResultsLot>();
 
         #region IEvent members
 
@@ -130,7 +130,7 @@ namespace CalleNix.Sites.Ragoarts
         }
 
         /// <summary>
-        /// Read only after InternalInit. Before that, or after an Error, lots is null and LINQ throws.
+        /// Empty before InternalInit and after an Error.
         /// </summary>
         public IEnumerable<ILot> Lots
         { 

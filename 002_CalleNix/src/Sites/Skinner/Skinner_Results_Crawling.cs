@@ -62,7 +62,7 @@ namespace CalleNix.Sites.Skinner
             SetStatus(ParseStatus.Success);
         }
         public IEnumerable<ILot> Lots { get { return this.lots.Cast<ILot>(); } }
-        private IEnumerable<SkinnerResultsLot> lots;
+        private IEnumerable<SkinnerResultsLot> lots = new List<SkinnerResultsLot>();
         public bool HasLots { get { return Lots.Count() > 0; } }
 
         public int MaxLotsCount { get; set; }
