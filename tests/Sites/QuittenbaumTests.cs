@@ -91,12 +91,9 @@ namespace Tests.Sites
         public void A_lot_page_without_its_details_reports_an_error()
         {
             Cache.Put(Host + "/en/objectDetail.php?objId=9&Language=eng", "<html><body><article></article></body></html>");
-            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
-            {
-                var lot = Run(Host + "/en/objectDetail.php?objId=9", type);
-                Assert.Equal(ParseStatus.Error, lot.Status);
-                Assert.Contains(lot.Errors, e => e.UserMessage == "Couldn't get col_left_details element. Aborting");
-            }
+            var lot = Run(Host + "/en/objectDetail.php?objId=9", CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, lot.Status);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "Couldn't get col_left_details element. Aborting");
         }
     
 

@@ -34,8 +34,7 @@ namespace CalleNix.Sites.Quittenbaum
             URL = (Uri)crawlParam.Url;
 
             // A standalone lot parses the full lot page and copies its warnings and errors at
-            // their original levels. Success is set afterwards in both cases, unless the lot page
-            // ended in Error.
+            // their original levels. Success is set afterwards in both cases.
             if (!initialized_by_event)
             {
                 QuittenbaumLot l = new QuittenbaumLot(URL);
@@ -43,8 +42,6 @@ namespace CalleNix.Sites.Quittenbaum
                 foreach (ParseExeption p in l.Errors) {
                     SetStatus(new ParseExeption(p.Level, p.ErrorDetails));
                 }
-                if (l.Status == ParseStatus.Error)
-                    return;
 
                 LotNum = l.LotNum;
                 Realized = l.Realized;
