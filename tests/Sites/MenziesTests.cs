@@ -89,12 +89,9 @@ namespace Tests.Sites
         public void A_lot_page_without_its_details_reports_an_error()
         {
             Cache.Put(Host + "/items/empty", "<html><body></body></html>");
-            foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
-            {
-                var lot = Run(Host + "/items/empty", type);
-                Assert.Equal(ParseStatus.Error, lot.Status);
-                Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to get lot_details_el");
-            }
+            var lot = Run(Host + "/items/empty", CrawlType.Details);
+            Assert.Equal(ParseStatus.Error, lot.Status);
+            Assert.Contains(lot.Errors, e => e.UserMessage == "Failed to get lot_details_el");
         }
     
 

@@ -46,8 +46,6 @@ namespace CalleNix.Sites.Menzies
                 // lot.
                 foreach (var error in lot.Errors)
                     SetStatus(new ParseExeption(error.Level, error.ErrorDetails));
-                if (lot.Status == ParseStatus.Error)
-                    return;
 
                 LotNum = lot.LotNum;
 
