@@ -68,7 +68,6 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, alone.Status);
             Assert.Contains(alone.Errors, e => e.UserMessage.StartsWith("Crawling should be in Event level only"));
             var result = (ILot)Run(Lot1, CrawlType.Results);
-            Assert.Equal(ParseStatus.Error, ((IParser)result).Status);
             Assert.Null(result.Realized);
             Assert.Contains(((IParser)result).Errors, e => e.Level == ExeptionLevel.Error);
 

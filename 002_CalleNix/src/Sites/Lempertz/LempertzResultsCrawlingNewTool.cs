@@ -110,8 +110,7 @@ namespace CalleNix.Sites.Lempertz
             URL = crawlParam.Url;
 
             // A lot built from an event already holds its data. Only a lot opened directly fetches
-            // its own page, and that page's errors and warnings are copied here; its Error ends
-            // this lot as an Error too.
+            // its own page, and that page's errors and warnings are copied here.
             if (!initialized_by_event)
             {
                 LempertzLot ll = new LempertzLot(this.URL);
@@ -121,8 +120,6 @@ namespace CalleNix.Sites.Lempertz
                 {
                     SetStatus(new ParseExeption(error.Level, error.ErrorDetails));
                 }
-                if (ll.Status == ParseStatus.Error)
-                    return;
 
                 LotNum = ll.LotNum;
                 Realized = ll.Realized;
