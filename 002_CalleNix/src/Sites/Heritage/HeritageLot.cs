@@ -189,9 +189,11 @@ namespace CalleNix.Sites.Heritage
             }
 
             var description_div = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'description-block')]");
+            string[] description_lines_ar = new string[0];
             if (description_div == null)
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get description_div."));
-            string[] description_lines_ar = description_div == null ? new string[0] : get_description_lines_ar(description_div);
+            else
+                description_lines_ar = get_description_lines_ar(description_div);
 
 #region Description Lines Extraction
             // Lines are taken in order as artist, then title, then the first medium line, then the
