@@ -62,10 +62,9 @@ namespace Bible_Scraping
         private void Run_Button_Click(object sender, EventArgs e)
         {
 
-            Thread my_thread = null;
             // The background thread keeps the form responsive and does not keep the process alive
             // after the form closes.
-            my_thread = new Thread(new ThreadStart(read_bible_Romanian_NTLR_version));
+            Thread my_thread = new Thread(new ThreadStart(read_bible_Romanian_NTLR_version));
             my_thread.IsBackground = true;
             my_thread.Start();
         }
@@ -177,7 +176,7 @@ namespace Bible_Scraping
 
                     string current_status_txt = string.Format("Book {0}/{1}: {2}\r\nChapter: {3}/{4}", i + 1, ot_books.Count, book_name_txt, chap_n, chapter_links.Count);
                     // Controls are updated through Invoke because this runs on the worker thread.
-                    this.Invoke(new MethodInvoker(() => { info_TextBox.Text = string.Format("{0}", current_status_txt); }));
+                    this.Invoke(new MethodInvoker(() => { info_TextBox.Text = current_status_txt; }));
 
                     var chapter_response = Extentions.GetHttpResponse(Extentions.CreateRequest(chapter_uri));
                     string chapter_html = chapter_response.Response;
@@ -483,7 +482,7 @@ namespace Bible_Scraping
 
             // OleDb binds parameters by position, not by name, so they must be added in the order
             // they appear in the SQL.
-            cmd.CommandText = $"UPDATE tnc SET romanian_verse = @romanian_verse WHERE book_n = @book_n AND chap_n = @chap_n AND verse_n = @verse_n";
+            cmd.CommandText = "UPDATE tnc SET romanian_verse = @romanian_verse WHERE book_n = @book_n AND chap_n = @chap_n AND verse_n = @verse_n";
             cmd.Parameters.AddWithValue("@romanian_verse", verse_txt);
             cmd.Parameters.AddWithValue("@book_n", book_n);
             cmd.Parameters.AddWithValue("@chap_n", chap_n);
@@ -516,7 +515,7 @@ namespace Bible_Scraping
         {
             OleDbCommand cmd = db_connection.CreateCommand();
 
-            cmd.CommandText = $"SELECT COUNT(*) FROM TNC WHERE book_n = @book_n AND chap_n = @chap_n";
+            cmd.CommandText = "SELECT COUNT(*) FROM TNC WHERE book_n = @book_n AND chap_n = @chap_n";
             cmd.Parameters.AddWithValue("@book_n", book_n);
             cmd.Parameters.AddWithValue("@chap_n", chap_n);
 
