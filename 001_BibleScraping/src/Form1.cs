@@ -158,8 +158,8 @@ namespace Bible_Scraping
                 int has_to_subtract_html_adjusted = 0;
                 int has_to_subtract_db = 0;
 
-                string bonus_chap = null;
-                int has_to_use_id = 0;
+                string verse_to_join_txt = null;
+                int n_verses_to_prev_chap = 0;
 
                 for (int chap = 0; chap < chapter_links.Count; chap++)
                 {
@@ -278,15 +278,15 @@ namespace Bible_Scraping
                             }
                             else if (book_name_txt == "Isaia" && chap_n == 63 && verse_n == 19) //Workaround: They merged two verses.
                             {
-                                bonus_chap = verse_txt;
+                                verse_to_join_txt = verse_txt;
                                 continue;
                             }
                             else if (book_name_txt == "Isaia" && chap_n == 64 && verse_n == 1) //Workaround: They merged two verses.
                             {
-                                bool is_ok = db_save_verse(book_n, 63, 19, bonus_chap + " " + verse_txt);
+                                bool is_ok = db_save_verse(book_n, 63, 19, verse_to_join_txt + " " + verse_txt);
                                 if (!is_ok) throw new Exception();
-                                bonus_chap = null;
-                                has_to_use_id = 0;
+                                verse_to_join_txt = null;
+                                n_verses_to_prev_chap = 0;
                                 continue;
                             }
 
@@ -331,7 +331,7 @@ namespace Bible_Scraping
                                 }
                                 else
                                 {
-                                    if (has_to_use_id == 0)
+                                    if (n_verses_to_prev_chap == 0)
                                     {
                                         // DB verse = site verse - carry-over - 1 + first DB verse
                                         // - merged-verse shift. Example: when the previous chapter
@@ -346,8 +346,8 @@ namespace Bible_Scraping
                                         if (is_ok)
                                         {
                                             prev_chap_verse_n++;
-                                            has_to_use_id--;
-                                            if (has_to_use_id < 0) throw new Exception();
+                                            n_verses_to_prev_chap--;
+                                            if (n_verses_to_prev_chap < 0) throw new Exception();
                                         }
                                     }
                                 }
@@ -378,19 +378,19 @@ namespace Bible_Scraping
                     // This is the number of DB rows of this chapter that received text: saves
                     // made, plus verses the previous chapter spilled in, minus verses spilled into
                     // the next chapter, minus verses sent back to the previous chapter.
-                    int has_to_subtract_html2 = this.n_verses_in_the_chap_db + first_verse_n_db - 1 - total_verses_in_the_chap_html + 1 - has_to_subtract_html_adjusted;
+                    int n_filled_verses_in_the_chap_db = this.n_verses_in_the_chap_db + first_verse_n_db - 1 - total_verses_in_the_chap_html + 1 - has_to_subtract_html_adjusted;
 
                     // When fewer rows were filled than the chapter holds, the next chapter's first
                     // verses fill its tail. Example: with 20 rows and 19 filled, next site verse 1
                     // becomes this chapter's verse 20 and next site verse 2 becomes DB verse 1.
                     // Psalms from chapter 3 on and the Maleahi and Ioel remaps skip this check.
-                    if (!is_Maleahi_exception(book_name_txt, chap_n) && !is_Ioel_exception(book_name_txt, chap_n) && (has_to_subtract_html2 != total_verses_in_the_chap_db_before && (book_name_txt != "Psalmii" || chap_n < 3)))
+                    if (!is_Maleahi_exception(book_name_txt, chap_n) && !is_Ioel_exception(book_name_txt, chap_n) && (n_filled_verses_in_the_chap_db != total_verses_in_the_chap_db_before && (book_name_txt != "Psalmii" || chap_n < 3)))
                     {
                         // More filled rows than the chapter holds stops the run.
-                        if (has_to_subtract_html2 > total_verses_in_the_chap_db_before) throw new Exception();
-                        prev_chap_verse_n = has_to_subtract_html2 + 1;
-                        has_to_subtract_html_adjusted = total_verses_in_the_chap_db_before - has_to_subtract_html2;//this is for the next chapter... in case the merged verses were the last ones.
-                        has_to_use_id = has_to_subtract_html_adjusted;
+                        if (n_filled_verses_in_the_chap_db > total_verses_in_the_chap_db_before) throw new Exception();
+                        prev_chap_verse_n = n_filled_verses_in_the_chap_db + 1;
+                        has_to_subtract_html_adjusted = total_verses_in_the_chap_db_before - n_filled_verses_in_the_chap_db;//this is for the next chapter... in case the merged verses were the last ones.
+                        n_verses_to_prev_chap = has_to_subtract_html_adjusted;
                     }
                     else
                         has_to_subtract_html_adjusted = 0;
