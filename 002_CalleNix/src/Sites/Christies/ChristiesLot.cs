@@ -127,8 +127,8 @@ namespace CalleNix.Sites.Christies
                         m = Regex.Match(htm, @"<a href=""http://www.christies.com/SaleLanding/index.aspx\?intSaleID=(?<intsaleid>[^&;]+)[&;]", RegexOptions.IgnoreCase);
                         if (m.Success)
                         {
-                            var evv = ChristiesEvent.parse_event_print_page(this, m.Groups["intsaleid"].Value);
-                            this.lot_print_values = (ChristiesEvent.print_vals)evv[this.LotNum];
+                            var print_ht = ChristiesEvent.parse_event_print_page(this, m.Groups["intsaleid"].Value);
+                            this.lot_print_values = (ChristiesEvent.print_vals)print_ht[this.LotNum];
                         }
                     }
                     var lot_image = htmlDoc.DocumentNode.SelectSingleNode("//img[@id='imgLotImage']");
@@ -996,21 +996,20 @@ namespace CalleNix.Sites.Christies
         {
             if (string.IsNullOrEmpty(description))
                 return null;
-            string[] medium_ar;
+            string[] desc_ar;
 
             // The ". " split applies only after at least three word characters, so a period after
             // a short abbreviation such as "c. " does not start a new piece. Returns null for null
             // or empty input, or when the resplit yields null.
-            string[] fa = SplitterHelper.split_not_inside_brackets_ToArray(pb, description, new string[] { "; ", " / ", ",", @"(?<=[\w]{3,})\. " }, new string[] { "&lt;", "&gt;", @"mm\.", @"cm\.", @"in\." });
-            fa = SplitterHelper.resplit_desc_lines(fa, new string[] { "<br>", "\n" });
-            if (fa == null)
+            string[] split_ar = SplitterHelper.split_not_inside_brackets_ToArray(pb, description, new string[] { "; ", " / ", ",", @"(?<=[\w]{3,})\. " }, new string[] { "&lt;", "&gt;", @"mm\.", @"cm\.", @"in\." });
+            split_ar = SplitterHelper.resplit_desc_lines(split_ar, new string[] { "<br>", "\n" });
+            if (split_ar == null)
             {
                 return null;
             }
-            List<string> fb = new List<string>(fa);
             // Tags are stripped from each piece, and pieces that are blank afterwards are dropped.
-            medium_ar = fb.Select(s => Extentions.HtmlToText(s).Trim()).Where(s => s.Trim() != "").ToArray();
-            return medium_ar;
+            desc_ar = split_ar.Select(s => Extentions.HtmlToText(s).Trim()).Where(s => s.Trim() != "").ToArray();
+            return desc_ar;
         }
 
         public static string _get_Measure(string description_html, string[] desc_ar, ILotFields ilfsl)
@@ -1022,20 +1021,20 @@ namespace CalleNix.Sites.Christies
             }
             HtmlDocument hd = new HtmlDocument();
             hd.LoadHtml(description_html);
-            List<string> hd2 = ParserHelper.get_description_list(hd.DocumentNode);
-            string[] ass = SplitterHelper._resplit_desc_lines(hd2.ToArray(), "; ", ", ", " / ", "\n", ". ");
+            List<string> desc_list = ParserHelper.get_description_list(hd.DocumentNode);
+            string[] desc_lines = SplitterHelper._resplit_desc_lines(desc_list.ToArray(), "; ", ", ", " / ", "\n", ". ");
 
             // The tag-free text, with <br> as newlines, is used to recover the separators between
             // pieces. They are only needed for the "and smaller" join below.
             string description_notags = Extentions.HtmlToText(Regex.Replace(description_html, "<br>", "\n", RegexOptions.IgnoreCase));
-            string[] separators = SplitterHelper.get_separators_array(description_notags, ass);
+            string[] separators = SplitterHelper.get_separators_array(description_notags, desc_lines);
             StringBuilder res = new StringBuilder();
             int final_meas = 0;
             int meas_lines_count = 0;
             for (int i = 0; i < desc_ar.Length; i++)
             {
-                string mb = desc_ar[i].Trim();
-                if (ilfsl.is_Measure_line(mb))
+                string desc_line = desc_ar[i].Trim();
+                if (ilfsl.is_Measure_line(desc_line))
                 {
                     if (res.Length > 0)
                     {
@@ -1049,7 +1048,7 @@ namespace CalleNix.Sites.Christies
                     {
                         return "dimensions variable";
                     }
-                    res.Append(FixIfTooLong(mb));
+                    res.Append(FixIfTooLong(desc_line));
                     final_meas++;
                     // A piece that is exactly "and smaller" is kept with the separator that stood
                     // before it and is then skipped. For example "10 x 8 in." followed by "and
