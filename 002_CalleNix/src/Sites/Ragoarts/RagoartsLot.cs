@@ -54,7 +54,7 @@ namespace CalleNix.Sites.Ragoarts
         /// </summary>
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
-            URL = (Uri)crawlParam.Url;
+            URL = crawlParam.Url;
 
             string lot_page_html = HTTPHelper.get_page_html(URL, Encoding.UTF8);
             HtmlDocument lot_doc = new HtmlDocument();
@@ -220,15 +220,15 @@ namespace CalleNix.Sites.Ragoarts
                         Currency = currency;
                     }
 
-                    HtmlNodeCollection desc_div_col = prices_el.SelectNodes("./div");
-                    if (desc_div_col != null)
+                    HtmlNodeCollection estimate_div_col = prices_el.SelectNodes("./div");
+                    if (estimate_div_col != null)
                     {
-                        if (desc_div_col[0].InnerText != "Estimate: " || desc_div_col.Count != 2)
+                        if (estimate_div_col[0].InnerText != "Estimate: " || estimate_div_col.Count != 2)
                             SetStatus(new ParseExeption(ExeptionLevel.Warning, "Unexpected Estimate Price elements structure."));
                         else
                         {
                             string estimate_text; string est_currency;
-                            ParserHelper.get_estimate(this, desc_div_col[1].InnerText, out estimate_text, out est_currency, "");
+                            ParserHelper.get_estimate(this, estimate_div_col[1].InnerText, out estimate_text, out est_currency, "");
                             Estimate = estimate_text;
 					        if (Currency != null && Currency != est_currency)
 						        SetStatus(new ParseExeption(ExeptionLevel.Warning, String.Format(
@@ -280,9 +280,7 @@ namespace CalleNix.Sites.Ragoarts
 				// measure line overwrites it.
 				for (int i1 = 0; i1 < desc_col.Count; i1++)
 				{
-					string el = desc_col[i1];
-
-					string cur_line = el;
+					string cur_line = desc_col[i1];
 					// The first remaining part becomes the Name, with any creation date moved out
 					// of it into Created.
 					if (Name == null)
@@ -539,8 +537,8 @@ namespace CalleNix.Sites.Ragoarts
         /// </summary>
         static void remove_first_line_if_category_link(HtmlNodeCollection desc_col)
         {
-            HtmlNode caten_el = desc_col[0].SelectSingleNode(".//a[@class='category-link']");
-            if (caten_el != null)
+            HtmlNode category_link_el = desc_col[0].SelectSingleNode(".//a[@class='category-link']");
+            if (category_link_el != null)
                 desc_col.RemoveAt(0);
         }
 
