@@ -211,9 +211,9 @@ namespace CalleNix.Sites.Ragoarts
 					string detail_string = realizedNode.InnerHtml;
 					// Splits into trimmed, non-empty lines. "\n Sale Price: $1,000\n\tNO LOT"
 					// gives ["Sale Price: $1,000", "NO LOT"].
-					List<string> ss = (from s in Regex.Split(detail_string, @"\r|\n|\t") select s.Trim()).Where( (s) => s != "" ).ToList();
+					List<string> detail_lines = (from s in Regex.Split(detail_string, @"\r|\n|\t") select s.Trim()).Where( (s) => s != "" ).ToList();
  
-					foreach ( string s in ss )
+					foreach ( string s in detail_lines )
 					{
 						// empty lot, skip it.
 						if ( s == "NO LOT" )
@@ -225,16 +225,16 @@ namespace CalleNix.Sites.Ragoarts
 						}
 						else
 						{
-							Match realized = Regex.Match(
+							Match realized_match = Regex.Match(
 								s,
 								@"^\s*Sale Price:\s+(?<price>.+)$"
 							);
 							
-							if ( realized.Success && price_realized == null )
+							if ( realized_match.Success && price_realized == null )
 							{
 								// The first Sale Price line wins. "Sale Price:  $1,200" gives
 								// "$1,200". At least one space must follow the colon.
-								price_realized = realized.Groups["price"].Value.Trim();
+								price_realized = realized_match.Groups["price"].Value.Trim();
 							}
 						}
 					}
