@@ -41,7 +41,7 @@ namespace CalleNix.Sites.Ragoarts
                 return;
             
             // Step 3. Parse the results
-            List<RagoartsResultsLot> unsold_hammer_lots 
+            List<RagoartsResultsLot> results_lots 
                 = new List<RagoartsResultsLot>();
 
             foreach ( RagoartsLot lot in crawledEvent.Lots )
@@ -55,11 +55,11 @@ namespace CalleNix.Sites.Ragoarts
                 result_doc.LoadHtml( lot.realized_str_from_event ?? "" );
 
                 // Is Unsold?
-                HtmlNode spa = result_doc.DocumentNode.SelectSingleNode( "/span[text()='Unsold']" );
+                HtmlNode unsold_el = result_doc.DocumentNode.SelectSingleNode( "/span[text()='Unsold']" );
                 // An Unsold lot gets null price and currency and never triggers a page crawl.
-                if ( spa != null )
+                if ( unsold_el != null )
                 {
-                    unsold_hammer_lots.Add(
+                    results_lots.Add(
                         new RagoartsResultsLot(
                             lot.URL,
                             lot.lot_num_from_event,
@@ -84,7 +84,7 @@ namespace CalleNix.Sites.Ragoarts
                     if ( real_m.Success )
                     {
 
-                        unsold_hammer_lots.Add(
+                        results_lots.Add(
                             new RagoartsResultsLot(
                                 lot.URL,
                                 lot.lot_num_from_event,
@@ -114,7 +114,7 @@ namespace CalleNix.Sites.Ragoarts
                 lot.InternalInit( lot_crawlParams );
 
                 // Here LotNum comes from the lot page, not the listing.
-                unsold_hammer_lots.Add(
+                results_lots.Add(
                     new RagoartsResultsLot(
                         lot.URL,
                         lot.LotNum,
@@ -125,7 +125,7 @@ namespace CalleNix.Sites.Ragoarts
             }
 
             // Holds every listed lot: unsold, priced from the listing, or priced from its page.
-            lots = unsold_hammer_lots;
+            lots = results_lots;
             SetStatus( ParseStatus.Success );
         }
 
