@@ -148,7 +148,7 @@ namespace CalleNix.Sites.Wright
                 //Measure
                 JValue dimension_decimals = ((JValue)j["dimension_decimals"]);
                 // Measure stays null unless the value is a JSON string.
-                if (dimension_decimals.Type == JTokenType.String) Measure = ((string)((JToken)dimension_decimals)).HtmlDecode();
+                if (dimension_decimals.Type == JTokenType.String) Measure = ((string)dimension_decimals).HtmlDecode();
 
                 //Condition
                 string item_captions = ((string)j["item_captions"]["specification"]).HtmlToText();
@@ -211,10 +211,10 @@ namespace CalleNix.Sites.Wright
 
                     }
 
-                    // lots_n counts the child elements read here. It is compared with
+                    // read_els_n counts the child elements read here. It is compared with
                     // get_number_of_non_text_childes to warn that the title block held elements
                     // this code did not read.
-                    int lots_n = 0;
+                    int read_els_n = 0;
                     HtmlNode title_text_el = info_wrapper_el.SelectSingleNode(".//div[@id='title_text'] | ./h5");
                     if (title_text_el == null)
                         this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Could not retrieve title_text_el. Ignoring."));
@@ -242,7 +242,7 @@ namespace CalleNix.Sites.Wright
                             HtmlNode artist_name_el = title_text_el.SelectSingleNode(".//h1[@id='artistname']");
                             if (artist_name_el != null)
                             {
-                                lots_n++;
+                                read_els_n++;
                                 string lot_artist = artist_name_el.InnerText.HtmlDecode().Trim();
                                 Artist = new Interfaces.Artists(lot_artist);
                                 if (initialized_by_event && event_artist_name_and_date != lot_artist)
@@ -263,12 +263,12 @@ namespace CalleNix.Sites.Wright
                                 this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Could not retrieve itemname_el. Ignoring."));
                             else
                             {
-                                lots_n++;
+                                read_els_n++;
                                 Name = item_name_el.InnerText.HtmlDecode().Trim();
                                 if (initialized_by_event && event_name != Name)
                                     this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Event_Name != lot_Name. Using Lot value."));
                             }
-                            if (get_number_of_non_text_childes(title_text_el) != lots_n)
+                            if (get_number_of_non_text_childes(title_text_el) != read_els_n)
                                 this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Lot property might be ignored."));
 
                             string[] title_text_lines = get_element_just_text_and_trim(title_text_el);
@@ -294,17 +294,17 @@ namespace CalleNix.Sites.Wright
                     }
 
                     //Lot text sometimes is inside the description element, and sometimes inside a separate element
-                    lots_n = 0;
-                    HtmlNode desc_example_el = info_wrapper_el.SelectSingleNode(".//div[@id='description_text']");
-                    if (desc_example_el == null)
+                    read_els_n = 0;
+                    HtmlNode desc_text_el = info_wrapper_el.SelectSingleNode(".//div[@id='description_text']");
+                    if (desc_text_el == null)
                         this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Could not retrieve description_text_el. Ignoring."));
                     else
                     {
-                        HtmlNode desc_infl_start_el = desc_example_el.SelectSingleNode(".//p[@id='result']");
-                        if (desc_infl_start_el != null)
+                        HtmlNode desc_result_el = desc_text_el.SelectSingleNode(".//p[@id='result']");
+                        if (desc_result_el != null)
                         {
-                            lots_n++;
-                            string s = WrightEvent.remove_header(desc_infl_start_el.InnerText).Trim();
+                            read_els_n++;
+                            string s = WrightEvent.remove_header(desc_result_el.InnerText).Trim();
                             bool s_empty = string.IsNullOrEmpty(s);
                             bool event_realized_empty = string.IsNullOrEmpty(event_realized);
                             // The warning is suppressed only when both the page text and the
@@ -328,11 +328,11 @@ namespace CalleNix.Sites.Wright
                             }
                         }
 
-                        HtmlNode desc_infl_estimate_el = desc_example_el.SelectSingleNode(".//p[@id='estimate']");
-                        if (desc_infl_estimate_el != null)
+                        HtmlNode desc_estimate_el = desc_text_el.SelectSingleNode(".//p[@id='estimate']");
+                        if (desc_estimate_el != null)
                         {
-                            lots_n++;
-                            string s = WrightEvent.remove_header(desc_infl_estimate_el.InnerText.HtmlDecode()).Trim();
+                            read_els_n++;
+                            string s = WrightEvent.remove_header(desc_estimate_el.InnerText.HtmlDecode()).Trim();
 
                             if (initialized_by_event && event_estimate != s)
                                 this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "event_estimate != lot_estimate. Using Lot value."));
@@ -351,18 +351,18 @@ namespace CalleNix.Sites.Wright
                             }
                         }
 
-                        HtmlNode desc_infl_specification_el = desc_example_el.SelectSingleNode(".//p[@id='specification']");
-                        if (desc_infl_specification_el != null)
+                        HtmlNode desc_specification_el = desc_text_el.SelectSingleNode(".//p[@id='specification']");
+                        if (desc_specification_el != null)
                         {
-                            string s = desc_infl_specification_el.InnerText.HtmlDecode().Trim();
+                            string s = desc_specification_el.InnerText.HtmlDecode().Trim();
                             if (Regex.IsMatch(s, @"(^|\W)signed(\W|$)", RegexOptions.IgnoreCase))
                                 Signed = true;
 
-                            lots_n++;
+                            read_els_n++;
                             // Headings inside the specification paragraph are preferred; when it
                             // has none, headings anywhere in description_text are used.
-                            HtmlNodeCollection headers_spans = desc_infl_specification_el.SelectNodes(".//span[@class='heading']");
-                            if (headers_spans == null) headers_spans = desc_example_el.SelectNodes(".//span[@class='heading']");
+                            HtmlNodeCollection headers_spans = desc_specification_el.SelectNodes(".//span[@class='heading']");
+                            if (headers_spans == null) headers_spans = desc_text_el.SelectNodes(".//span[@class='heading']");
                             if (headers_spans != null)
                             {
                                 for (int i = 0; i < headers_spans.Count; ++i)
@@ -386,16 +386,16 @@ namespace CalleNix.Sites.Wright
                                             this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "unrecognized header: " + header_el.InnerText));
                                             break;
                                     }
-                                    lots_n++;
+                                    read_els_n++;
                                 }
                             }
                         }
                         else
                         {
-                            HtmlNode desc_div_with_all_text = desc_example_el.SelectSingleNode("./*[1][name()='div']");
+                            HtmlNode desc_div_with_all_text = desc_text_el.SelectSingleNode("./*[1][name()='div']");
                             // Splits on <br> or line breaks outside brackets, converts each piece
                             // to plain text and drops empty pieces.
-                            string[] desc_lines = SplitterHelper.split_not_inside_brackets_ToArray(this, desc_example_el.InnerHtml, new string[] { "<br>", @"(\r)?\n" })
+                            string[] desc_lines = SplitterHelper.split_not_inside_brackets_ToArray(this, desc_text_el.InnerHtml, new string[] { "<br>", @"(\r)?\n" })
                                                           .Select(h => h.HtmlToText().Trim())
                                                           .Where(s => s != "")
                                                           .ToArray();
