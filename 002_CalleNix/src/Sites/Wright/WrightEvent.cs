@@ -70,12 +70,12 @@ namespace CalleNix.Sites.Wright {
                         continue;
                     }
 
-                    var lnk_out = lot_el.SelectSingleNode (".//div[@class='text' or @class='inner']");
-                    if (lnk_out == null) {
+                    var text_el = lot_el.SelectSingleNode (".//div[@class='text' or @class='inner']");
+                    if (text_el == null) {
                         SetStatus (new ParseExeption (ExeptionLevel.Error, "Could not retrieve Lot text_el. Ignoring."));
                     } else {
                       
-                        var lot_num_el = lnk_out.SelectSingleNode (".//*[@class='lot_no']");
+                        var lot_num_el = text_el.SelectSingleNode (".//*[@class='lot_no']");
                         if (lot_num_el == null)
                             SetStatus (new ParseExeption (ExeptionLevel.Error, "Could not retrieve Lot num_el. Ignoring."));
                         else 
@@ -83,31 +83,31 @@ namespace CalleNix.Sites.Wright {
 
                         // The artist name is either a direct div or a name span nested inside the
                         // artist div.
-                        var artist_name_el = lnk_out.SelectSingleNode ("./div[@class='artist_name'] | ./div[@class='artist']//span[@class='name']");
+                        var artist_name_el = text_el.SelectSingleNode ("./div[@class='artist_name'] | ./div[@class='artist']//span[@class='name']");
                         if (artist_name_el != null) //Not mandatory 
                             artist_name = artist_name_el.InnerText.HtmlDecode().Trim();                  
 
-                        var artist_reference_el = lnk_out.SelectSingleNode ("./div[@class='artist_date']");
+                        var artist_reference_el = text_el.SelectSingleNode ("./div[@class='artist_date']");
                         if (artist_reference_el != null) //Not mandatory
                             artist_living = artist_reference_el.InnerText.HtmlDecode().Trim();
 
-                        var lot_name_el = lnk_out.SelectSingleNode (".//div[@class='name' or @class='title']");
+                        var lot_name_el = text_el.SelectSingleNode (".//div[@class='name' or @class='title']");
                         if (lot_name_el == null) {
                             SetStatus (new ParseExeption (ExeptionLevel.Error, "Could not retrieve Lot name. Ignoring."));
                         } else {
                             lot_name = lot_name_el.InnerText.HtmlDecode().Trim();
                         }
 
-                        var lot_estimate_el = lnk_out.SelectSingleNode ("./div[@class='estimate']");
+                        var lot_estimate_el = text_el.SelectSingleNode ("./div[@class='estimate']");
                         if (lot_estimate_el != null) //Not mandatory
                             lot_estimate = remove_header (lot_estimate_el.InnerText.HtmlDecode()).Trim();
 
-                        var lot_result_e2 = lnk_out.SelectSingleNode ("./div[@class='result']");
+                        var result_block_el = text_el.SelectSingleNode ("./div[@class='result']");
                         // The result block is absent for lots that have not been sold yet, so its
                         // absence is not reported. The block being present without its value
                         // produces a warning only.
-                        if (lot_result_e2 != null) {//Not mandatory for current lots
-                            var lot_result_el = lot_result_e2.SelectSingleNode (".//span[@class='caption_numberic_value']");
+                        if (result_block_el != null) {//Not mandatory for current lots
+                            var lot_result_el = result_block_el.SelectSingleNode (".//span[@class='caption_numberic_value']");
                             if (lot_result_el == null) {
                                 SetStatus (new ParseExeption (ExeptionLevel.Warning, "expecting Realized element."));
                             } else {
