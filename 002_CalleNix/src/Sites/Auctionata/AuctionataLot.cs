@@ -124,22 +124,22 @@ namespace CalleNix.Sites.Auctionata
             // Each spec line is classified in order: expert estimate, medium, artist, created
             // date, measure, then name, signed, edition and condition. A "continue" ends the
             // checks for that line once it is used.
-            var aaa_col = document.DocumentNode.SelectNodes("//div[@class='lot_detail lot_detail_specs columnizer']/ul/li");
-            if (aaa_col == null || aaa_col.Count == 0)
+            var spec_col = document.DocumentNode.SelectNodes("//div[@class='lot_detail lot_detail_specs columnizer']/ul/li");
+            if (spec_col == null || spec_col.Count == 0)
             {
                 this.SetStatus(new ParseExeption(ExeptionLevel.Error, "Could not retrieve aaa_col. Ignoring."));
             }
             else
             {
-                var aaa_ar = new string[aaa_col.Count];
-                for (int i = 0; i < aaa_col.Count; i++)
+                var spec_ar = new string[spec_col.Count];
+                for (int i = 0; i < spec_col.Count; i++)
                 {
-                    aaa_ar[i] = aaa_col[i].InnerText.HtmlDecode().Trim();                    
+                    spec_ar[i] = spec_col[i].InnerText.HtmlDecode().Trim();                    
                 }
               
-                for (int i_aaa_ar = 0; i_aaa_ar < aaa_ar.Length; i_aaa_ar++)
+                for (int i_spec_ar = 0; i_spec_ar < spec_ar.Length; i_spec_ar++)
                 {
-                    var aaa_txt = aaa_ar[i_aaa_ar];
+                    var spec_txt = spec_ar[i_spec_ar];
                     
                     Match m;
                     #region est
@@ -147,7 +147,7 @@ namespace CalleNix.Sites.Auctionata
                     // cur "Euro". It replaces to_est only when no different heading estimate
                     // exists. "Euro" is treated as equal to a heading currency of "€". The cur set
                     // here is not written back to Currency.
-                    m = Regex.Match(aaa_txt, @"Estimate by Auctionata Expert: (?<price>[\d,\.]+)\s*(?<cur>.+)$", RegexOptions.IgnoreCase);
+                    m = Regex.Match(spec_txt, @"Estimate by Auctionata Expert: (?<price>[\d,\.]+)\s*(?<cur>.+)$", RegexOptions.IgnoreCase);
                     if (m.Success)
                     {
                         var est_by_expert = m.Groups["price"].Value;
@@ -174,9 +174,9 @@ namespace CalleNix.Sites.Auctionata
 
 
                     //Medium
-                    if (Medium == null && MediumHelper.is_medium_line(aaa_txt, true, false, true))
+                    if (Medium == null && MediumHelper.is_medium_line(spec_txt, true, false, true))
                     { 
-                        Medium = aaa_txt;
+                        Medium = spec_txt;
                     }
                     else
                     {
@@ -187,7 +187,7 @@ namespace CalleNix.Sites.Auctionata
                             {
                                 // After the fifth line, the artist from the title is taken without
                                 // checking the line, and the current line is used up by that step.
-                                if (i_aaa_ar > 4)//index 4 element else is too far from artist_by_title, if exists
+                                if (i_spec_ar > 4)//index 4 element else is too far from artist_by_title, if exists
                                 {
                                     Artist = new Artists(artist_by_title);
                                     continue;
@@ -197,16 +197,16 @@ namespace CalleNix.Sites.Auctionata
                                     // The alternation matches either "Monogrammed" at a word start
                                     // or "signed" at a word end. Such lines are not taken as the
                                     // artist and fall through to the later checks.
-                                    m = Regex.Match(aaa_txt, @"\bMonogrammed|signed\b", RegexOptions.IgnoreCase);
+                                    m = Regex.Match(spec_txt, @"\bMonogrammed|signed\b", RegexOptions.IgnoreCase);
                                     if (m.Success)
                                     { }
-                                    else if (!aaa_txt.are_strings_similar(artist_by_title))//can be something like, Thomas Hart Benton (American, 1889-1975)) and artist_by_title is Thomas Hart Benton.assume(and not an Artist narrative artist_by_title), make sure it is. Or at least it is not Monogramed or Signed (indexAlsoFromArtist)
+                                    else if (!spec_txt.are_strings_similar(artist_by_title))//can be something like, Thomas Hart Benton (American, 1889-1975)) and artist_by_title is Thomas Hart Benton.assume(and not an Artist narrative artist_by_title), make sure it is. Or at least it is not Monogramed or Signed (indexAlsoFromArtist)
                                     {
                                         this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "Expecting line to be Artist starting with artist_by_title. Continuing."));
                                     }
                                     else
                                     {
-                                        Artist = new Artists(aaa_txt);
+                                        Artist = new Artists(spec_txt);
                                         continue;
                                     }
                                 }
@@ -216,9 +216,9 @@ namespace CalleNix.Sites.Auctionata
                         //Created
                         if(Created==null)
                         {
-                            string line_aux = aaa_txt;
+                            string line_aux = spec_txt;
                             string created;
-                            // A copy is passed by ref so aaa_txt stays unchanged for the checks
+                            // A copy is passed by ref so spec_txt stays unchanged for the checks
                             // that follow.
                             if (ParserHelper.extract_Created_from_Field(ref line_aux, out created))
                             {
@@ -228,14 +228,14 @@ namespace CalleNix.Sites.Auctionata
                         }
                         
 
-                        if (MediumHelper.is_measure_line(aaa_txt, true))
+                        if (MediumHelper.is_measure_line(spec_txt, true))
                         {
                             if (Measure == null)
                             {
                                 // Strips an optional "Dimensions: " or "Dimensions, framed: "
                                 // prefix. For example, "Dimensions, framed: 50 x 40 cm" gives "50
                                 // x 40 cm". Only the first measure line is kept.
-                                m = Regex.Match(aaa_txt, @"(Dimensions(, framed)?: )?(?<dim>.*)$");
+                                m = Regex.Match(spec_txt, @"(Dimensions(, framed)?: )?(?<dim>.*)$");
                                 Measure = m.Groups["dim"].Value;                                
                             }
                         }
@@ -247,7 +247,7 @@ namespace CalleNix.Sites.Auctionata
                                 // otherwise classified becomes the name.
                                 if (name_by_title == null)
                                 {
-                                    Name = aaa_txt;
+                                    Name = spec_txt;
                                     continue;
                                 }
                                 else
@@ -256,28 +256,28 @@ namespace CalleNix.Sites.Auctionata
                                     // up, and any other line continues to the signed, edition and
                                     // condition checks with a Warning.
                                     Name = name_by_title;
-                                    var name_by_title_found_in_line = is_name_by_title_in_desc_line(name_by_title, aaa_txt);
+                                    var name_by_title_found_in_line = is_name_by_title_in_desc_line(name_by_title, spec_txt);
                                     if (name_by_title_found_in_line)
                                         continue;
                                     this.SetStatus(new ParseExeption(ExeptionLevel.Warning, "desc_line != name_by_title. Using name_by_title."));
                                 }
                             }
 
-                            if (!Signed.HasValue && Regex.IsMatch(aaa_txt, @"\bsigned\b", RegexOptions.IgnoreCase))
+                            if (!Signed.HasValue && Regex.IsMatch(spec_txt, @"\bsigned\b", RegexOptions.IgnoreCase))
                             {
                                 Signed = true;
                             }
                                 //es lo que parece pasar en este ejemplo
                                 //http://www.auctionata.com/show-or-hide-en-141/ancient-chinese-works-of-art-i-l105526.html
-                            else if (Edition == null && Regex.IsMatch(aaa_txt, @"\bedition|numbered\b", RegexOptions.IgnoreCase))
+                            else if (Edition == null && Regex.IsMatch(spec_txt, @"\bedition|numbered\b", RegexOptions.IgnoreCase))
                             {
-                                Edition = aaa_txt;
+                                Edition = spec_txt;
                             }
-                            else if(Condition== null && Regex.IsMatch(aaa_txt, @"\bcondition\b", RegexOptions.IgnoreCase))
+                            else if(Condition== null && Regex.IsMatch(spec_txt, @"\bcondition\b", RegexOptions.IgnoreCase))
                             {
-                                Condition = aaa_txt;
+                                Condition = spec_txt;
                             }
-                            else if (Regex.IsMatch(aaa_txt, @"New York|good|published", RegexOptions.IgnoreCase))
+                            else if (Regex.IsMatch(spec_txt, @"New York|good|published", RegexOptions.IgnoreCase))
                             { }
                             else
                             {
@@ -285,8 +285,8 @@ namespace CalleNix.Sites.Auctionata
                                 // curly quotes in the line, or the whole line when it has none.
                                 if (Artist == null && artist_by_title == null)//so far when there is no artist_by_title, the desc_line always had the description between ' or ‘ or ’
                                 {
-                                    string new_artist_name_by_desc = aaa_txt;
-                                    extract_name_from_line(aaa_txt, ref new_artist_name_by_desc);
+                                    string new_artist_name_by_desc = spec_txt;
+                                    extract_name_from_line(spec_txt, ref new_artist_name_by_desc);
 
                                     Artist = new Artists(new_artist_name_by_desc);
 
@@ -298,7 +298,7 @@ namespace CalleNix.Sites.Auctionata
                                     // four-digit year from the artist name already found.
                                     remove_nationality_from_artist();
 
-                                    this.SetStatus(new ParseExeption(ExeptionLevel.Warning, string.Format ("Unrecognized description line: {0}. Ignoring.", aaa_txt)));
+                                    this.SetStatus(new ParseExeption(ExeptionLevel.Warning, string.Format ("Unrecognized description line: {0}. Ignoring.", spec_txt)));
                                 }
                             }
                         }
