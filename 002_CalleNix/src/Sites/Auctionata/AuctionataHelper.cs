@@ -13,13 +13,13 @@ namespace CalleNix.Sites.Auctionata
         public static bool IsAuctionataEventPage(SiteCrawlParams crawlParam)
         {
             // Event pages: /s/<number>/, optionally under /intl.
-            return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url_re) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, $@"^/(intl/)?s/\d+/");
+            return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url_re) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, @"^/(intl/)?s/\d+/");
         }
 
         public static bool IsAuctionataLotPage(SiteCrawlParams crawlParam)
         {
             // Lot pages: /o/<number>/, optionally under /intl.
-            return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url_re) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, $@"^(/intl)?/o/\d+/");
+            return RegexHelper.IsMatch(crawlParam.Url.Host, site_end_url_re) && RegexHelper.IsMatch(crawlParam.Url.AbsolutePath, @"^(/intl)?/o/\d+/");
         }
     }
 }
