@@ -29,11 +29,11 @@ namespace CalleNix.Sites.Auctionata
 
             // The typed foreach casts each element, so anything other than an AuctionataLot throws
             // InvalidCastException.
-            foreach (AuctionataLot i in source.Lots)
+            foreach (AuctionataLot lot in source.Lots)
             {
                 // Currency is passed only when there is a realized price, so unsold lots carry no
                 // currency.
-                results_lots.Add(new AuctionataResultsLot(i.URL, i.lot_num_by_event, i.realized_by_event, i.realized_by_event != null ? i.cur_by_event : null));
+                results_lots.Add(new AuctionataResultsLot(lot.URL, lot.lot_num_by_event, lot.realized_by_event, lot.realized_by_event != null ? lot.cur_by_event : null));
             }
 
             lots = results_lots;
