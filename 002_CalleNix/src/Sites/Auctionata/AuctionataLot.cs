@@ -151,7 +151,7 @@ namespace CalleNix.Sites.Auctionata
                     if (m.Success)
                     {
                         var est_by_expert = m.Groups["price"].Value;
-                        var cur_by_title = m.Groups["cur"].Value;
+                        var cur_by_expert = m.Groups["cur"].Value;
                         if (to_est != null && to_est != est_by_expert)
                         {
                             this.SetStatus(new ParseExeption(ExeptionLevel.Warning, String.Format("to_est in the description {0} is different than in the title {1}. Ignoring.", est_by_expert, to_est)));
@@ -160,13 +160,13 @@ namespace CalleNix.Sites.Auctionata
                         {
                             to_est = est_by_expert;
 
-                            if (cur != null && !(cur == "€" && cur_by_title == "Euro") && cur != cur_by_title)
+                            if (cur != null && !(cur == "€" && cur_by_expert == "Euro") && cur != cur_by_expert)
                             {
-                                this.SetStatus(new ParseExeption(ExeptionLevel.Warning, String.Format("currency in the description ({0}) is different than in the title ({1}). Ignoring.", cur_by_title, cur)));
+                                this.SetStatus(new ParseExeption(ExeptionLevel.Warning, String.Format("currency in the description ({0}) is different than in the title ({1}). Ignoring.", cur_by_expert, cur)));
                             }
                             else
                             {
-                                cur = cur_by_title;
+                                cur = cur_by_expert;
                             }
                         }
                     }
