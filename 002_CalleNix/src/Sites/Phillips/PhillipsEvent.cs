@@ -55,7 +55,7 @@ namespace CalleNix.Sites.Phillips
                 Uri lot_url = new Uri(((string)json_lot["detailLink"]).Trim());
                 // Lots carry URL, number, price and currency here, read as PhillipsLot reads them
                 // (a hammerPlusBP of 0 is no price); the rest stays empty until InternalInit runs.
-                string realized = ((object)json_lot["hammerPlusBP"]).ToString();
+                string realized = json_lot["hammerPlusBP"].ToString();
                 PhillipsLot l = new PhillipsLot(lot_url, ((string)json_lot["lotNumberFull"]).Trim(), realized == "0" ? null : realized, ((string)json_lot["currencySign"]).Trim());
                 list.Add(l);
             }

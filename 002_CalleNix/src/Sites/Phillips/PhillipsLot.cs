@@ -70,7 +70,7 @@ namespace CalleNix.Sites.Phillips
             {
                 var json = lots_react_ar[i];
                 // Compared as strings: a numeric 12 matches URL segment "12" but not "012".
-                if (((object)json["lotNumberFull"]).ToString() == lot_id)
+                if (json["lotNumberFull"].ToString() == lot_id)
                 {
                     json_lot = json;
                     break;
@@ -140,14 +140,14 @@ namespace CalleNix.Sites.Phillips
             Currency = ((string)json_lot["currencySign"]).Trim();
             // A JSON null gives an empty string and no estimate. Example: 10000 and 15000 give
             // "10000-15000"; both zero means none.
-            string low = ((object)json_lot["lowEstimate"]).ToString();
+            string low = json_lot["lowEstimate"].ToString();
             if (!String.IsNullOrEmpty(low))
             {
-                Estimate = low + "-" + ((object)json_lot["highEstimate"]).ToString();
+                Estimate = low + "-" + json_lot["highEstimate"].ToString();
                 if (Estimate == "0-0") Estimate = null;
 
             }
-            Realized = ((object)json_lot["hammerPlusBP"]).ToString();
+            Realized = json_lot["hammerPlusBP"].ToString();
             // A hammerPlusBP of 0 is recorded as no realized price.
             if (Realized == "0") Realized = null;
             Image = ((string)json_lot["imagePath"]).Trim();
@@ -212,9 +212,9 @@ namespace CalleNix.Sites.Phillips
             JToken[] lots = JsonConvert.DeserializeObject<JToken>("[" + lots_ar_str + "]").ToArray();
             foreach (JToken lot_object in lots)
             {
-                if (((object)lot_object["LotNumber"]).ToString() == lot_num.ToString())
+                if (lot_object["LotNumber"].ToString() == lot_num.ToString())
                 {
-                    return ((object)lot_object["MakerId"]).ToString();
+                    return lot_object["MakerId"].ToString();
                 }
             }
             return null;
