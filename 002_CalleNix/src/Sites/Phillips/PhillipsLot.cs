@@ -196,11 +196,10 @@ namespace CalleNix.Sites.Phillips
         /// a string. Returns null with a warning when the script is absent, and null when no entry
         /// matches.
         /// </summary>
-        private string get_maker_id(string lot_num_str)
+        private string get_maker_id(string lot_num)
         {
-            string lot_num = lot_num_str;
-            string strb = HTTPHelper.get_page_html(URL, Encoding.UTF8);
-            Match m = Regex.Match(strb, @"var lotsData = \[(?<json>.*)\];");
+            string html = HTTPHelper.get_page_html(URL, Encoding.UTF8);
+            Match m = Regex.Match(html, @"var lotsData = \[(?<json>.*)\];");
             if (!m.Success)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Failed to get Json data to extract MakerId."));
