@@ -130,7 +130,7 @@ namespace CalleNix.Sites.Heritage
                 bool stop = false;
                 // Page count is the ceiling of total / erpp, e.g. 120 lots give 3 pages with No =
                 // 0, 50, 100; stop ends paging once MaxLotsCount is reached.
-                for (int pageNum = 1; !stop && (pageNum <= (int)Math.Ceiling((double)total_lots / (double)erpp)); pageNum++)
+                for (int pageNum = 1; !stop && (pageNum <= (int)Math.Ceiling((double)total_lots / erpp)); pageNum++)
                 {
 
                     HtmlDocument curr_page;
