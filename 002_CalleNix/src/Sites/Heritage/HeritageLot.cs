@@ -295,11 +295,11 @@ namespace CalleNix.Sites.Heritage
             SetStatus(ParseStatus.Success);
         }
 
-        private static string[] get_description_lines_ar(HtmlNode description_span)
+        private static string[] get_description_lines_ar(HtmlNode description_div)
         {
             // Only the literal "<br>" splits lines, and empty lines are dropped after decoding and
             // trimming.
-            return Regex.Split(description_span.InnerHtml, "<br>").Select(s => s.HtmlDecode().HtmlToText().Trim()).Where(s => s != "").ToArray(); // not a great solution because if <br> were inside of descriptionText it cutoffs..
+            return Regex.Split(description_div.InnerHtml, "<br>").Select(s => s.HtmlDecode().HtmlToText().Trim()).Where(s => s != "").ToArray(); // not a great solution because if <br> were inside of descriptionText it cutoffs..
         }
 
         #region ILotDetails & ILot Members
