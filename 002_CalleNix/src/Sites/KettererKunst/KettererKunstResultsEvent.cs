@@ -41,17 +41,17 @@ namespace CalleNix.Sites.KettererKunst
 
             foreach (ILot l in init_event.Lots)
             {
-                KettererKunstLot x = (KettererKunstLot)l;
+                KettererKunstLot lot = (KettererKunstLot)l;
 
                 // When the listing text does not match, realized and currency stay null.
-                var match = KettererKunstLot.match_realized(x.realized_txt_by_event ?? "", "");
-                string realized = null;
+                var match = KettererKunstLot.match_realized(lot.realized_txt_by_event ?? "", "");
                 string currency = null;
+                string realized = null;
                 if (match.Success)
                 {
-                    KettererKunstLot.set_realized(match, out realized, out currency);
+                    KettererKunstLot.set_realized(match, out currency, out realized);
                 }
-                tmp.Add(new KettererKunstResultsLot(l.URL, x.lot_num_by_event, realized, currency));
+                tmp.Add(new KettererKunstResultsLot(l.URL, lot.lot_num_by_event, currency, realized));
             }
 
             lots = tmp;
