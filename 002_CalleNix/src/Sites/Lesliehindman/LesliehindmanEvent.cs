@@ -53,7 +53,7 @@ namespace CalleNix.Sites.Lesliehindman
                 //Extract Event Pages URL
                 var event_pages_url_lst = get_event_pages_url_lst(bottom_pages_info_el_col);
                 if (event_pages_url_lst.Count != total_pages)
-                    SetStatus(new ParseExeption(ExeptionLevel.Warning, $"event_pages_url_lst.Count != total_pages"));
+                    SetStatus(new ParseExeption(ExeptionLevel.Warning, "event_pages_url_lst.Count != total_pages"));
                 List<LesliehindmanLot> lots_ = new List<LesliehindmanLot>();
                 int lots_count_parsed = 0;
                 bool break_pages_loop = false;
@@ -157,11 +157,11 @@ namespace CalleNix.Sites.Lesliehindman
             // "Sold for $1,200" gives cur "$" and price "1,200". For "Sold for USD 1,200", cur
             // takes "USD " and the Trim below removes the space. Count == 2 means both groups
             // matched.
-            var description_raw = RegexHelper.GetGroupCollection(@"Sold for\W(?<cur>[^\d]+)\s?(?<price>[\d,]+)", Extentions.HtmlDecode(lot_info_tr_el.InnerText), "cur", "price");
-            if (description_raw.Count == 2)
+            var cur_price = RegexHelper.GetGroupCollection(@"Sold for\W(?<cur>[^\d]+)\s?(?<price>[\d,]+)", Extentions.HtmlDecode(lot_info_tr_el.InnerText), "cur", "price");
+            if (cur_price.Count == 2)
             {
-                realized = description_raw["price"].Trim();
-                currency = description_raw["cur"].Trim();
+                realized = cur_price["price"].Trim();
+                currency = cur_price["cur"].Trim();
             }
         }
         public static HtmlNode get_catalogue_lots_el(HtmlDocument event_doc)
