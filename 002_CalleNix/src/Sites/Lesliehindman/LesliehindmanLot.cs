@@ -166,14 +166,14 @@ namespace CalleNix.Sites.Lesliehindman
                         {
                             // Text such as "19th century" is read as a date, so it is never taken
                             // as the artist's years.
-                            var has_21th_century_text = Regex.Match(text, "[\\d]{1,2}(th|st)[\\s]+century", RegexOptions.IgnoreCase).Success;
-                            if (!has_21th_century_text && ParserHelper.match_living_years(text).Success)
+                            var has_century_text = Regex.Match(text, "[\\d]{1,2}(th|st)[\\s]+century", RegexOptions.IgnoreCase).Success;
+                            if (!has_century_text && ParserHelper.match_living_years(text).Success)
                             {
                                 //ARTIST ONLY
                                 Artist = new Interfaces.Artists(name_part1 + " " + text);
                                 i++;
                             }
-                            else if (has_21th_century_text)
+                            else if (has_century_text)
                             {
                                 //NAME ONLY
                                 Name = name_part1;
