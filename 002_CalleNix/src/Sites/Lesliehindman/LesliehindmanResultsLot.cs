@@ -75,9 +75,9 @@ namespace CalleNix.Sites.Lesliehindman
         /// </summary>
         public static bool _CanParseThisURL(Uri URL, string site_end_url)
         {
-            var attr = HttpUtility.ParseQueryString(URL.Query.HtmlDecode());
+            var qscoll = HttpUtility.ParseQueryString(URL.Query.HtmlDecode());
             return URL.Host.ToLower().EndsWith(site_end_url)
-                && attr["salelot"] != null && attr["refno"] != null &&
+                && qscoll["salelot"] != null && qscoll["refno"] != null &&
                 URL.AbsolutePath.ToLower().EndsWith("/asp/fullcatalogue.asp");
         }
         public override string ToolName { get { return "Lesliehindman Single Result Lot Crawling Tool"; } }
