@@ -206,12 +206,12 @@ namespace CalleNix.Sites.DeutscherAndHackett {
             {
                 // Signed becomes true only for "signed" or "inscribed". Otherwise it stays null.
                 // is_signed records whether a signature word, a date or an edition was found.
-                var certificate_contents_el = document.DocumentNode.SelectSingleNode("//div[starts-with(@class, 'field field-name-field-lot-signed')]");
+                var signed_contents_el = document.DocumentNode.SelectSingleNode("//div[starts-with(@class, 'field field-name-field-lot-signed')]");
 
-                if (certificate_contents_el != null) {
+                if (signed_contents_el != null) {
                     expected_count++;
 
-                    var signed = certificate_contents_el.InnerText.Trim();
+                    var signed = signed_contents_el.InnerText.Trim();
 
                     var is_signed = false;
 
