@@ -43,7 +43,7 @@ namespace CalleNix.Sites.Dreweatts
 			doc.LoadHtml(html);
 
 			// get lot number by the page
-			string event_LotNum = Regex.Match(doc.DocumentNode.SelectSingleNode("//p[contains(@class,'category') and contains(text(),'Lot ')]").InnerText,
+			string page_lot_num = Regex.Match(doc.DocumentNode.SelectSingleNode("//p[contains(@class,'category') and contains(text(),'Lot ')]").InnerText,
 				@"Lot\s+(?<lot_n>.+$)"
 			).Groups["lot_n"].Value;
 
@@ -51,14 +51,14 @@ namespace CalleNix.Sites.Dreweatts
 			// listing's values are left as they were.
 			if (initialized_by_event)
 			{
-				if (this.LotNum != event_LotNum)
+				if (this.LotNum != page_lot_num)
 				{
 					this.SetStatus(new ParseExeption(ExeptionLevel.Error, "LotNum found in Event page is not the same as one found in the Lot's page."));
 					return;
 				}
 			}
 			else
-				this.LotNum = event_LotNum;
+				this.LotNum = page_lot_num;
 
 			var image_el = doc.DocumentNode.SelectSingleNode("//img[contains(@id,'zoom_lot')]");
 			Uri image_url = new Uri(image_el.Attributes["src"].Value);
