@@ -22,14 +22,13 @@ namespace CalleNix.Sites.Dreweatts
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
-            var url = Url;
 
             var dlots = new List<DreweattsLot>();
 
             var query = HttpUtility.ParseQueryString(crawlParam.Url.Query);
             var saleId = query["saleId"];
 
-            var response = url.CreateRequest().GetHttpResponse();
+            var response = Url.CreateRequest().GetHttpResponse();
             var raw_sale_page = response.Response;
 
             var doc = new HtmlDocument();
