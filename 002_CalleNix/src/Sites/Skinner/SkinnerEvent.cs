@@ -82,7 +82,7 @@ namespace CalleNix.Sites.Skinner
 
             List<SkinnerLot> lots = new List<SkinnerLot>();
 
-            Hashtable t = new Hashtable();
+            Hashtable seen_lot_nums = new Hashtable();
             int total_lots = 0;
             int n_lots = 0;
 
@@ -141,13 +141,13 @@ namespace CalleNix.Sites.Skinner
                         {
                             continue;
                         }
-                        if (t.Contains(lot_num))
+                        if (seen_lot_nums.Contains(lot_num))
                         {
                             SetStatus(new ParseExeption(ExeptionLevel.Warning, "Multiple lot_num, Ignoring reoccurrence."));
                         }
                         else
                         {
-                            t.Add(lot_num, null);
+                            seen_lot_nums.Add(lot_num, null);
 
                             lots.Add(new SkinnerLot(lot_url, CrawlType.Details,
                             lot_num,
