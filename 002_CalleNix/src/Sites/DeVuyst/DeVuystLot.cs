@@ -70,9 +70,9 @@ namespace CalleNix.Sites.DeVuyst
             HtmlNode heading_h1 = docLot.DocumentNode.SelectSingleNode("//h1[contains(@class,'main-title')]") ;
             // The first heading span without the label class holds the title. Removing it leaves
             // the artist as the heading's remaining text.
-            HtmlNode artist_span_el = heading_h1.SelectSingleNode(".//span[not(@class='main-title__label')]");
-            this.Name = artist_span_el.InnerText.HtmlDecode().Trim();
-            artist_span_el.Remove();
+            HtmlNode name_span_el = heading_h1.SelectSingleNode(".//span[not(@class='main-title__label')]");
+            this.Name = name_span_el.InnerText.HtmlDecode().Trim();
+            name_span_el.Remove();
 
             this.Artist = new Artists(Regex.Replace(heading_h1.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim());
              
