@@ -104,11 +104,11 @@ namespace CalleNix.Sites.DeVuyst
             // Removing the spec span leaves only the estimate text in the header.
             sibling_span.Remove();
 
-            string description = Regex.Replace(sibling_el.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim();
+            string estimate_txt = Regex.Replace(sibling_el.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim();
             // Expects "currency from - to" with spaces as thousands separators. "EUR 1 500 - 2
             // 000" gives currency "EUR" and estimate "1500 - 2000". With no match, Currency is
             // empty and Estimate is " - ".
-            var estimation_match = Regex.Match(description, @"^(?<cur>.+?)\s(?<from>[\d\s]+) - (?<to>[\d\s]+)$");
+            var estimation_match = Regex.Match(estimate_txt, @"^(?<cur>.+?)\s(?<from>[\d\s]+) - (?<to>[\d\s]+)$");
             this.Currency = estimation_match.Groups["cur"].Value;
             this.Estimate = estimation_match.Groups["from"].Value.Replace(" ", "") + " - "+estimation_match.Groups["to"].Value.Replace(" ", "");
 
