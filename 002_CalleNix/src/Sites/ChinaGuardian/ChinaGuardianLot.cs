@@ -72,12 +72,12 @@ namespace CalleNix.Sites.ChinaGuardian
 			// Each strong holds a field title, and the field's value is the text node right after
 			// it.
 			var strongs = lot_description_div.SelectNodes(".//strong");
-			HtmlNode name_strong_node = null;
+			HtmlNode last_strong_node = null;
 			for (int i = 0; i < strongs.Count; ++i) {
 				var s = strongs[i];
 				// Ends up holding the last strong, so the medium text is looked for after the
 				// final field.
-				name_strong_node = s;
+				last_strong_node = s;
 				// Leading whitespace is skipped, and the title runs over word characters and
 				// spaces up to the first punctuation. "Price Realized:" gives "Price Realized".
 				var title = RegexHelper.GetValue(@"(\s*)(?<title>\w[\w\s]*)", s.InnerText, "title");
@@ -128,7 +128,7 @@ namespace CalleNix.Sites.ChinaGuardian
 				}
 			}
 
-			var following_text_node = name_strong_node.SelectSingleNode("./following-sibling::p/following-sibling::text()");
+			var following_text_node = last_strong_node.SelectSingleNode("./following-sibling::p/following-sibling::text()");
 			if (following_text_node != null) {
 				// The text after the paragraph that follows the last field is split on semicolons.
 				// The first line that looks like a medium is taken, and every other line is
