@@ -36,17 +36,17 @@ namespace CalleNix.Sites.Huachen
 		{
 			Url = crawlParam.Url;
 
-			var heuhan_details_event = new HuachenEvent();
+			var huachen_details_event = new HuachenEvent();
 			// The inner event's warnings and errors are copied into this status; an Error status
 			// there ends this parse with no lots.
-			heuhan_details_event.MaxLotsCount = MaxLotsCount;
-			heuhan_details_event.InternalInit(crawlParam);
-			foreach (ParseExeption err in heuhan_details_event.Errors)
+			huachen_details_event.MaxLotsCount = MaxLotsCount;
+			huachen_details_event.InternalInit(crawlParam);
+			foreach (ParseExeption err in huachen_details_event.Errors)
 				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (heuhan_details_event.Status == ParseStatus.Error)
+			if (huachen_details_event.Status == ParseStatus.Error)
 				return;
 			var lots_list = new List<HuachenResultsLot>();
-			foreach (var l in heuhan_details_event.Lots)
+			foreach (var l in huachen_details_event.Lots)
 				lots_list.Add(new HuachenResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
 			lots = lots_list;
 
@@ -105,15 +105,15 @@ namespace CalleNix.Sites.Huachen
 			if (!initialized_by_event)
 			{
 				// we can get to this page directly...
-				var heuhan_details_lot = new HuachenLot(URL);
-				heuhan_details_lot.InternalInit(crawlParam);
-				foreach(var e in heuhan_details_lot.Errors)
+				var huachen_details_lot = new HuachenLot(URL);
+				huachen_details_lot.InternalInit(crawlParam);
+				foreach(var e in huachen_details_lot.Errors)
 				{
 					SetStatus(new ParseExeption(e.Level, e.ErrorDetails));
 				}
-				LotNum = heuhan_details_lot.LotNum;
-				Realized = heuhan_details_lot.Realized;
-				Currency = heuhan_details_lot.Currency;
+				LotNum = huachen_details_lot.LotNum;
+				Realized = huachen_details_lot.Realized;
+				Currency = huachen_details_lot.Currency;
 			}
 
 			SetStatus(ParseStatus.Success);
