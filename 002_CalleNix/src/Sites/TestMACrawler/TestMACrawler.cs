@@ -216,9 +216,9 @@ namespace CalleNix.Sites.TestMACrawler
 
 					HtmlNodeCollection auction_pager_pages = auction_doc.DocumentNode.SelectNodes("(//ul[@class='row pagination'])[1]/li/a[contains(@title,'go to page')]");
 
-					for (int hrefs_past_ones_en = 0; hrefs_past_ones_en < (auction_pager_pages == null ? 1 : auction_pager_pages.Count); ++hrefs_past_ones_en)
+					for (int auction_pager_pages_en = 0; auction_pager_pages_en < (auction_pager_pages == null ? 1 : auction_pager_pages.Count); ++auction_pager_pages_en)
 					{
-						HtmlNode cur_pager_page = auction_pager_pages == null ? null : auction_pager_pages[hrefs_past_ones_en];
+						HtmlNode cur_pager_page = auction_pager_pages == null ? null : auction_pager_pages[auction_pager_pages_en];
 
 						int cur_page_number = cur_pager_page == null ? 1 : int.Parse(Regex.Match(cur_pager_page.Attributes["title"].Value, @"go to page (?<pn>\d+)").Groups["pn"].Value);
 						// Same pager rule as the listing: page 1 is the auction page already
