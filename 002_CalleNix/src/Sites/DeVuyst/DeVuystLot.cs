@@ -70,9 +70,9 @@ namespace CalleNix.Sites.DeVuyst
             HtmlNode heading_h1 = docLot.DocumentNode.SelectSingleNode("//h1[contains(@class,'main-title')]") ;
             // The first heading span without the label class holds the title. Removing it leaves
             // the artist as the heading's remaining text.
-            HtmlNode artist_span_el = heading_h1.SelectSingleNode(".//span[not(@class='main-title__label')]");
-            this.Name = artist_span_el.InnerText.HtmlDecode().Trim();
-            artist_span_el.Remove();
+            HtmlNode name_span_el = heading_h1.SelectSingleNode(".//span[not(@class='main-title__label')]");
+            this.Name = name_span_el.InnerText.HtmlDecode().Trim();
+            name_span_el.Remove();
 
             this.Artist = new Artists(Regex.Replace(heading_h1.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim());
              
@@ -104,11 +104,11 @@ namespace CalleNix.Sites.DeVuyst
             // Removing the spec span leaves only the estimate text in the header.
             sibling_span.Remove();
 
-            string description = Regex.Replace(sibling_el.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim();
+            string estimate_txt = Regex.Replace(sibling_el.InnerText.HtmlFixAndDecode(), @"\s+", " ").Trim();
             // Expects "currency from - to" with spaces as thousands separators. "EUR 1 500 - 2
             // 000" gives currency "EUR" and estimate "1500 - 2000". With no match, Currency is
             // empty and Estimate is " - ".
-            var estimation_match = Regex.Match(description, @"^(?<cur>.+?)\s(?<from>[\d\s]+) - (?<to>[\d\s]+)$");
+            var estimation_match = Regex.Match(estimate_txt, @"^(?<cur>.+?)\s(?<from>[\d\s]+) - (?<to>[\d\s]+)$");
             this.Currency = estimation_match.Groups["cur"].Value;
             this.Estimate = estimation_match.Groups["from"].Value.Replace(" ", "") + " - "+estimation_match.Groups["to"].Value.Replace(" ", "");
 
