@@ -74,7 +74,7 @@ namespace CalleNix.Sites.Doyle
                 // The page size and the divisor must stay equal. Example: 412 lots at 180 per page
                 // gives ceil(2.29) = 3 pages, numbered 0 to 2.
                 Params["items_per_page"] = "180";
-                max_pages = (int)Math.Ceiling(((double)total_lots) / 180.0);
+                max_pages = (int)Math.Ceiling(total_lots / 180.0);
             }
             else // only 1 page
             {
