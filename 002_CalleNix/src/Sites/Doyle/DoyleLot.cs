@@ -93,7 +93,6 @@ namespace CalleNix.Sites.Doyle
 			string[] separators_array = SplitterHelper.get_separators_array(node_lot_details.InnerHtml.HtmlToText(), lines_html_ar);
 
 			string tag;
-			string lot_content;
 			for (int i = 0; i < lines_html_ar.Count(); i++)
 			{
 				string line_html = lines_html_ar[i];
@@ -131,8 +130,7 @@ namespace CalleNix.Sites.Doyle
 						if (lines_html_ar.Length > i+1)
 						{
 							next_line = get_line(lines_html_ar[i+1], out tag);
-							lot_content = next_line;
-							if(Regex.Match(lot_content, Consts.nationality_re, RegexOptions.IgnoreCase).Success || Regex.IsMatch(lot_content, @"(\b\d{4}|Century\b)", RegexOptions.IgnoreCase))
+							if(Regex.Match(next_line, Consts.nationality_re, RegexOptions.IgnoreCase).Success || Regex.IsMatch(next_line, @"(\b\d{4}|Century\b)", RegexOptions.IgnoreCase))
 							{
 								// Only text nodes are folded; a line that starts with an element
 								// is left for the later branches.
@@ -141,11 +139,11 @@ namespace CalleNix.Sites.Doyle
 									++i;
 									if (lot_ext == null)
 									{
-										lot_ext = lot_content;
+										lot_ext = next_line;
 									}
 									else
 									{
-										lot_ext += separators_array[3] + lot_content;
+										lot_ext += separators_array[3] + next_line;
 									}
 									continue;
 								}
