@@ -170,9 +170,9 @@ namespace CalleNix.Sites.SwannGalleries
 
                 // Errors from the lot parse are copied as new exceptions with the same level and
                 // details.
-                foreach (ParseExeption d in lot.Errors)
+                foreach (ParseExeption error in lot.Errors)
                 {
-                    this.SetStatus(new ParseExeption(d.Level, d.ErrorDetails));
+                    this.SetStatus(new ParseExeption(error.Level, error.ErrorDetails));
                 }
 
 
@@ -333,8 +333,8 @@ namespace CalleNix.Sites.SwannGalleries
 
             List<SwannGalleriesLot> _lots = new List<SwannGalleriesLot>();
             
-            int lots_count = 0; bool curpg_specified = false;
-            for(int pg = 1; pg <= total_pages && !curpg_specified; ++pg)
+            int lots_count = 0; bool max_lot_reached = false;
+            for(int pg = 1; pg <= total_pages && !max_lot_reached; ++pg)
             {
                 Uri url = update_url_for_max_lots_per_page(crawlParam.Url, pg);
 
@@ -406,7 +406,7 @@ namespace CalleNix.Sites.SwannGalleries
                     // page 1 and 50 lots of page 2, then ends the page loop too.
                     if(this.MaxLotsCount != 0 && lots_count >= this.MaxLotsCount)
                     {
-                        curpg_specified = true;
+                        max_lot_reached = true;
                         break;
                     }
                 }
