@@ -225,11 +225,11 @@ namespace CalleNix.Sites.SwannGalleries
                     // Non-digit text after "Estimate" is the currency and the rest is the price,
                     // with commas removed. For example "Estimate $3,000-4,000" gives Currency "$"
                     // and Estimate "3000-4000".
-                    var d = RegexHelper.GetGroupCollection(@"Estimate\s+(?<cur>[^\d]+)\s*(?<pri>.*)$", line, "cur", "pri");
-                    if (d.Count > 0)
+                    var estimate_col = RegexHelper.GetGroupCollection(@"Estimate\s+(?<cur>[^\d]+)\s*(?<pri>.*)$", line, "cur", "pri");
+                    if (estimate_col.Count > 0)
                     {
-                        Estimate = d["pri"].Trim().Replace(",", "");
-                        Currency = d["cur"].Trim();
+                        Estimate = estimate_col["pri"].Trim().Replace(",", "");
+                        Currency = estimate_col["cur"].Trim();
 
                         continue;
                     }
@@ -349,7 +349,7 @@ namespace CalleNix.Sites.SwannGalleries
         public override bool CanParseThisURL(SiteCrawlParams crawlParam) 
         {
             return crawlParam.Type == CrawlType.Details && 
-                _CanParseThisURL(crawlParam.Url,"catalogue.swanngalleries.com");
+                _CanParseThisURL(crawlParam.Url,SwannGalleriesHelper.site_end_url);
         }
 
         public static bool _CanParseThisURL(Uri URL, string site_end_url)
