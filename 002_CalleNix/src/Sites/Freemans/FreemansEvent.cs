@@ -37,10 +37,10 @@ namespace CalleNix.Sites.Freemans
             // The sale number comes from a path such as /auction-catalog/ABC123, taking the
             // segment up to the next "/" or the end. Failing that, it comes from the sale_no query
             // value. The host is spliced into the pattern unchanged.
-            Match d = Regex.Match(Url.ToString(), Url.Host + "/auction-catalog/(?<sale_no>[^/]+)(/|$)");
-            if (d.Success)
+            Match m = Regex.Match(Url.ToString(), Url.Host + "/auction-catalog/(?<sale_no>[^/]+)(/|$)");
+            if (m.Success)
             {
-                sale_no = d.Groups["sale_no"].Value;
+                sale_no = m.Groups["sale_no"].Value;
             }
             else
             {
@@ -151,10 +151,10 @@ namespace CalleNix.Sites.Freemans
                     if (lot_meta != null)
                     {
                         // "Lot 12A" gives lot number "12A".
-                        d = Regex.Match(lot_meta.InnerText, "Lot (?<lot_number>.+)$");
-                        if (d.Success)
+                        m = Regex.Match(lot_meta.InnerText, "Lot (?<lot_number>.+)$");
+                        if (m.Success)
                         {
-                            lot_number = d.Groups["lot_number"].Value;
+                            lot_number = m.Groups["lot_number"].Value;
                         }
                     }
 
@@ -165,10 +165,10 @@ namespace CalleNix.Sites.Freemans
                         // "Artist, (American b. 1950), Untitled" gives artist "Artist, (American
                         // b. 1950)" and name "Untitled". With no match, both become empty strings,
                         // not null.
-                        d = Regex.Match(piece_meta.InnerText,
+                        m = Regex.Match(piece_meta.InnerText,
                                         "^(?<artist>[^,]+(,\\s*\\([^\\)]*\\)))(,(?<lot_name>.*))?$");
-                        artist = d.Groups["artist"].Value.Trim();
-                        lot_name = d.Groups["lot_name"].Value.Trim();
+                        artist = m.Groups["artist"].Value.Trim();
+                        lot_name = m.Groups["lot_name"].Value.Trim();
                     }
                     // This first inner text is passed on as the price text, which the lot page
                     // later checks against its estimate or sold value.
