@@ -102,15 +102,15 @@ namespace CalleNix.Sites.Freemans
             }
 
             //lot number
-            HtmlNode lot_dico_span = lot_doc.DocumentNode.SelectSingleNode("//h2[@class='lot-no']");
+            HtmlNode lot_number_el = lot_doc.DocumentNode.SelectSingleNode("//h2[@class='lot-no']");
             // Without the lot-number heading, nothing else on the page is parsed.
-            if (lot_dico_span == null)
+            if (lot_number_el == null)
             {
                 SetStatus(
                     new ParseExeption(ExeptionLevel.Error, "Could not get Lot Number Element. Aborting."));
                 return;
             }
-            string lot_number = lot_dico_span.InnerText.Trim();
+            string lot_number = lot_number_el.InnerText.Trim();
 
             // When both pages give a number, the lot page wins and a mismatch only adds a warning.
             if (LotNum_from_event_page != null)
@@ -144,11 +144,11 @@ namespace CalleNix.Sites.Freemans
                 LotNum = lot_number;
             }
 
-            HtmlNode lot_dico_info_container = lot_doc.DocumentNode
+            HtmlNode lot_info_container = lot_doc.DocumentNode
                 .SelectSingleNode("//div[@class='lot_detail_description']");
 
             // Returning here leaves Image and LotNum set but never reports Success.
-            if (lot_dico_info_container == null)
+            if (lot_info_container == null)
             {
                 SetStatus(new ParseExeption(ExeptionLevel.Warning,
                                             "Didn't find lot_info_container_div element."));
@@ -159,7 +159,7 @@ namespace CalleNix.Sites.Freemans
             // node, and pieces that give none are dropped. The loop then reads the pieces in
             // order: artist, name, medium and date lines, the measure line, then headed sections.
             HtmlNode[] lot_info_spans =
-                Regex.Split(lot_dico_info_container.InnerHtml, "<br>")
+                Regex.Split(lot_info_container.InnerHtml, "<br>")
                     .Select(
                         s => s.Trim())
                     .Select(
@@ -272,13 +272,13 @@ namespace CalleNix.Sites.Freemans
                         bool? line_changed_info = null;
                         for (int j = 0; j < narr.Length; j++)
                         {
-                            string da = narr[j];
+                            string piece = narr[j];
 
                             // Created is taken from the first piece that yields a date, and that
                             // piece is not examined further.
                             if (Created == null)
                             {
-                                Created = CreatedHelper.get_Created_form_Description_string(da, this, true);
+                                Created = CreatedHelper.get_Created_form_Description_string(piece, this, true);
                                 if (Created != null)
                                 {
                                     if (!line_changed_info.HasValue) line_changed_info = true;
@@ -286,7 +286,7 @@ namespace CalleNix.Sites.Freemans
                                 }
                             }
 
-                            if (MediumHelper.is_medium_line(da, true, true, true))
+                            if (MediumHelper.is_medium_line(piece, true, true, true))
                             {
                                 if (Medium != null)
                                 {
@@ -296,7 +296,7 @@ namespace CalleNix.Sites.Freemans
                                     // "oil, canvas".
                                     if (j > 0 && Regex.IsMatch(Medium, narr[j - 1] + "$"))
                                     {
-                                        Medium = Medium + separators[j] + da;
+                                        Medium = Medium + separators[j] + piece;
                                         if (!line_changed_info.HasValue) line_changed_info = true;
                                     }
                                     else
@@ -307,11 +307,11 @@ namespace CalleNix.Sites.Freemans
                                 }
                                 else
                                 {
-                                    Medium = da;
+                                    Medium = piece;
                                     if (!line_changed_info.HasValue) line_changed_info = true;
                                 }
                             }
-                            else if (Regex.IsMatch(da, "signed", RegexOptions.IgnoreCase))
+                            else if (Regex.IsMatch(piece, "signed", RegexOptions.IgnoreCase))
                             {
                                 Signed = true;
                                 if (!line_changed_info.HasValue) line_changed_info = true;
@@ -320,7 +320,7 @@ namespace CalleNix.Sites.Freemans
                             {
                                 if (Edition == null)
                                 {
-                                    Edition = EditionHelper.get_Edition(this, new[] { da });
+                                    Edition = EditionHelper.get_Edition(this, new[] { piece });
                                     if (Edition != null)
                                     {
                                         if (!line_changed_info.HasValue) line_changed_info = true;
@@ -329,10 +329,10 @@ namespace CalleNix.Sites.Freemans
                                 }
                                 // Pieces starting with "circa" or ending with "ca" are accepted
                                 // without a warning.
-                                if (!is_circa_txt(da))
+                                if (!is_circa_txt(piece))
                                 {
                                     SetStatus(
-                                        new ParseExeption(ExeptionLevel.Warning, "Unrecognized phrase: " + da));
+                                        new ParseExeption(ExeptionLevel.Warning, "Unrecognized phrase: " + piece));
                                 }
                                 line_changed_info = false;
                             }
