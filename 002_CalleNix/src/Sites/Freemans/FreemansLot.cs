@@ -548,8 +548,6 @@ namespace CalleNix.Sites.Freemans
                                                   new[] { "cur", "pri" });
         }
 
-        #region chunk
-
         public virtual string LotNum { get; set; }
         public virtual Uri URL { get; set; }
         public string Estimate { get; private set; }
@@ -590,8 +588,6 @@ namespace CalleNix.Sites.Freemans
                                                        Measure);
             }
         }
-
-        #endregion
 
         public static HtmlNode get_hi_res_img_el(HtmlDocument lot_doc)
         {
