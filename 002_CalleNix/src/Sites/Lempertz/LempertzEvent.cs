@@ -48,14 +48,14 @@ namespace CalleNix.Sites.Lempertz
 
             int global_lot_idx = 0;
             List<LempertzLot> lots = new List<LempertzLot>();
-            int offset = 0;
+            int page = 0;
             int nLots;
             bool max_lot_reached = false;
             do
             {
                 // The feed's currentPage is 1-based, so it is incremented before the first
                 // request.
-                offset++;
+                page++;
                 Uri url = new Uri(
                     string.Format(
                         "https://www.lempertz.com/index.php?id=75" +
@@ -67,7 +67,7 @@ namespace CalleNix.Sites.Lempertz
                         "&tx_lempertzfrontend_ajax%5Blimit%5D={2}",
                         new object[] {
                             attr.Value,
-                            offset,
+                            page,
                             page_size
                         }
                     )
