@@ -188,8 +188,8 @@ namespace CalleNix.Sites.Lempertz
                     // Only the text before the first "..." or line break is kept, so a shortened
                     // listing name like "Landscape with ..." is checked as the prefix "Landscape
                     // with". The check is case-sensitive.
-                    string name_from_event_page_low_case = my_trim_end(name_from_event_page);
-                    if (!name_tmp.StartsWith(name_from_event_page_low_case))
+                    string name_from_event_page_trimmed = my_trim_end(name_from_event_page);
+                    if (!name_tmp.StartsWith(name_from_event_page_trimmed))
                         SetStatus(new ParseExeption(ExeptionLevel.Warning, "Expecting third line in the description to be the Name."));
                 }
                 // From here on the name comes from the description line, not the event page.
@@ -234,14 +234,14 @@ namespace CalleNix.Sites.Lempertz
             }
             else
             {
-                string artist_name_text_encoded = artist_name_el.InnerText.HtmlDecode().Trim();
+                string artist_name_text_decoded = artist_name_el.InnerText.HtmlDecode().Trim();
 
                 // The header reads "Artist, Title, ...". The first part is the artist. With more
                 // than two parts, the parts right after it that look like years (stored in
                 // Created, overwriting it) or like attribution phrases are skipped. The rest is
                 // rejoined with ", ". For example "A, circle of, B, C" gives artist "A" and name
                 // "B, C". The attribution match is case-sensitive.
-                string[] artist_name_ar = Regex.Split(artist_name_text_encoded, ", ");
+                string[] artist_name_ar = Regex.Split(artist_name_text_decoded, ", ");
                 string artist_tmp_tmp = artist_name_ar[0];
                 string name_tmp_tmp = null;
 
