@@ -38,11 +38,11 @@ namespace CalleNix.Sites.Bonhams
             int? nLots = null;
 
             List<BonhamsLot> lot_list = new List<BonhamsLot>();
-            bool abort_fgr = false;
+            bool abort_flag = false;
             Hashtable lot_found = new Hashtable();
 
             int n_lots = 0;
-            for (int page = 1; !abort_fgr; page++)
+            for (int page = 1; !abort_flag; page++)
             {
                 var url = new Uri(string.Format("http://www.bonhams.com/api/v1/lots/{0}/?category=list&length={1}&minimal=false&page={2}&sort_type=lot_number_asc", eventId, 50, page));
                 string eventJsonStr = null;
@@ -84,7 +84,7 @@ namespace CalleNix.Sites.Bonhams
                 // An empty page ends paging even if fewer lots than total_lots have arrived.
                 if (eventContent.lots.Length == 0)
                 {
-                    abort_fgr = true;
+                    abort_flag = true;
                     break;
                 }
 
@@ -111,7 +111,7 @@ namespace CalleNix.Sites.Bonhams
                         lot_list.Add(new BonhamsLot(crawlParam, lot));
                     // Paging stops at MaxLotsCount when it is set, otherwise at total_lots. E.g. a
                     // total_lots of 120 ends on the 20th lot of page 3.
-                    if (MaxLotsCount != 0 && n_lots >= MaxLotsCount || MaxLotsCount == 0 && nLots == n_lots) { abort_fgr = true; break; }
+                    if (MaxLotsCount != 0 && n_lots >= MaxLotsCount || MaxLotsCount == 0 && nLots == n_lots) { abort_flag = true; break; }
                 }
             }
 
