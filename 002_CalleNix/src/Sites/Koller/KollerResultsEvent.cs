@@ -19,16 +19,16 @@ namespace CalleNix.Sites.Koller
         {
             Url = crawlParam.Url;
 
-            KollerEvent event_lots = new KollerEvent();
-            event_lots.MaxLotsCount = MaxLotsCount;
-            event_lots.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_lots.Errors)
+            KollerEvent event_parser = new KollerEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
+            event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
                 SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_lots.Status == ParseStatus.Error)
+            if (event_parser.Status == ParseStatus.Error)
                 return;
 
             List<KollerResultsLot> lots_tmp = new List<KollerResultsLot>();
-            foreach(KollerLot lot_tmp in event_lots.Lots)
+            foreach(KollerLot lot_tmp in event_parser.Lots)
                 lots_tmp.Add(new KollerResultsLot(lot_tmp.URL, lot_tmp.lot_num_by_event, lot_tmp.lot_realized_by_event, lot_tmp.lot_currency_by_event));
 
             lots = lots_tmp;
