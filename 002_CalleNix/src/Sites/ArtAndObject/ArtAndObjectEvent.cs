@@ -142,18 +142,18 @@ namespace CalleNix.Sites.ArtAndObject
             created = null;
             if (MediumHelper.is_medium_line(description_lines[0]))
             {
-                var _m = description_lines[0];
+                var medium_line = description_lines[0];
                 // A trailing parenthesis containing two consecutive digits is taken as the date,
                 // e.g. "oil on canvas (circa 1965)" gives medium "oil on canvas" and created
                 // "circa 1965".
-                var _match = System.Text.RegularExpressions.Regex.Match(_m, @"^(?<medium>.+)\s+\((?<created>.*\d{2}.*)\)\s*$");
+                var _match = System.Text.RegularExpressions.Regex.Match(medium_line, @"^(?<medium>.+)\s+\((?<created>.*\d{2}.*)\)\s*$");
 
                 if (_match.Success)
                 {
                     medium = _match.Groups["medium"].Value;
                     created = _match.Groups["created"].Value;
                 }
-                else medium = _m;
+                else medium = medium_line;
             }
             else
             {
