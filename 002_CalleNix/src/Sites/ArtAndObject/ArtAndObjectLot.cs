@@ -95,7 +95,7 @@ namespace CalleNix.Sites.ArtAndObject
             // two requests as a full sale.
             if (!ArtAndObjectEvent.get_catalog_json_ar(this, URL, out json_ar, out catalog_url))
                 return;
-            bool lot_title_was_find = false;
+            bool lot_was_found = false;
             foreach (var json_set in json_ar)
             {
                 if (json_set.type != "lot" || json_set.id != lot_id) continue;
@@ -123,12 +123,12 @@ namespace CalleNix.Sites.ArtAndObject
                 this.Provenance = provenance;
                 this.ExhibitionHistory = exhibitionHistory;
                 this.Edition = edition;
-                lot_title_was_find = true;
+                lot_was_found = true;
                 break;
             }
             // Warnings added by get_Lot_members stay in Errors even when the status ends as
             // Success.
-            if (!lot_title_was_find)
+            if (!lot_was_found)
                 SetStatus(new ParseExeption(ExeptionLevel.Error, "Didn't find Lot_id."));
             else SetStatus(ParseStatus.Success);
             # endregion get_value_from_catalog_json
