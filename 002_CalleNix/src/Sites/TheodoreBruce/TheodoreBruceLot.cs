@@ -91,15 +91,15 @@ namespace CalleNix.Sites.TheodoreBruce
 
             // Walks the direct children of the description block and drops nodes whose text is
             // empty or only dagger marks, before the lines are re-split.
-            var lot_details_lines = lot_details_el.FirstChild;
+            var line_node = lot_details_el.FirstChild;
             List<HtmlNode> lines_nodes = new List<HtmlNode>();
-            while (lot_details_lines != null)
+            while (line_node != null)
             {
-                var s = lot_details_lines.InnerText.HtmlDecode().Trim();
+                var s = line_node.InnerText.HtmlDecode().Trim();
                 // The pattern also matches an empty string, so blank text nodes are dropped too.
                 if (!Regex.IsMatch(s, @"^[\u2020]*$")) //filter † 
-                    lines_nodes.Add(lot_details_lines);
-                lot_details_lines = lot_details_lines.NextSibling;
+                    lines_nodes.Add(line_node);
+                line_node = line_node.NextSibling;
             }
             var details_lines = Helpers.SplitterHelper.resplit_desc_lines(
                 lines_nodes.Select((l) => l.InnerText.HtmlDecode().Trim()).ToArray()
