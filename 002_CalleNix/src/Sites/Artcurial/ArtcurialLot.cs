@@ -53,11 +53,10 @@ namespace CalleNix.Sites.Artcurial
 
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(html_text);
-            HtmlNode div = null;
 
             // The lot number is required. Without it the lot is abandoned with an error before any
             // other field is read.
-            div = doc.DocumentNode.SelectSingleNode("//p[@class='product-features__number']");
+            HtmlNode div = doc.DocumentNode.SelectSingleNode("//p[@class='product-features__number']");
             if (div != null)
                 this.LotNum = RegexHelper.GetValue(@"Lot\s*(?<lot_num>\w+)", div.InnerText, "lot_num");
             else
