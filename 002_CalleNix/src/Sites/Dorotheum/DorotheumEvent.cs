@@ -120,7 +120,7 @@ namespace CalleNix.Sites.Dorotheum
 		private Uri event_url;
 		private CrawlType type;
 		private IEnumerable<DorotheumLot> lots;
-		private string lost_json_str;
+		private string lots_json_str;
 
 		internal DorotheumEvent() { }
 
@@ -159,9 +159,9 @@ namespace CalleNix.Sites.Dorotheum
 						);
 
 				CookieContainer cookies = new CookieContainer();
-				lost_json_str = HTTPHelper.get_page_html(lot_list_url, null);
+				lots_json_str = HTTPHelper.get_page_html(lot_list_url, null);
 
-				JToken parsed = JsonConvert.DeserializeObject<JToken>(lost_json_str);
+				JToken parsed = JsonConvert.DeserializeObject<JToken>(lots_json_str);
 				string jhtml = (string)parsed["result"];
 
 				HtmlDocument jdoc = new HtmlDocument();
