@@ -85,9 +85,8 @@ namespace CalleNix.Sites.Dorotheum
 			}
 
 			DorotheumLot det = new DorotheumLot();
-			var _crawlParam = crawlParam;
-			_crawlParam.Type = CrawlType.Details;
-			det.InternalInit(_crawlParam);
+			crawlParam.Type = CrawlType.Details;
+			det.InternalInit(crawlParam);
 
 			this.URL = det.URL;
 			this.LotNum = det.LotNum;
