@@ -174,12 +174,12 @@ namespace CalleNix.Sites.Dorotheum
             //Description Lines
             var doc = new HtmlDocument();
             // The same XPath is used on the lot page and on the re-parsed fragment below.
-            string experise_id = "//div[contains(@class, 'detail-images')]/following-sibling::p";
+            string description_xpath = "//div[contains(@class, 'detail-images')]/following-sibling::p";
             // The paragraph after the detail images is re-parsed from its parent's HTML with
             // "</p>" appended. This closes it, so the same XPath finds it in the new document.
-            string normalized_html = docLot.DocumentNode.SelectSingleNode(experise_id).ParentNode.InnerHtml;
+            string normalized_html = docLot.DocumentNode.SelectSingleNode(description_xpath).ParentNode.InnerHtml;
             doc.LoadHtml(normalized_html + "</p>");
-            string html_content = doc.DocumentNode.SelectSingleNode(experise_id).InnerHtml;
+            string html_content = doc.DocumentNode.SelectSingleNode(description_xpath).InnerHtml;
 
             // Each <br> starts a new line. Decoding happens after the split, so an encoded
             // "&lt;br&gt;" in the text does not split a line.
