@@ -48,14 +48,14 @@ namespace CalleNix.Sites.Poly
             var pages_info_td = doc.DocumentNode.SelectSingleNode("//td[text()[contains(., 'Total ')]]");
             if (pages_info_td == null)
             {
-                SetStatus(new ParseExeption(ExeptionLevel.Error, $"could not get pages_info_td."));
+                SetStatus(new ParseExeption(ExeptionLevel.Error, "could not get pages_info_td."));
                 return;
             }
             // Fewer than one lot stops the parse with an error and no lots.
             var total_lots = Convert.ToInt32(RegexHelper.GetValue("Total\\s+(?<n_lots>\\d+)", pages_info_td.InnerText.HtmlDecode(), "n_lots"));
             if (total_lots < 1)
             {
-                SetStatus(new ParseExeption(ExeptionLevel.Error, $"could not get total_lots."));
+                SetStatus(new ParseExeption(ExeptionLevel.Error, "could not get total_lots."));
                 return;
             }
 
@@ -85,7 +85,7 @@ namespace CalleNix.Sites.Poly
                     var lot_num_td = lot_tr_node.SelectSingleNode("./td[1]");
                     if (lot_num_td == null)
                     {
-                        SetStatus(new ParseExeption(ExeptionLevel.Error, $"could not get lot_num_td."));
+                        SetStatus(new ParseExeption(ExeptionLevel.Error, "could not get lot_num_td."));
                         // A bad row logs an error and the rest of the page continues.
                         continue;
                     }
@@ -94,7 +94,7 @@ namespace CalleNix.Sites.Poly
                     var name_a = lot_tr_node.SelectSingleNode("./td[2]/a");
                     if (name_a == null)
                     {
-                        SetStatus(new ParseExeption(ExeptionLevel.Error, $"could not get name_a."));
+                        SetStatus(new ParseExeption(ExeptionLevel.Error, "could not get name_a."));
                         continue;
                     }
                     var name = name_a.InnerText.Trim();
@@ -131,7 +131,7 @@ namespace CalleNix.Sites.Poly
             }
             // Counts are compared only when no limit is set, and a mismatch only warns.
             if (MaxLotsCount == 0 && n_lots != total_lots)
-                SetStatus(new ParseExeption(ExeptionLevel.Warning, $"n_lots is diffenent than total_lots."));
+                SetStatus(new ParseExeption(ExeptionLevel.Warning, "n_lots is diffenent than total_lots."));
             lots = _lots;
 
             SetStatus(ParseStatus.Success);
