@@ -272,12 +272,12 @@ namespace CalleNix.Sites.Quittenbaum
 
             // Message-level hints when the raw text mentions something the loop did not capture.
             if (Signed != true && Regex.IsMatch(text, "\\bsigned\\b", RegexOptions.IgnoreCase | RegexOptions.Multiline))
-                SetStatus(new ParseExeption(ExeptionLevel.Message, $"Signed might not be extracted."));
+                SetStatus(new ParseExeption(ExeptionLevel.Message, "Signed might not be extracted."));
 
 
             // A "cat" right after "(" is ignored, so bracketed references do not trigger the hint.
             if (string.IsNullOrEmpty(CatalogueNotes) && Regex.IsMatch(text, "(?<!\\()cat", RegexOptions.IgnoreCase | RegexOptions.Multiline))
-                SetStatus(new ParseExeption(ExeptionLevel.Message, $"CatalogueNotes might not be extracted."));
+                SetStatus(new ParseExeption(ExeptionLevel.Message, "CatalogueNotes might not be extracted."));
             #endregion
 
             SetStatus(ParseStatus.Success);
