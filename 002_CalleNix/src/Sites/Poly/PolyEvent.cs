@@ -42,9 +42,9 @@ namespace CalleNix.Sites.Poly
         {
             // Starts from page 1 even if the given URL already carried an np offset.
             Url = get_url_for_page_number(crawlParam.Url);
-            var NoLangHtml = Extentions.GetHttpResponse(Extentions.CreateRequest(Url)).Response;
+            var list_html = Extentions.GetHttpResponse(Extentions.CreateRequest(Url)).Response;
             var doc = new HtmlDocument();
-            doc.LoadHtml(NoLangHtml);
+            doc.LoadHtml(list_html);
             var pages_info_td = doc.DocumentNode.SelectSingleNode("//td[text()[contains(., 'Total ')]]");
             if (pages_info_td == null)
             {
@@ -68,9 +68,9 @@ namespace CalleNix.Sites.Poly
                 if (curr_page > 1)
                 {
                     Uri curr_page_url = get_url_for_page_number(Url, curr_page);
-                    NoLangHtml = Extentions.GetHttpResponse(Extentions.CreateRequest(curr_page_url)).Response;
+                    list_html = Extentions.GetHttpResponse(Extentions.CreateRequest(curr_page_url)).Response;
                     // The same document object is reloaded for each page.
-                    doc.LoadHtml(NoLangHtml);
+                    doc.LoadHtml(list_html);
                 }
 
                 // Rows are the siblings of the header row with that background colour. The header

@@ -49,9 +49,9 @@ namespace CalleNix.Sites.Quittenbaum
             query["Language"] = "eng";
             listUrl = listUrl.set_URL_Query(query);
 
-            var NoLangHtml = listUrl.get_html_Get_or_Post_Request();
+            var list_html = listUrl.get_html_Get_or_Post_Request();
             var doc = new HtmlDocument();
-            doc.LoadHtml(NoLangHtml);
+            doc.LoadHtml(list_html);
 
             var auc_num = get_auction_number(doc);
             var total_lots_node = doc.DocumentNode.SelectSingleNode("//section[contains(text(),'All Lots')]/nav/a[1]/following-sibling::text()");
@@ -75,10 +75,10 @@ namespace CalleNix.Sites.Quittenbaum
                     query["_start"] = Convert.ToString((curr_page - 1) * 20);
                     var lotsListUrl = listUrl.set_URL_Query(query);
 
-                    NoLangHtml = lotsListUrl.get_html_Get_or_Post_Request();
+                    list_html = lotsListUrl.get_html_Get_or_Post_Request();
 
                     laig_listDoc = new HtmlDocument();
-                    laig_listDoc.LoadHtml(NoLangHtml);
+                    laig_listDoc.LoadHtml(list_html);
                 }
 
                 var item_nodes = laig_listDoc.DocumentNode.SelectNodes("//section/div[contains(@class,'item ')]");
