@@ -22,16 +22,16 @@ namespace CalleNix.Sites.Poly
 
             Url = crawlParam.Url;
 
-            var event_doc = new PolyEvent();
-            event_doc.MaxLotsCount = MaxLotsCount;
+            var event_parser = new PolyEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
             // The inner parser's errors are copied, and an Error ends this parse.
-            event_doc.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_doc.Errors)
+            event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
                 SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_doc.Status == ParseStatus.Error)
+            if (event_parser.Status == ParseStatus.Error)
                 return;
             var _lots = new List<PolyResultsLot>();
-            foreach (var item in event_doc.Lots)
+            foreach (var item in event_parser.Lots)
             {
                 // These values come from the inner parser's list table, so no lot page is
                 // requested.
