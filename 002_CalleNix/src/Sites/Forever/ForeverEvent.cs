@@ -41,7 +41,7 @@ namespace CalleNix.Sites.Forever
 
                 var lots = new List<ForeverLot>();
 
-                var max_lots_count = 0;
+                var lots_count = 0;
                 var lots_lis = doc.DocumentNode.SelectNodes("//ul[@id='lot-wrapper-ul']/li");
                 // A listing without entries gives an empty lot list.
                 if (lots_lis == null)
@@ -75,10 +75,10 @@ namespace CalleNix.Sites.Forever
 
                     lots.Add(new ForeverLot(lot_url, lot_num, realized, currency));
 
-                    max_lots_count++;
+                    lots_count++;
 
                     // A MaxLotsCount of 0 means no limit.
-                    if (MaxLotsCount != 0 && max_lots_count >= MaxLotsCount)
+                    if (MaxLotsCount != 0 && lots_count >= MaxLotsCount)
                         break;
                 }
 
