@@ -25,15 +25,15 @@ namespace CalleNix.Sites.Forever
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             Url = crawlParam.Url;
-            var pae = new ForeverEvent();
-            pae.MaxLotsCount = MaxLotsCount;
-            pae.InternalInit(crawlParam);
-            foreach (ParseExeption err in pae.Errors)
+            var event_parser = new ForeverEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
+            event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
                 SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (pae.Status == ParseStatus.Error)
+            if (event_parser.Status == ParseStatus.Error)
                 return;
             var relots = new List<ForeverResultsLot>();
-            foreach (var lot in pae.Lots)
+            foreach (var lot in event_parser.Lots)
                 relots.Add(new ForeverResultsLot(lot.URL, lot.LotNum, lot.Realized, lot.Currency));
             lots = relots;
             SetStatus(ParseStatus.Success);
