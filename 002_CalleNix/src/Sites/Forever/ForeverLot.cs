@@ -34,9 +34,8 @@ namespace CalleNix.Sites.Forever
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
             URL = crawlParam.Url;
-            var lot_url = URL;
 
-            var response = lot_url.CreateRequest().GetHttpResponse();
+            var response = URL.CreateRequest().GetHttpResponse();
             var raw_lot_page = response.Response;
 
             HtmlDocument doc = new HtmlDocument();
