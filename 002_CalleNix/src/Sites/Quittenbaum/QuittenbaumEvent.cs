@@ -63,11 +63,11 @@ namespace CalleNix.Sites.Quittenbaum
             bool stop_parsing_lots = false;
             for (int curr_page = 1; !stop_parsing_lots && curr_page <= Math.Ceiling(total_lots / 20d); curr_page++)
             {
-                HtmlDocument laig_listDoc;
+                HtmlDocument list_doc;
                 // Page one is the document already fetched for the counter, so it is not requested
                 // again.
                 if (curr_page == 1)
-                    laig_listDoc = doc;
+                    list_doc = doc;
                 else
                 {
                     query = HttpUtility.ParseQueryString(listUrl.Query);
@@ -77,11 +77,11 @@ namespace CalleNix.Sites.Quittenbaum
 
                     list_html = lotsListUrl.get_html_Get_or_Post_Request();
 
-                    laig_listDoc = new HtmlDocument();
-                    laig_listDoc.LoadHtml(list_html);
+                    list_doc = new HtmlDocument();
+                    list_doc.LoadHtml(list_html);
                 }
 
-                var item_nodes = laig_listDoc.DocumentNode.SelectNodes("//section/div[contains(@class,'item ')]");
+                var item_nodes = list_doc.DocumentNode.SelectNodes("//section/div[contains(@class,'item ')]");
                 foreach (var item_node in item_nodes)
                 {
                     var lot_num_node = item_node.SelectSingleNode(".//p/strong[contains(text(),'Lot: ')]");
