@@ -109,10 +109,10 @@ namespace CalleNix.Sites.Quittenbaum
 
 
 
-                    var lot_a_Lot_frames = item_node.SelectSingleNode(".//a[contains(@href,'objectDetail.php?')]");
+                    var lot_a = item_node.SelectSingleNode(".//a[contains(@href,'objectDetail.php?')]");
                     // The href is HTML-decoded so "&amp;" in its query becomes "&", then joined to
                     // the list page's scheme and host.
-                    Uri url = new Uri(listUrl.Scheme + "://" + listUrl.Host + "/" + lot_a_Lot_frames.Attributes["href"].Value.HtmlDecode());
+                    Uri url = new Uri(listUrl.Scheme + "://" + listUrl.Host + "/" + lot_a.Attributes["href"].Value.HtmlDecode());
 
 
                     _lots.Add(new QuittenbaumLot(url, lot_num, realized, currency));
