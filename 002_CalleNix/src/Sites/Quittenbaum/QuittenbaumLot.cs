@@ -188,12 +188,12 @@ namespace CalleNix.Sites.Quittenbaum
 
             // Splits at newlines, at ". " after three word characters, ")" or a digit, and at the
             // space after "cm.", but never inside brackets.
-            var separators = SplitterHelper.split_not_inside_brackets_ToArray(this, text, new string[] { @"(\r)?\n", @"(?<=(\w{3}|\)|\d))\. ", @"(?<=cm\.) " });
-            var separators_array = Helpers.SplitterHelper.get_separators_array(text, separators);
+            var segments = SplitterHelper.split_not_inside_brackets_ToArray(this, text, new string[] { @"(\r)?\n", @"(?<=(\w{3}|\)|\d))\. ", @"(?<=cm\.) " });
+            var separators_array = Helpers.SplitterHelper.get_separators_array(text, segments);
 
-            for (int i = 0; i < separators.Length; i++)
+            for (int i = 0; i < segments.Length; i++)
             {
-                var line = separators[i];
+                var line = segments[i];
                 //Signed
                 bool is_signed_line = false;
                 // Any segment with the whole word "signed" sets Signed, and that segment is then
@@ -241,11 +241,11 @@ namespace CalleNix.Sites.Quittenbaum
                     if (string.IsNullOrEmpty(Edition) && Edition_detail != null && line.ToLower().Contains("edition"))
                         Edition = line;
 
-                    else if (line.ToLower() == "cat" && i + 1 < separators.Length) //text becomes CATALOGUE NOTES inside center div
+                    else if (line.ToLower() == "cat" && i + 1 < segments.Length) //text becomes CATALOGUE NOTES inside center div
                     {
                         // The next segment is taken as the notes and skipped by the loop.
                         i += 1;
-                        CatalogueNotes = separators[i];
+                        CatalogueNotes = segments[i];
                     }
 
                     else
