@@ -164,8 +164,8 @@ namespace CalleNix.Sites.Quittenbaum
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Couldn't get Image."));
             else
             {
-                var edit_ImageNode = ImageNodes[0];
-                string imageLink = edit_ImageNode.Attributes["src"].Value;
+                var image_node = ImageNodes[0];
+                string imageLink = image_node.Attributes["src"].Value;
                 // Makes sure there is a leading slash before the path is joined to scheme and
                 // host.
                 if (!imageLink.StartsWith("/")) { imageLink = "/" + imageLink; }
