@@ -21,17 +21,17 @@ namespace CalleNix.Sites.Quittenbaum
         {
             Url = crawlParam.Url;
 
-            QuittenbaumEvent ne = new QuittenbaumEvent();
-            ne.MaxLotsCount = MaxLotsCount;
-            ne.InternalInit(crawlParam);
-            foreach (ParseExeption err in ne.Errors)
+            QuittenbaumEvent event_parser = new QuittenbaumEvent();
+            event_parser.MaxLotsCount = MaxLotsCount;
+            event_parser.InternalInit(crawlParam);
+            foreach (ParseExeption err in event_parser.Errors)
                 SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (ne.Status == ParseStatus.Error)
+            if (event_parser.Status == ParseStatus.Error)
                 return;
-            var z = new List<QuittenbaumResultsLot>();
-            foreach (ILot l in ne.Lots)
-                z.Add(new QuittenbaumResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
-            lots = z;
+            var result_lots = new List<QuittenbaumResultsLot>();
+            foreach (ILot l in event_parser.Lots)
+                result_lots.Add(new QuittenbaumResultsLot(l.URL, l.LotNum, l.Realized, l.Currency));
+            lots = result_lots;
 
             SetStatus(ParseStatus.Success);
         }
