@@ -31,7 +31,7 @@ namespace CalleNix.Sites.Quittenbaum
 
         internal override void InternalInit(SiteCrawlParams crawlParam)
         {
-            URL = (Uri)crawlParam.Url;
+            URL = crawlParam.Url;
 
             // A standalone lot parses the full lot page and copies its warnings and errors at
             // their original levels. Success is set afterwards in both cases.
