@@ -49,9 +49,9 @@ namespace CalleNix.Sites.Quittenbaum
             query["Language"] = "eng";
             listUrl = listUrl.set_URL_Query(query);
 
-            var NoLangHtml = listUrl.get_html_Get_or_Post_Request();
+            var list_html = listUrl.get_html_Get_or_Post_Request();
             var doc = new HtmlDocument();
-            doc.LoadHtml(NoLangHtml);
+            doc.LoadHtml(list_html);
 
             var auc_num = get_auction_number(doc);
             var total_lots_node = doc.DocumentNode.SelectSingleNode("//section[contains(text(),'All Lots')]/nav/a[1]/following-sibling::text()");
@@ -63,11 +63,11 @@ namespace CalleNix.Sites.Quittenbaum
             bool stop_parsing_lots = false;
             for (int curr_page = 1; !stop_parsing_lots && curr_page <= Math.Ceiling(total_lots / 20d); curr_page++)
             {
-                HtmlDocument laig_listDoc;
+                HtmlDocument list_doc;
                 // Page one is the document already fetched for the counter, so it is not requested
                 // again.
                 if (curr_page == 1)
-                    laig_listDoc = doc;
+                    list_doc = doc;
                 else
                 {
                     query = HttpUtility.ParseQueryString(listUrl.Query);
@@ -75,13 +75,13 @@ namespace CalleNix.Sites.Quittenbaum
                     query["_start"] = Convert.ToString((curr_page - 1) * 20);
                     var lotsListUrl = listUrl.set_URL_Query(query);
 
-                    NoLangHtml = lotsListUrl.get_html_Get_or_Post_Request();
+                    list_html = lotsListUrl.get_html_Get_or_Post_Request();
 
-                    laig_listDoc = new HtmlDocument();
-                    laig_listDoc.LoadHtml(NoLangHtml);
+                    list_doc = new HtmlDocument();
+                    list_doc.LoadHtml(list_html);
                 }
 
-                var item_nodes = laig_listDoc.DocumentNode.SelectNodes("//section/div[contains(@class,'item ')]");
+                var item_nodes = list_doc.DocumentNode.SelectNodes("//section/div[contains(@class,'item ')]");
                 foreach (var item_node in item_nodes)
                 {
                     var lot_num_node = item_node.SelectSingleNode(".//p/strong[contains(text(),'Lot: ')]");
@@ -109,11 +109,10 @@ namespace CalleNix.Sites.Quittenbaum
 
 
 
-                    Uri url = null;
-                    var lot_a_Lot_frames = item_node.SelectSingleNode(".//a[contains(@href,'objectDetail.php?')]");
+                    var lot_a = item_node.SelectSingleNode(".//a[contains(@href,'objectDetail.php?')]");
                     // The href is HTML-decoded so "&amp;" in its query becomes "&", then joined to
                     // the list page's scheme and host.
-                    url = new Uri(listUrl.Scheme + "://" + listUrl.Host + "/" + lot_a_Lot_frames.Attributes["href"].Value.HtmlDecode());
+                    Uri url = new Uri(listUrl.Scheme + "://" + listUrl.Host + "/" + lot_a.Attributes["href"].Value.HtmlDecode());
 
 
                     _lots.Add(new QuittenbaumLot(url, lot_num, realized, currency));

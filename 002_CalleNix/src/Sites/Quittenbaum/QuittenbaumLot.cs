@@ -164,8 +164,8 @@ namespace CalleNix.Sites.Quittenbaum
                 SetStatus(new ParseExeption(ExeptionLevel.Warning, "Couldn't get Image."));
             else
             {
-                var edit_ImageNode = ImageNodes[0];
-                string imageLink = edit_ImageNode.Attributes["src"].Value;
+                var image_node = ImageNodes[0];
+                string imageLink = image_node.Attributes["src"].Value;
                 // Makes sure there is a leading slash before the path is joined to scheme and
                 // host.
                 if (!imageLink.StartsWith("/")) { imageLink = "/" + imageLink; }
@@ -188,12 +188,12 @@ namespace CalleNix.Sites.Quittenbaum
 
             // Splits at newlines, at ". " after three word characters, ")" or a digit, and at the
             // space after "cm.", but never inside brackets.
-            var separators = SplitterHelper.split_not_inside_brackets_ToArray(this, text, new string[] { @"(\r)?\n", @"(?<=(\w{3}|\)|\d))\. ", @"(?<=cm\.) " });
-            var separators_array = Helpers.SplitterHelper.get_separators_array(text, separators);
+            var segments = SplitterHelper.split_not_inside_brackets_ToArray(this, text, new string[] { @"(\r)?\n", @"(?<=(\w{3}|\)|\d))\. ", @"(?<=cm\.) " });
+            var separators_array = Helpers.SplitterHelper.get_separators_array(text, segments);
 
-            for (int i = 0; i < separators.Length; i++)
+            for (int i = 0; i < segments.Length; i++)
             {
-                var line = separators[i];
+                var line = segments[i];
                 //Signed
                 bool is_signed_line = false;
                 // Any segment with the whole word "signed" sets Signed, and that segment is then
@@ -241,11 +241,11 @@ namespace CalleNix.Sites.Quittenbaum
                     if (string.IsNullOrEmpty(Edition) && Edition_detail != null && line.ToLower().Contains("edition"))
                         Edition = line;
 
-                    else if (line.ToLower() == "cat" && i + 1 < separators.Length) //text becomes CATALOGUE NOTES inside center div
+                    else if (line.ToLower() == "cat" && i + 1 < segments.Length) //text becomes CATALOGUE NOTES inside center div
                     {
                         // The next segment is taken as the notes and skipped by the loop.
                         i += 1;
-                        CatalogueNotes = separators[i];
+                        CatalogueNotes = segments[i];
                     }
 
                     else
@@ -272,12 +272,12 @@ namespace CalleNix.Sites.Quittenbaum
 
             // Message-level hints when the raw text mentions something the loop did not capture.
             if (Signed != true && Regex.IsMatch(text, "\\bsigned\\b", RegexOptions.IgnoreCase | RegexOptions.Multiline))
-                SetStatus(new ParseExeption(ExeptionLevel.Message, $"Signed might not be extracted."));
+                SetStatus(new ParseExeption(ExeptionLevel.Message, "Signed might not be extracted."));
 
 
             // A "cat" right after "(" is ignored, so bracketed references do not trigger the hint.
             if (string.IsNullOrEmpty(CatalogueNotes) && Regex.IsMatch(text, "(?<!\\()cat", RegexOptions.IgnoreCase | RegexOptions.Multiline))
-                SetStatus(new ParseExeption(ExeptionLevel.Message, $"CatalogueNotes might not be extracted."));
+                SetStatus(new ParseExeption(ExeptionLevel.Message, "CatalogueNotes might not be extracted."));
             #endregion
 
             SetStatus(ParseStatus.Success);
