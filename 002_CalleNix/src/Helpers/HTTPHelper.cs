@@ -52,7 +52,7 @@ namespace CalleNix.Helpers
             {
                 foreach (string k in headers)
                 {
-                    string val = (string)headers[k];
+                    string val = headers[k];
                     if (k == "Accept")
                     {
                         HWR.Accept = val;
@@ -164,7 +164,7 @@ namespace CalleNix.Helpers
                     {
                         foreach (string k in headers)
                         {
-                            string val = (string)headers[k];
+                            string val = headers[k];
                             switch (k)
                             {
                                 case "User-Agent":
@@ -234,7 +234,7 @@ namespace CalleNix.Helpers
                 {
                     foreach (string k in headers)
                     {
-                        string val = (string)headers[k];
+                        string val = headers[k];
                         if (k == "Content-Type")
                         {
                             HWR.ContentType = val;
