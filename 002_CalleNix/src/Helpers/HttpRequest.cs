@@ -53,8 +53,8 @@ namespace CalleNix.Helpers
 				webRequest.ContentType = "application/x-www-form-urlencoded";  // 11.08.13   if post-data, add ContentType, before tring to get hold of the request-stream
 
                 // An exact type check; subclasses of CachedHttpWebRequest are not matched.
-                bool cachedHttpWebRequest = (this.webRequest.GetType() == typeof(CachedHttpWebRequest));
-                if (cachedHttpWebRequest  )
+                bool is_cached_request = (this.webRequest.GetType() == typeof(CachedHttpWebRequest));
+                if (is_cached_request  )
                 {
                     var cachedWebRequest = this.webRequest as CachedHttpWebRequest;
                     // Must run before GetRequestStream below, because a cached request fetches
