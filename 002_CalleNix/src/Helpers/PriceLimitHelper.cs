@@ -69,16 +69,16 @@ namespace CalleNix.Helpers
                         // ILotDetails is tested before ILot, so an object implementing both
                         // interfaces is also judged on its estimate. With a null ParserBase,
                         // warnings about missing rates are not reported and the lot is kept.
-                        var lotDetDetails = (ILotDetails)parserObject;
-                        if (is_below_price_limit(null, lotDetDetails.Realized, lotDetDetails.Estimate, lotDetDetails.Currency))
+                        var lot_details = (ILotDetails)parserObject;
+                        if (is_below_price_limit(null, lot_details.Realized, lot_details.Estimate, lot_details.Currency))
                         {
                             ignore_lot = true;                            
                         }
                     }
                     else if (typeof(ILot).IsAssignableFrom(parserObject.GetType()))
                     {
-                        var lotDetails = (ILot)parserObject;
-                        if (is_below_price_limit(null, lotDetails.Realized, null, lotDetails.Currency))
+                        var lot = (ILot)parserObject;
+                        if (is_below_price_limit(null, lot.Realized, null, lot.Currency))
                         {
                             ignore_lot = true;
                         }
@@ -122,9 +122,9 @@ namespace CalleNix.Helpers
             // Missing or unparsable prices count as 0. For example, with an empty realised price,
             // estimate "£800 - 1,200" and a GBP rate of 0.8, the low estimate is 1000 and the high
             // is 1500, so the lot is not below the limit.
-            var prices_size = (estimate_price_low_float >= min_price || estimate_price_high_float >= min_price || total_price_float >= min_price);
+            var any_price_at_limit = (estimate_price_low_float >= min_price || estimate_price_high_float >= min_price || total_price_float >= min_price);
 
-            return prices_size == false;
+            return any_price_at_limit == false;
         }
 
         private static float price_to_float_dollar(string price, float conv_rate)
