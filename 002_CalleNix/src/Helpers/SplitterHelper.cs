@@ -79,8 +79,8 @@ namespace CalleNix.Helpers
         /// </summary>
         public static List<string> split_not_inside_brackets(ParserBase pb, string _line, string[] breaking_delimiters, string[] non_breaking_delimiters = null)
         {
-            string[] same_delimiters = new string[(non_breaking_delimiters == null ? 0 : non_breaking_delimiters.Length) + (breaking_delimiters == null ? 0 : breaking_delimiters.Length)];
-            int same_delimiters_count = 0;
+            string[] all_delimiters = new string[(non_breaking_delimiters == null ? 0 : non_breaking_delimiters.Length) + (breaking_delimiters == null ? 0 : breaking_delimiters.Length)];
+            int all_delimiters_count = 0;
             Hashtable non_breaking_delimiters_ht = new Hashtable();
             if (non_breaking_delimiters != null)
                 foreach (string x in non_breaking_delimiters)
@@ -91,7 +91,7 @@ namespace CalleNix.Helpers
                         return null;
                     }
                     non_breaking_delimiters_ht.Add(x, null);
-                    same_delimiters[same_delimiters_count++] = x;
+                    all_delimiters[all_delimiters_count++] = x;
                 }
 
             Hashtable breaking_delimiters_ht = new Hashtable();
@@ -104,7 +104,7 @@ namespace CalleNix.Helpers
                         return null;
                     }
                     breaking_delimiters_ht.Add(x, null);
-                    same_delimiters[same_delimiters_count++] = x;
+                    all_delimiters[all_delimiters_count++] = x;
                 }
 
             string line = _line.HtmlDecode();
@@ -116,7 +116,7 @@ namespace CalleNix.Helpers
             // Each delimiter becomes one alternative; the leftmost match wins, and at equal
             // positions the earlier one wins, so non-breaking delimiters, added first, take
             // precedence.
-            string re = string.Join("|", same_delimiters.Select(x => "(" + x + ")").ToArray());
+            string re = string.Join("|", all_delimiters.Select(x => "(" + x + ")").ToArray());
             while (true)
             {
                 // The search restarts at pos so matches already skipped are not found again, while
