@@ -126,9 +126,9 @@ namespace CalleNix.Helpers
             // With the flag set, an artist line without any year fails instead of passing.
             if (only_if_in_artist_years_range && begin1 == null && end1 == null)
                 return false;
-            int? begin2 = null, end2b = null;
+            int? begin2 = null, end2 = null;
             // If no date is read from the creation text, the answer is false.
-            if (!CreatedHelper.extract_Dates_from_Field(ref creation_year, out year, ref begin2, ref end2b))
+            if (!CreatedHelper.extract_Dates_from_Field(ref creation_year, out year, ref begin2, ref end2))
                 return false;
             if (   (begin1 == null || begin2 == null || begin1 + 5 < begin2)
                 && (end1 == null || end1 >= begin2))
