@@ -38,7 +38,7 @@ namespace CalleNix.Helpers
         /// Signed and dated 'Paris 1921'.
         /// </summary>
         private static string created_with_preceding_keyword_year_inside_brackets_re = String.Format(@"(?<preceding_keyword>{0})\s+([a-zA-Z]+[^\w]+){{0,10}}['(]([^')]*[^\d])?(?<only_years>\d{{4}})[^\s\d""]*[')]", preceding_keyword_re);
-        private const string _re = @"((executed|dated|produced|designed|painted)(\s+in\s+\w+)?[\s\.\-]+{0})(?<created>(\w+[\s\.\-]+){{0,2}}((in|on|(?<circa>circa|vers))\s+)?(\w+\s+(\d+,?\s+)?)?(\(?\d{{2}}\)?\d{{2}}|\d{{2}})(s|(-(\d{{4}}|\d{{2}})))?)(?!\d)";
+        private const string created_from_line_re = @"((executed|dated|produced|designed|painted)(\s+in\s+\w+)?[\s\.\-]+{0})(?<created>(\w+[\s\.\-]+){{0,2}}((in|on|(?<circa>circa|vers))\s+)?(\w+\s+(\d+,?\s+)?)?(\(?\d{{2}}\)?\d{{2}}|\d{{2}})(s|(-(\d{{4}}|\d{{2}})))?)(?!\d)";
 
         public static string get_Created_form_Description_string(string desc, ILotDetails lot, bool do_remove_preceding_keyword_if_needed=true)
         {
@@ -194,7 +194,7 @@ namespace CalleNix.Helpers
             else
                 year_str = res_list.Count > 0 ? res_list[0] : null;
             // Fallbacks in order: 'dated ... year (YYYY)' anywhere in the text, then the first
-            // line that matches _re.
+            // line that matches created_from_line_re.
             if (year_str == null)
             {
                 year_str = simple_get_year_from_description(desc);
@@ -228,7 +228,7 @@ namespace CalleNix.Helpers
         {
             string res = null;
             // With match_empty_preceding on, the start of the line can stand in for the verb.
-            var m = Regex.Match(desc_line, String.Format(_re, match_empty_preceding ? @"|^" : ""), RegexOptions.IgnoreCase);
+            var m = Regex.Match(desc_line, String.Format(created_from_line_re, match_empty_preceding ? @"|^" : ""), RegexOptions.IgnoreCase);
             if (m.Success)
             {
                 string circa = m.Groups["circa"].Value;
@@ -457,10 +457,10 @@ namespace CalleNix.Helpers
                 // Brackets are removed so '(19)65' reads as 1965.
                 String year_str = Regex.Replace( m.Groups["year_only_numbers"].Value.ClearHTML().TrimApostrophe(),@"[()]","");
                 if(year_str == ""){
-                    string continuation_age = two_digits_to_four_digits_year(artist, m.Groups["two_digits_year"].Value);
-                    bool are_dates_valid = NumberUtils.is_dates_in_range_of_artist_living_years(artist, continuation_age, false);
+                    string four_digits_year = two_digits_to_four_digits_year(artist, m.Groups["two_digits_year"].Value);
+                    bool are_dates_valid = NumberUtils.is_dates_in_range_of_artist_living_years(artist, four_digits_year, false);
                     if (are_dates_valid)
-                        year_str = continuation_age;
+                        year_str = four_digits_year;
                 }
                 if (Extentions.IsValidYear(year_str, true))
                 {
