@@ -555,35 +555,35 @@ namespace CalleNix.Helpers
             if (m.Success)
             {
                 string prefix = m.Groups["g1"].Value;
-                string first_4_digits_year = m.Groups["g2"].Value;
-                string second_year_end = first_4_digits_year;
+                string year1_leading_digits = m.Groups["g2"].Value;
+                string year2_leading_digits = year1_leading_digits;
                 string last_two_numbers_of_year1 = m.Groups["f1"].Value;
                 // With no century written ('65-68'), the century comes from the artist's birth
                 // year through two_digits_to_four_digits_year.
-                if (first_4_digits_year == "")
-                    first_4_digits_year = two_digits_to_four_digits_year(artist, last_two_numbers_of_year1).Substring(0, 2);
+                if (year1_leading_digits == "")
+                    year1_leading_digits = two_digits_to_four_digits_year(artist, last_two_numbers_of_year1).Substring(0, 2);
                 string last_two_numbers_of_year2 = m.Groups["f2"].Value;
                 string end = m.Groups["g3"].Value;
-                string end_re = m.Groups["g4"].Value;
+                string rest = m.Groups["g4"].Value;
 
-                int l0 = Convert.ToInt32(first_4_digits_year + last_two_numbers_of_year1);
-                int l1 = Convert.ToInt32(first_4_digits_year + last_two_numbers_of_year2);
+                int l0 = Convert.ToInt32(year1_leading_digits + last_two_numbers_of_year1);
+                int l1 = Convert.ToInt32(year1_leading_digits + last_two_numbers_of_year2);
                 // An end that reads smaller means the range crosses a century, so the end gets the
                 // next century: '1998-02' becomes '1998-2002'.
                 if (l0 > l1)
                 {
-                    second_year_end = (Convert.ToInt32(first_4_digits_year) + 1).ToString();
+                    year2_leading_digits = (Convert.ToInt32(year1_leading_digits) + 1).ToString();
                 }
                 // Equal ends ('1965-65') collapse to one year, and the text before and after the
                 // range is dropped.
                 if (l0 == l1)
                 {
-                    return first_4_digits_year + last_two_numbers_of_year1;
+                    return year1_leading_digits + last_two_numbers_of_year1;
                 }
                 else
                 {
-                    string res_re = prefix + first_4_digits_year + last_two_numbers_of_year1 + "-" + second_year_end + last_two_numbers_of_year2 + end+end_re;
-                    return res_re;
+                    string res = prefix + year1_leading_digits + last_two_numbers_of_year1 + "-" + year2_leading_digits + last_two_numbers_of_year2 + end+rest;
+                    return res;
                 }
             }
             else
