@@ -43,7 +43,7 @@ namespace CalleNix.Helpers
         /// </summary>
         public bool is_Signed(string description)
         {
-            bool _signed = RegexHelper.IsMatch(description, $"{signed_or_dated_re}");
+            bool _signed = RegexHelper.IsMatch(description, signed_or_dated_re);
             return _signed;
         }
     }
