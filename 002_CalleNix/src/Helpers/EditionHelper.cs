@@ -263,7 +263,7 @@ namespace CalleNix.Helpers
                 return res;
             }
 
-            re = $@"^(?<n>\d+)/(?<m>\d+)$";
+            re = @"^(?<n>\d+)/(?<m>\d+)$";
             mat = My_Regex_Match(description, re);
             if (mat.Success)
             {
