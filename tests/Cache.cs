@@ -53,6 +53,18 @@ namespace Tests
         }
 
         /// <summary>
+        /// Runs an event crawl as Run does, with MaxLotsCount set to max before Init.
+        /// </summary>
+        public static IEvent RunWithMax(string url, CrawlType type, int max)
+        {
+            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
+            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
+            ev.MaxLotsCount = max;
+            ((IParser)ev).Init(crawl);
+            return ev;
+        }
+
+        /// <summary>
         /// Puts the fixture Pages/name for url.
         /// </summary>
         public static void PutPage(string url, string name, string post_data = null)

@@ -93,11 +93,8 @@ namespace Tests.Sites
             Assert.Contains(parser.Errors, e => e.UserMessage == "Failed to get catalog catalog_json_id.");
 
             PutSale();
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)ev).MaxLotsCount = 1;
-            ev.Init(crawl);
-            Assert.Equal(new[] { "1" }, ((IEvent)ev).Lots.Select(l => l.LotNum));
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
         }
     }
 }

@@ -107,11 +107,8 @@ namespace Tests.Sites
             Assert.Equal(ParseStatus.Error, ev.Status);
             Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve lot_num_and_desc element. Aborting.");
 
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { "12" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
         }
     }
 }

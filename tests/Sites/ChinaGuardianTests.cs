@@ -95,11 +95,8 @@ namespace Tests.Sites
             Assert.Contains(Run(sale, CrawlType.Results).Errors, e => e.UserMessage == "could not get lot_img.");
 
             PutSale();
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { "1201" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "1201" }, limited.Lots.Select(l => l.LotNum));
         }
     }
 }

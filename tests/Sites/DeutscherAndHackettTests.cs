@@ -87,10 +87,7 @@ namespace Tests.Sites
             Assert.Empty(((IEvent)ev).Lots);
 
             Cache.PutPage(Host + "/62-important-art", "DeutscherAndHackett/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Host + "/62-important-art"), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Host + "/62-important-art", CrawlType.Results, 1);
             Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
         }
     }

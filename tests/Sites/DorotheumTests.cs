@@ -130,11 +130,8 @@ namespace Tests.Sites
             Assert.Contains(ev.Errors, e => e.UserMessage == "Could not read the event id. Aborting.");
 
             Cache.PutPage(ListPage("12345", 1), "Dorotheum/lots.json");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { "101" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "101" }, limited.Lots.Select(l => l.LotNum));
         }
     }
 }

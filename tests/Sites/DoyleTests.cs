@@ -126,11 +126,8 @@ namespace Tests.Sites
             Assert.Contains(parser.Errors, e => e.UserMessage == "Couldn't get total_el. Aborting.");
 
             PutSale();
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { "12" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
         }
     }
 }

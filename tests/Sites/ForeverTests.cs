@@ -81,10 +81,7 @@ namespace Tests.Sites
         public void Results_event_stops_at_MaxLotsCount()
         {
             Cache.PutPage(Sale + "?auction_p=results", "Forever/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "701" }, ev.Lots.Select(l => l.LotNum));
         }
 

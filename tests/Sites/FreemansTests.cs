@@ -97,11 +97,8 @@ namespace Tests.Sites
             Assert.Contains(ev.Errors, e => e.UserMessage == "Expecting number of Lots to be 3 But found 1. Aborting.");
 
             RunSale(Lot12, CrawlType.Details);
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { Lot12 }, ((IEvent)limited).Lots.Select(l => l.URL.ToString()));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { Lot12 }, limited.Lots.Select(l => l.URL.ToString()));
         }
     }
 }

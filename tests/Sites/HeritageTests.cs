@@ -86,15 +86,6 @@ namespace Tests.Sites
             Assert.Equal("7", ev.Lots.Single().LotNum);
         }
 
-        static IEvent RunWithMax(string url, CrawlType type, int max)
-        {
-            var crawl = new SiteCrawlParams { Url = new Uri(url), Type = type };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = max;
-            ((IParser)ev).Init(crawl);
-            return ev;
-        }
-
         [Fact]
         public void A_count_with_a_thousands_separator_reads_the_later_pages()
         {

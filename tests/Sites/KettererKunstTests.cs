@@ -79,10 +79,7 @@ namespace Tests.Sites
             Assert.Contains(parser.Errors, e => e.Level == ExeptionLevel.Warning && e.UserMessage == "Could not retrieve lot_div element.");
 
             PutSale();
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
         }
 

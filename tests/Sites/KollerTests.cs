@@ -104,10 +104,7 @@ namespace Tests.Sites
             Assert.Contains(failed.Errors, e => e.UserMessage == "Could not find total Lots element. Aborting.");
 
             Cache.PutPage(Sale, "Koller/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "3012" }, ev.Lots.Select(l => l.LotNum));
         }
 

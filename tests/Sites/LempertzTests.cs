@@ -131,10 +131,7 @@ namespace Tests.Sites
         [Fact]
         public void Results_event_keeps_to_MaxLotsCount()
         {
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
         }
     }

@@ -93,10 +93,7 @@ namespace Tests.Sites
             Assert.Contains(failed.Errors, e => e.UserMessage == "Could not retrieve catalogue_lots element.");
 
             Run(Sale, CrawlType.Results);
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = Cache.RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum).ToArray());
         }
 

@@ -106,10 +106,7 @@ namespace Tests.Sites
             Cache.Put(Host + "/catelogue-details/sale-505?all=1&page=2", Cell("2", "Ida Berg"));
             foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
             {
-                var crawl = new SiteCrawlParams { Url = new Uri(Host + "/catelogue-details/sale-505"), Type = type };
-                var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-                ev.MaxLotsCount = 1;
-                ((IParser)ev).Init(crawl);
+                var ev = RunWithMax(Host + "/catelogue-details/sale-505", type, 1);
                 Assert.Equal(new[] { "1" }, ev.Lots.Select(l => l.LotNum));
             }
         }

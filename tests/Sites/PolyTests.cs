@@ -96,11 +96,8 @@ namespace Tests.Sites
 
             PutSale();
             Assert.Contains(Run(Sale, CrawlType.Results).Errors, e => e.UserMessage == "n_lots is diffenent than total_lots.");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = CalleNixFactory.CreateObject(crawl);
-            ((IEvent)limited).MaxLotsCount = 1;
-            limited.Init(crawl);
-            Assert.Equal(new[] { "2051" }, ((IEvent)limited).Lots.Select(l => l.LotNum));
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
+            Assert.Equal(new[] { "2051" }, limited.Lots.Select(l => l.LotNum));
         }
     }
 }

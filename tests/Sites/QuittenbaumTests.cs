@@ -130,10 +130,7 @@ namespace Tests.Sites
             Cache.PutPage(Host + "/en/Auktion/Q42?kindOfListView=listView&Language=eng", "Quittenbaum/event.html");
             foreach (CrawlType type in new[] { CrawlType.Details, CrawlType.Results })
             {
-                var crawl = new SiteCrawlParams { Url = new Uri(Host + "/en/Auktion/Q42"), Type = type };
-                var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-                ev.MaxLotsCount = 1;
-                ((IParser)ev).Init(crawl);
+                var ev = RunWithMax(Host + "/en/Auktion/Q42", type, 1);
                 Assert.Equal(ParseStatus.Success, ((IParser)ev).Status);
                 Assert.Empty(((IParser)ev).Errors);
                 Assert.Equal(new[] { "101" }, ev.Lots.Select(l => l.LotNum));

@@ -116,10 +116,7 @@ namespace Tests.Sites
         public void Results_event_keeps_to_MaxLotsCount()
         {
             Cache.PutPage(Sale + "?page=1", "Ragoarts/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var ev = (IEvent)CalleNixFactory.CreateObject(crawl);
-            ev.MaxLotsCount = 1;
-            ((IParser)ev).Init(crawl);
+            var ev = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "101" }, ev.Lots.Select(l => l.LotNum));
         }
 

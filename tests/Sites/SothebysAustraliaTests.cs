@@ -100,10 +100,7 @@ namespace Tests.Sites
             // The limit is also the page size the listing is asked for.
             Cache.PutPage(Site + "/catalogue/ab12?per_page=1", "SothebysAustralia/event.html");
             Cache.PutPage(Site + "/catalogue/ab12?per_page=1000", "SothebysAustralia/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Site + "/list/ab12"), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Site + "/list/ab12", CrawlType.Results, 1);
             Assert.Equal(new[] { "1" }, limited.Lots.Select(l => l.LotNum));
         }
 

@@ -125,10 +125,7 @@ namespace Tests.Sites
             Assert.Contains(ev.Errors, e => e.UserMessage == "Failed to get lots_el_col");
             Assert.Empty(((IEvent)ev).Lots);
 
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { Lot1 }, limited.Lots.Select(l => l.URL.ToString()));
         }
     }

@@ -113,10 +113,7 @@ namespace Tests.Sites
             Assert.Empty(((IEvent)ev).Lots);
 
             Cache.PutPage(Sale + "&ps=200&pg=1", "SwannGalleries/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
         }
 

@@ -99,10 +99,7 @@ namespace Tests.Sites
             Assert.Empty(((IEvent)ev).Lots);
 
             Cache.PutPage(Host + "/asp/searchresults.asp?salenum=88&pg=1", "TheodoreBruce/event.html");
-            var crawl = new SiteCrawlParams { Url = new Uri(Host + "/asp/searchresults.asp?salenum=88"), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Host + "/asp/searchresults.asp?salenum=88", CrawlType.Results, 1);
             Assert.Equal(new[] { "5" }, limited.Lots.Select(l => l.LotNum));
         }
     }

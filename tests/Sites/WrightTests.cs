@@ -136,10 +136,7 @@ namespace Tests.Sites
             Assert.Contains(ev.Errors, e => e.UserMessage == "Could not retrieve lots_col. Aborting.");
             Assert.Empty(((IEvent)ev).Lots);
 
-            var crawl = new SiteCrawlParams { Url = new Uri(Sale), Type = CrawlType.Results };
-            var limited = (IEvent)CalleNixFactory.CreateObject(crawl);
-            limited.MaxLotsCount = 1;
-            ((IParser)limited).Init(crawl);
+            var limited = RunWithMax(Sale, CrawlType.Results, 1);
             Assert.Equal(new[] { "12" }, limited.Lots.Select(l => l.LotNum));
         }
 
