@@ -79,6 +79,17 @@ namespace CalleNix.Interfaces
             }
             parseExeptions.Add(FaildDetails);
         }
+
+        /// <summary>
+        /// Copies the messages of an inner parser that has run onto this one, at their own levels,
+        /// and tells whether the inner parse ended in Error.
+        /// </summary>
+        internal bool copy_errors_of(ParserBase inner)
+        {
+            foreach (ParseExeption err in inner.Errors)
+                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
+            return inner.Status == ParseStatus.Error;
+        }
     }
 
     public class Artists

@@ -28,9 +28,7 @@ namespace CalleNix.Sites.ArtAndObject
             // Each result lot below is built as filled in by the sale, so its own InternalInit
             // never fetches the lot page again.
             event_details.InternalInit(crawlParam); 
-            foreach (ParseExeption err in event_details.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_details.Status == ParseStatus.Error)
+            if (copy_errors_of(event_details))
                 return;
 
             List<ArtAndObjectResultsLot> lots = new List<ArtAndObjectResultsLot>();

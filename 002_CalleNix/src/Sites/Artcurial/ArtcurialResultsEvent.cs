@@ -32,9 +32,7 @@ namespace CalleNix.Sites.Artcurial
             // InternalInit reads the lot page. The sale's errors are copied, and an Error ends
             // this parse.
             original_event.InternalInit(crawlParam);
-            foreach (ParseExeption err in original_event.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (original_event.Status == ParseStatus.Error)
+            if (copy_errors_of(original_event))
                 return;
 
             var lots_list = new List<ArtcurialResultsLot>();

@@ -20,9 +20,7 @@ namespace CalleNix.Sites.Auctionata
             source.MaxLotsCount = MaxLotsCount;
             // Its errors are copied here, and an Error ends this parse before its Lots are read.
             source.InternalInit(crawlParam);
-            foreach (ParseExeption err in source.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (source.Status == ParseStatus.Error)
+            if (copy_errors_of(source))
                 return;
 
             var results_lots = new List<AuctionataResultsLot>();

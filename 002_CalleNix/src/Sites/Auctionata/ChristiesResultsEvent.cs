@@ -33,9 +33,7 @@ namespace CalleNix.Sites.Auctionata
             // The sale is parsed fully first. Its errors are copied to this parser, and an Error
             // ends this parse.
             original_event.InternalInit(crawlParam);
-            foreach (ParseExeption err in original_event.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (original_event.Status == ParseStatus.Error)
+            if (copy_errors_of(original_event))
                 return;
 
             var lots_list = new List<ChristiesResultsLot>();

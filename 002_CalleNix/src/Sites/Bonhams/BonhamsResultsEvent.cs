@@ -28,9 +28,7 @@ namespace CalleNix.Sites.Bonhams
             // The limit is passed on so that only that many lots are listed. 0 means all.
             bonhamsEvent.MaxLotsCount = MaxLotsCount;
             bonhamsEvent.InternalInit(crawlParam);
-            foreach (ParseExeption err in bonhamsEvent.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (bonhamsEvent.Status == ParseStatus.Error)
+            if (copy_errors_of(bonhamsEvent))
                 return;
 
             List<BonhamsResultsLot> resultLots = new List<BonhamsResultsLot>();

@@ -27,9 +27,7 @@ namespace CalleNix.Sites.Catawiki
 
 			var event_page = new CatawikiEvent();
 			event_page.InternalInit(crawlParam);
-			foreach (ParseExeption err in event_page.Errors)
-				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (event_page.Status == ParseStatus.Error)
+			if (copy_errors_of(event_page))
 				return;
 
 			var lots_list = new List<CatawikiResultsLot>();

@@ -30,9 +30,7 @@ namespace CalleNix.Sites.ChinaGuardian
 			var event_page = new ChinaGuardianEvent();
 			event_page.MaxLotsCount = MaxLotsCount;
 			event_page.InternalInit(crawlParam);
-			foreach (ParseExeption err in event_page.Errors)
-				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (event_page.Status == ParseStatus.Error)
+			if (copy_errors_of(event_page))
 				return;
 
 			var lots_list = new List<ChinaGuardianResultsLot>();

@@ -20,9 +20,7 @@ namespace CalleNix.Sites.DeVuyst
 
             DeVuystEvent parsedEvent = new DeVuystEvent();
             parsedEvent.InternalInit(crawlParam);
-            foreach (ParseExeption err in parsedEvent.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (parsedEvent.Status == ParseStatus.Error)
+            if (copy_errors_of(parsedEvent))
                 return;
 
             var l = new List<DeVuystResultsLot>();

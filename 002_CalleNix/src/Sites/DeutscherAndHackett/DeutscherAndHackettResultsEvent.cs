@@ -25,9 +25,7 @@ namespace CalleNix.Sites.DeutscherAndHackett
             // this parse.
             parsedEvent.MaxLotsCount = MaxLotsCount;
             parsedEvent.InternalInit(crawlParam);
-            foreach (ParseExeption err in parsedEvent.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (parsedEvent.Status == ParseStatus.Error)
+            if (copy_errors_of(parsedEvent))
                 return;
 
             var l = new List<DeutscherAndHackettResultsLot>();

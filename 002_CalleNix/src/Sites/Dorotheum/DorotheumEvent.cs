@@ -27,9 +27,7 @@ namespace CalleNix.Sites.Dorotheum
 			DorotheumEvent _event = new DorotheumEvent();
 			_event.MaxLotsCount = MaxLotsCount;
 			_event.InternalInit(crawlParam);
-			foreach (ParseExeption err in _event.Errors)
-				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (_event.Status == ParseStatus.Error)
+			if (copy_errors_of(_event))
 				return;
 
 			var _lots = new List<DorotheumResultsLot>();

@@ -26,9 +26,7 @@ namespace CalleNix.Sites.Doyle
             DoyleEvent event_parser = new DoyleEvent();
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
 
             List<DoyleResultsLot> lots = new List<DoyleResultsLot>();

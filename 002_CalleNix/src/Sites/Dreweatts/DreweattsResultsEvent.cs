@@ -30,9 +30,7 @@ namespace CalleNix.Sites.Dreweatts
             var dre_event = new DreweattsEvent();
             dre_event.MaxLotsCount = MaxLotsCount;
             dre_event.InternalInit(crawlParam);
-            foreach (ParseExeption err in dre_event.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (dre_event.Status == ParseStatus.Error)
+            if (copy_errors_of(dre_event))
                 return;
 
             foreach (var lot in dre_event.Lots)

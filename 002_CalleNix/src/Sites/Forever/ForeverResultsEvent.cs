@@ -28,9 +28,7 @@ namespace CalleNix.Sites.Forever
             var event_parser = new ForeverEvent();
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
             var relots = new List<ForeverResultsLot>();
             foreach (var lot in event_parser.Lots)

@@ -27,9 +27,7 @@ namespace CalleNix.Sites.Freemans
             ev.MaxLotsCount = MaxLotsCount;
             // The inner event's errors are carried over, and an Error ends this parse.
             ev.InternalInit(crawlParam);
-            foreach (ParseExeption err in ev.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (ev.Status == ParseStatus.Error)
+            if (copy_errors_of(ev))
                 return;
 
             var event_lots = new List<FreemansResultsLot>();

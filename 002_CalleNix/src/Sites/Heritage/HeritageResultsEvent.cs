@@ -24,9 +24,7 @@ namespace CalleNix.Sites.Heritage
 			var heritage_details_event = new HeritageEvent();
 			heritage_details_event.MaxLotsCount = MaxLotsCount;
 			heritage_details_event.InternalInit(crawlParam);
-			foreach (ParseExeption err in heritage_details_event.Errors)
-				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (heritage_details_event.Status == ParseStatus.Error)
+			if (copy_errors_of(heritage_details_event))
 				return;
 			var lots_list = new List<HeritageResultsLot>();
 			foreach (var l in heritage_details_event.Lots)

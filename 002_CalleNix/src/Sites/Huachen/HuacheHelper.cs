@@ -41,9 +41,7 @@ namespace CalleNix.Sites.Huachen
 			// there ends this parse with no lots.
 			huachen_details_event.MaxLotsCount = MaxLotsCount;
 			huachen_details_event.InternalInit(crawlParam);
-			foreach (ParseExeption err in huachen_details_event.Errors)
-				SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-			if (huachen_details_event.Status == ParseStatus.Error)
+			if (copy_errors_of(huachen_details_event))
 				return;
 			var lots_list = new List<HuachenResultsLot>();
 			foreach (var l in huachen_details_event.Lots)

@@ -32,9 +32,7 @@ namespace CalleNix.Sites.KettererKunst
             var init_event = new KettererKunstEvent();
             init_event.MaxLotsCount = MaxLotsCount;
             init_event.InternalInit(crawlParam);
-            foreach (ParseExeption err in init_event.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (init_event.Status == ParseStatus.Error)
+            if (copy_errors_of(init_event))
                 return;
 
             var tmp = new List<KettererKunstResultsLot>();

@@ -25,9 +25,7 @@ namespace CalleNix.Sites.LeonardJoel
                 // The inner crawl's errors are copied, and its Error status ends this event.
                 event_crawler.MaxLotsCount = MaxLotsCount;
                 event_crawler.InternalInit(crawlParam);
-                foreach (ParseExeption err in event_crawler.Errors)
-                    SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-                if (event_crawler.Status == ParseStatus.Error)
+                if (copy_errors_of(event_crawler))
                     return;
                 {
                     var lots_ = new List<LeonardJoelResultsLot>();

@@ -27,9 +27,7 @@ namespace CalleNix.Sites.Lesliehindman
             var evt = new LesliehindmanEvent();
             evt.MaxLotsCount = MaxLotsCount;
             evt.InternalInit(crawlParam);
-            foreach (ParseExeption err in evt.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (evt.Status == ParseStatus.Error)
+            if (copy_errors_of(evt))
                 return;
 
             var _lots = new List<LesliehindmanResultsLot>();

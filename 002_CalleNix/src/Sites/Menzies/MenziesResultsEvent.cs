@@ -27,9 +27,7 @@ namespace CalleNix.Sites.Menzies
             // event ends in Error.
             ev.MaxLotsCount = MaxLotsCount;
             ev.InternalInit(crawlParam);
-            foreach (ParseExeption err in ev.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (ev.Status == ParseStatus.Error)
+            if (copy_errors_of(ev))
                 return;
 
             List<MenziesResultsLot> list = new List<MenziesResultsLot>();

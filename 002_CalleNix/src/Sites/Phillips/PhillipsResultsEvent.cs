@@ -24,9 +24,7 @@ namespace CalleNix.Sites.Phillips
             Url = crawlParam.Url;
             PhillipsEvent ev = new PhillipsEvent();
             ev.InternalInit(crawlParam);
-            foreach (ParseExeption err in ev.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (ev.Status == ParseStatus.Error)
+            if (copy_errors_of(ev))
                 return;
 
             List<PhillipsResultsLot> list = new List<PhillipsResultsLot>();

@@ -26,9 +26,7 @@ namespace CalleNix.Sites.Poly
             event_parser.MaxLotsCount = MaxLotsCount;
             // The inner parser's errors are copied, and an Error ends this parse.
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
             var _lots = new List<PolyResultsLot>();
             foreach (var item in event_parser.Lots)

@@ -24,9 +24,7 @@ namespace CalleNix.Sites.Quittenbaum
             QuittenbaumEvent event_parser = new QuittenbaumEvent();
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
             var result_lots = new List<QuittenbaumResultsLot>();
             foreach (ILot l in event_parser.Lots)

@@ -22,9 +22,7 @@ namespace CalleNix.Sites.Seoul
             SeoulEvent event_parser = new SeoulEvent();
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
 
             List<SeoulResultsLot> lots_list = new List<SeoulResultsLot>();

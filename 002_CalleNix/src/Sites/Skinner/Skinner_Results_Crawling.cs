@@ -49,9 +49,7 @@ namespace CalleNix.Sites.Skinner
             // The limit is passed down, so it is applied while the listing is paged.
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
             List<SkinnerResultsLot> lots = new List<SkinnerResultsLot>();
 

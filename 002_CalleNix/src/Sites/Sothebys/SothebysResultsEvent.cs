@@ -28,9 +28,7 @@ namespace CalleNix.Sites.Sothebys
             {
                 sothebys_lots_event.InternalInit(crawlParam);
             }
-            foreach (ParseExeption err in sothebys_lots_event.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (sothebys_lots_event.Status == ParseStatus.Error)
+            if (copy_errors_of(sothebys_lots_event))
                 return;
 
             List<SothebysResultsLot> results = new List<SothebysResultsLot>();

@@ -74,9 +74,7 @@ namespace CalleNix.Sites.SwannGalleries
             SwannGalleriesEvent swannGalleriesEventDetails = new SwannGalleriesEvent();
             swannGalleriesEventDetails.MaxLotsCount = this.MaxLotsCount;
             swannGalleriesEventDetails.InternalInit(crawlParam);
-            foreach (ParseExeption err in swannGalleriesEventDetails.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (swannGalleriesEventDetails.Status == ParseStatus.Error)
+            if (copy_errors_of(swannGalleriesEventDetails))
                 return;
 
             List<SwannGalleriesResultsLot> tmpLots = new List<SwannGalleriesResultsLot>();

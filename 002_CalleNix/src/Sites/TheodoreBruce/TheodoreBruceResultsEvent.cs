@@ -24,9 +24,7 @@ namespace CalleNix.Sites.TheodoreBruce
             // through every lot.
             event_parser.MaxLotsCount = MaxLotsCount;
             event_parser.InternalInit(crawlParam);
-            foreach (ParseExeption err in event_parser.Errors)
-                SetStatus(new ParseExeption(err.Level, err.ErrorDetails));
-            if (event_parser.Status == ParseStatus.Error)
+            if (copy_errors_of(event_parser))
                 return;
             List<TheodoreBruceResultsLot> lots = new List<TheodoreBruceResultsLot>();
             foreach (var lot in event_parser.Lots)

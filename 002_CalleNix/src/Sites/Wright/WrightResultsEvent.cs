@@ -26,9 +26,7 @@ namespace CalleNix.Sites.Wright
             WrightEvent eventPageInstance = new WrightEvent ();
             eventPageInstance.MaxLotsCount = MaxLotsCount;
             eventPageInstance.InternalInit(crawlParam);
-            foreach (ParseExeption err in eventPageInstance.Errors)
-                SetStatus (new ParseExeption (err.Level, err.ErrorDetails));
-            if (eventPageInstance.Status == ParseStatus.Error)
+            if (copy_errors_of(eventPageInstance))
                 return;
             List<WrightResultsLot> wright_results_lots = new List<WrightResultsLot> ();
             foreach (ILot ilot in eventPageInstance.Lots) {
